@@ -1,0 +1,7 @@
+using UnityEngine;
+using balmy;
+
+namespace balmy {
+	public class Volcano_Manager : MonoBehaviour {
+	}
+}
