@@ -1,0 +1,60 @@
+// The start: does Unity's part for the game. It builds the scenes and prefabs that the game's scripts
+// look up, runs the frames and takes typed commands, one a line, from standard input.
+using System;
+using System.Globalization;
+using System.IO;
+using UnityEngine;
+
+namespace balmy.Host
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            int seed = 0;
+            for (int i = 0; i + 1 < args.Length; i++)
+                if (args[i] == "--seed") seed = int.Parse(args[i + 1], CultureInfo.InvariantCulture);
+            var session = new Session(seed);
+            string line;
+            while (!Engine.quitRequested && (line = Console.ReadLine()) != null)
+            {
+                string output = session.Execute(line);
+                if (output.Length > 0) Console.Write(output);
+            }
+            return 0;
+        }
+    }
+
+    // One run of the game: the world, its start and the commands.
+    public class Session
+    {
+        public Session(int seed)
+        {
+            Engine.Reset();
+            UnityEngine.Random.InitState(seed);
+            Scenes.Register();
+            Engine.LoadScene("Main");
+            Engine.Frame();
+        }
+
+        public string Execute(string line)
+        {
+            string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0 || words[0].StartsWith("#")) return "";
+            var output = new StringWriter();
+            switch (words[0])
+            {
+                case "wait":
+                    Engine.Run(float.Parse(words[1], CultureInfo.InvariantCulture));
+                    break;
+                case "quit":
+                    Engine.quitRequested = true;
+                    break;
+                default:
+                    output.WriteLine("unknown command: " + words[0]);
+                    break;
+            }
+            return output.ToString();
+        }
+    }
+}
