@@ -3,7 +3,9 @@
 using System;
 using System.Globalization;
 using System.IO;
+using Rewired;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace balmy.Host
 {
@@ -47,6 +49,27 @@ namespace balmy.Host
                 case "wait":
                     Engine.Run(float.Parse(words[1], CultureInfo.InvariantCulture));
                     break;
+                case "press":
+                case "hold":
+                case "release":
+                    int pad = int.Parse(words[1], CultureInfo.InvariantCulture);
+                    bool known = words[0] == "press" ? ReInput.Feed.Press(pad, words[2])
+                        : words[0] == "hold" ? ReInput.Feed.Hold(pad, words[2]) : ReInput.Feed.Release(pad, words[2]);
+                    if (!known) output.WriteLine("no pad " + words[1] + " or action " + words[2]);
+                    Engine.Frame();
+                    break;
+                case "axis":
+                    if (!ReInput.Feed.Axis(int.Parse(words[1], CultureInfo.InvariantCulture), words[2], float.Parse(words[3], CultureInfo.InvariantCulture)))
+                        output.WriteLine("no pad " + words[1] + " or action " + words[2]);
+                    Engine.Frame();
+                    break;
+                case "click":
+                    output.Write(Click(words[1]));
+                    Engine.Frame();
+                    break;
+                case "show":
+                    output.Write(Screen.Show());
+                    break;
                 case "quit":
                     Engine.quitRequested = true;
                     break;
@@ -55,6 +78,18 @@ namespace balmy.Host
                     break;
             }
             return output.ToString();
+        }
+
+        // A pointer click on the button at that object path (its root's name first).
+        static string Click(string path)
+        {
+            GameObject target = Screen.FindPath(path);
+            if (target == null || !target.activeInHierarchy) return "no active object " + path + "\n";
+            var submitters = target.GetComponents<ISubmitHandler>();
+            if (submitters.Length == 0) return "no button at " + path + "\n";
+            if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(target);
+            foreach (ISubmitHandler submitter in submitters) submitter.OnSubmit(new BaseEventData(EventSystem.current));
+            return "";
         }
     }
 }

@@ -6,6 +6,7 @@ namespace balmy {
 	public class GameManager : Bolt.EntityEventListener<IGameManagerState> {
 		[System.NonSerialized]
 		public static GameManager instance;
+		public const int maxPlayers = 6;
 
 		private GameState gameStateCache;
 		private int clientsLoadedScene;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using balmy_Toolchain;
 using Bolt;
 using Rewired;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System;
-using balmy_Toolchain;
 using Bolt;
 using Rewired;
 using UnityEngine;
@@ -43,7 +42,7 @@ namespace balmy
 				{
 						var _blastJumpForce = -gamePlayer.input.resultInputAim * Mathf.Lerp(blastJumpForceMin, blastJumpForceMax, gamePlayer.state.chargeRatio);
 
-						gamePlayer.motor.AddForce(_blastJumpForce, true, ForcerId.None, gamePlayer.token.playerMatchId);
+						gamePlayer.motor.AddForce(_blastJumpForce, true, ForcerId.None, gamePlayer.token.playerMatchId, false, false);
 
 						blastJumpTimer = 0;
 						blastJumpCooldownTimer = blastJumpCooldownDuration;

@@ -1,5 +1,4 @@
 using Bolt;
-using UI;
 using UnityEngine;
 
 namespace balmy

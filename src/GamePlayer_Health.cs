@@ -1,6 +1,5 @@
 using Bolt;
 using UnityEngine;
-using balmy_Toolchain;
 
 namespace balmy
 {

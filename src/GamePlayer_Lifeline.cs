@@ -118,7 +118,7 @@ namespace balmy {
 			state.LifelineSlamTrigger();
 
 			gamePlayer.StateManager(PlayerState.Airborne);
-			motor.AddForce(new Vector3(0f, -75f, 0f), true, ForcerId.None, gamePlayer.token.playerMatchId);
+			motor.AddForce(new Vector3(0f, -75f, 0f), true, ForcerId.None, gamePlayer.token.playerMatchId, false, false);
 
 			while(transform.position.y - lifelineDock.transform.position.y > .75f) {
 				yield return null;

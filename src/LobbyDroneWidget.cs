@@ -160,7 +160,7 @@ namespace balmy
 
             if(lobbyPlayer.entity.isOwner == true && ControllerManager.rewiredPlayers[lobbyPlayer.state.playerLocalId] != null)
             {
-                if(isSelected == true && (UI_VirtualKeyboard.isOpen == false && MenuManager.overlayState == MenuManager.OverlayState.None) && UI_GlobalMenu.isOpen == false)
+                if(isSelected == true && (UI_VirtualKeyboard.isOpen == false && MenuManager.overlayState == MenuOverlayState.None) && UI_GlobalMenu.isOpen == false)
                 {
 
                     //select button, catalog menu selection and submit

@@ -525,7 +525,7 @@ namespace balmy
             imagePanelBombCount.material.SetColor(HashManager.hash_Color, bombColors[_bombType]);
             imagePanelBombIcon.color = bombColors[_bombType];
 
-            if (_bombType == (int)BombType.Ice || _bombType == (int)BombType.Rainbow)
+            if (_bombType == (int)BombId.Bomb04_StickySuper || _bombType == (int)BombId.Bomb11_Shrinker)
             {
                 tBombCount.color = textDarkColor;
             }
@@ -558,7 +558,7 @@ namespace balmy
 		/// <param name="_special">Type of special.</param>
 		public void SetSpecial(int _special)
 		{
-			if (_special == (int)Special.None)
+			if (_special == (int)SpecialAbility.None)
 			{
 				imageSpecialIcon.enabled = false;
 				imagePanelSpecialIcon.color = specialPanelDisabledColor;
@@ -759,7 +759,7 @@ namespace balmy
 
             if (_teams)
 			{
-                if (SettingsManager.tagVisibilityTeamsSetting == (int)TagVisibilitySetting.AlwaysShow || SettingsManager.tagVisibilityTeamsSetting == (int)TagVisibilitySetting.ShowWhenPlayerJoins)
+                if (SettingsManager.tagVisibilityTeamsSetting == (int)VisibilitySetting.AlwaysVisible || SettingsManager.tagVisibilityTeamsSetting == (int)VisibilitySetting.SkirmishOnly)
 				{
                     panelTag.SetActive(true);
                 }
@@ -767,7 +767,7 @@ namespace balmy
 
             if (!_teams)
 			{
-                if (SettingsManager.tagVisibilityFFASetting == (int)TagVisibilitySetting.AlwaysShow || SettingsManager.tagVisibilityFFASetting == (int)TagVisibilitySetting.ShowWhenPlayerJoins)
+                if (SettingsManager.tagVisibilityFFASetting == (int)VisibilitySetting.AlwaysVisible || SettingsManager.tagVisibilityFFASetting == (int)VisibilitySetting.SkirmishOnly)
 				{
                     panelTag.SetActive(true);
                 }
@@ -778,8 +778,8 @@ namespace balmy
 
             // Hide again if the setting is show when a player joins
             //
-            if ( (_teams && SettingsManager.tagVisibilityTeamsSetting == (int)TagVisibilitySetting.ShowWhenPlayerJoins) || 
-                (!_teams && SettingsManager.tagVisibilityFFASetting == (int)TagVisibilitySetting.ShowWhenPlayerJoins) )
+            if ( (_teams && SettingsManager.tagVisibilityTeamsSetting == (int)VisibilitySetting.SkirmishOnly) || 
+                (!_teams && SettingsManager.tagVisibilityFFASetting == (int)VisibilitySetting.SkirmishOnly) )
             {
                 panelTag.SetActive(false);
             }

@@ -290,7 +290,7 @@ using System.Collections.Generic;
 			if ((isSelected || lobbyPlayer.token.playerLocalId != 0 && lobbyPlayer.token.isAI == false)
 				&& lobbyPlayer.entity.isAttached && lobbyPlayer.entity.isOwner && ControllerManager.rewiredPlayers[lobbyPlayer.state.playerLocalId] != null
 				&& UI_VirtualKeyboard.isOpen == false && UI_GlobalMenu.isOpen == false
-				&& MenuManager.overlayState == MenuOverlayState.Closed)
+				&& MenuManager.overlayState == MenuOverlayState.None)
 			{
 				if (ControllerManager.rewiredPlayers[lobbyPlayer.state.playerLocalId].GetButtonDown("Select"))
 				{
@@ -367,7 +367,7 @@ using System.Collections.Generic;
 			// If not selected, still process back command
 			else if (!isSelected && lobbyPlayer.entity.isAttached && lobbyPlayer.entity.isOwner && UI_VirtualKeyboard.isOpen == false && UI_GlobalMenu.isOpen == false)
 			{
-				if (MenuManager.overlayState == MenuOverlayState.Closed)
+				if (MenuManager.overlayState == MenuOverlayState.None)
 				{
 					if (NetworkManager.NetworkState == NetworkState.Server || NetworkManager.NetworkState == NetworkState.Client)
 					{

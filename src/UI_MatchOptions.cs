@@ -245,7 +245,7 @@ namespace balmy
 
         void InputFixedUpdate()
         {
-            if (MenuManager.overlayState == Overlays.None)
+            if (MenuManager.overlayState == MenuOverlayState.None)
             {
                 for (int i = 0; i < ControllerManager.rewiredPlayers.Length; i++)
                 {

@@ -117,7 +117,7 @@ namespace balmy
 
         private void InputFixedUpdate()
         {
-            if (UI_VirtualKeyboard.isOpen || UI_GlobalMenu.isOpen || MenuManager.overlayState != OverlayState.None)
+            if (UI_VirtualKeyboard.isOpen || UI_GlobalMenu.isOpen || MenuManager.overlayState != MenuOverlayState.None)
                 return;
 
             if (ControllerManager.rewiredPlayers[0].GetButtonDown("SliderLeft") && sliderCurrent != null)
@@ -387,7 +387,7 @@ namespace balmy
                 _startMatchInvalidMessage = string.Format("LOBBY MUST HAVE AT LEAST {0} PLAYERS.", GameManager.instance.state.minPlayers);
             }
 
-            if (GameManager.instance.state.gameMode == (int)GameMode.DODGEBOMB && GameManager.instance.state.teamSetting == (int)TeamSetting.FREE)
+            if (GameManager.instance.state.gameMode == (int)GameMode.Dodgebomb && GameManager.instance.state.teamSetting == (int)TeamSetting.FREE)
             {
                 _isOK = false;
                 _startMatchInvalidMessage = "GAMEMODE DODGEBOMB IS NOT COMPATIBLE WITH TEAM SETTING FFA.";

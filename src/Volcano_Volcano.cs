@@ -176,7 +176,7 @@ namespace balmy {
 						_knockbackDir = Vector3.Normalize(_colliderPos - new Vector3(_colliderPos.x, transform.position.y, 0.0f));
 					}
 
-					_iForceable.AddForce(_knockbackDir * 20.0f, addToQueue: true);
+					_iForceable.AddForce(_knockbackDir * 20.0f, false, ForcerId.None, -1, false, false);
 				}
 			}
 			

@@ -391,7 +391,14 @@ namespace UnityEngine
 
     public static class Application
     {
-        public static string persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Bomsy");
+        static string dataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Bomsy");
+
+        // Unity makes the folder; the host may point it elsewhere.
+        public static string persistentDataPath
+        {
+            get { System.IO.Directory.CreateDirectory(dataPath); return dataPath; }
+            set { dataPath = value; }
+        }
 
         public static string version = "";
 

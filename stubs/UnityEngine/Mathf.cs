@@ -16,6 +16,8 @@ namespace UnityEngine
         public static float Sign(float f) => f >= 0f ? 1f : -1f;
         public static int FloorToInt(float f) => (int)Math.Floor(f);
 
+        public static int RoundToInt(float f) => (int)Math.Round(f, MidpointRounding.ToEven);
+
         public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
         public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
         public static float Clamp01(float value) => value < 0f ? 0f : value > 1f ? 1f : value;

@@ -44,6 +44,15 @@ namespace UnityEngine
             if (go != null) go.transform.root.gameObject.keepOnLoad = true;
         }
 
+        // Active objects only, as Unity's.
+        public static T[] FindObjectsOfType<T>()
+        {
+            var list = new List<T>();
+            foreach (GameObject go in GameObject.all.ToArray())
+                if (go.activeInHierarchy) list.AddRange(go.GetComponents<T>());
+            return list.ToArray();
+        }
+
         public static Object Instantiate(Object original) { return Instantiate(original, null, null, null); }
 
         public static Object Instantiate(Object original, Transform parent) { return Instantiate(original, null, null, parent); }

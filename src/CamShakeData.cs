@@ -1,0 +1,10 @@
+namespace balmy
+{
+    public struct CamShakeData
+    {
+        public float strength;
+        public float decreaseFactor;
+        public int points;
+        public float duration;
+    }
+}

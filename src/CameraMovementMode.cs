@@ -1,0 +1,8 @@
+namespace balmy
+{
+    public enum CameraMovementMode
+    {
+        Menu = 0,
+        Game = 1
+    }
+}

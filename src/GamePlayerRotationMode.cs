@@ -1,0 +1,9 @@
+namespace balmy
+{
+    public enum GamePlayerRotationMode
+    {
+        Default,
+        Aim,
+        Lifeline
+    }
+}

@@ -1,0 +1,12 @@
+namespace balmy
+{
+    public enum GameState
+    {
+        Lobby,
+        PreMatch,
+        PreRound,
+        Round,
+        Scoreboard,
+        Winnerboard
+    }
+}

@@ -1,0 +1,8 @@
+namespace balmy
+{
+    public class GiftboxPickupInfo
+    {
+        public string typeName;
+        public string skinName;
+    }
+}

@@ -1,0 +1,7 @@
+namespace balmy
+{
+    public interface IBomb
+    {
+        int GetTeamId();
+    }
+}

@@ -1,0 +1,7 @@
+namespace balmy
+{
+    public interface IFreezable
+    {
+        BoltEntity GetEntity();
+    }
+}

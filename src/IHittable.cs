@@ -1,0 +1,8 @@
+namespace balmy
+{
+    public interface IHittable
+    {
+        void HitLocal(int _causerId);
+        void HitGlobal();
+    }
+}

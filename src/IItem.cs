@@ -1,0 +1,7 @@
+namespace balmy
+{
+    public interface IItem
+    {
+        void ItemPickedUp();
+    }
+}

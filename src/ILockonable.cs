@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace balmy
+{
+    public interface ILockonable
+    {
+        Transform GetTransform();
+        int GetTeamId();
+    }
+}

@@ -1,0 +1,8 @@
+namespace balmy
+{
+    public interface IPoisonable
+    {
+        void PoisonEnter(int _attackerMatchId);
+        void PoisonExit();
+    }
+}

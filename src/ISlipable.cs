@@ -1,0 +1,8 @@
+namespace balmy
+{
+    public interface ISlipable
+    {
+        void EnterSlippery();
+        void LeaveSlippery();
+    }
+}

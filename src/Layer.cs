@@ -1,0 +1,8 @@
+namespace balmy
+{
+    public enum Layer
+    {
+        Player = 8,
+        Passthrough = 9
+    }
+}

@@ -1,0 +1,10 @@
+namespace balmy
+{
+    public enum PlayerPreviewPosition
+    {
+        Widget,
+        Profile,
+        OnlineOptions,
+        Winnerboard
+    }
+}

@@ -1,0 +1,8 @@
+namespace balmy
+{
+    public enum TeamSetting
+    {
+        FREE = 0,
+        TEAM = 1
+    }
+}
