@@ -1,9 +1,10 @@
 // Builds objects from the plain text layouts in host/layouts/: one object a line, children indented
 // two spaces under their parent, then its words:
-//   Name [-] [tag=T] [layer=N] [pos=x,y,z] [rot=x,y,z] [scale=x,y,z] [Component ...] [Component.field=value ...]
-// "-" leaves the object inactive. A field value is a number, a word, x,y[,z] for vectors, r,g,b[,a] for
+//   Name [-] [path=P] [tag=T] [layer=N] [pos=x,y,z] [rot=x,y,z] [scale=x,y,z] [Component ...] [Component.field=value ...]
+// "-" leaves the object inactive; path=P registers it with Resources under P. A field value is a number, a word, x,y[,z] for vectors, r,g,b[,a] for
 // colours, @path for an object of the layout (a path from the layout's root, "@" alone for the root), and
 // items separated by ";" for arrays and lists; AnimationCurve takes time:value;time:value.
+// "include=NAME" (first word after the name) puts the lines of layouts/NAME.txt under the object.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,24 +22,43 @@ namespace balmy.Host
 
         public static string LayoutFolder = Path.Combine(AppContext.BaseDirectory, "layouts");
 
-        // Builds the named layout file; returns its first root object.
-        public static GameObject Build(string layout) { return BuildText(File.ReadAllText(Path.Combine(LayoutFolder, layout + ".txt"))); }
+        // Builds the named layout file; returns its root objects.
+        public static List<GameObject> Build(string layout) { return BuildText(Read(layout, "")); }
 
-        // Builds a layout as a prefab (it never runs) and registers it with Resources under that path.
-        public static GameObject Prefab(string layout, string resourcePath)
+        // The layout's text, with each "include=NAME" line followed by that layout's lines as its children.
+        static string Read(string layout, string indent)
         {
-            Engine.BeginAsset();
-            GameObject root = Build(layout);
-            Engine.EndAsset();
-            Resources.Register(resourcePath, root);
-            return root;
+            var text = new StringWriter();
+            foreach (string line in File.ReadAllLines(Path.Combine(LayoutFolder, layout + ".txt")))
+            {
+                string trimmed = line.Trim();
+                if (trimmed.Length == 0 || trimmed.StartsWith("#")) continue;
+                int at = trimmed.IndexOf(" include=");
+                string own = indent + line.TrimEnd();
+                if (at < 0) { text.WriteLine(own); continue; }
+                string[] rest = trimmed.Substring(at + 1).Split(' ', 2);
+                text.WriteLine(indent + line.Substring(0, line.Length - trimmed.Length) + trimmed.Substring(0, at) + (rest.Length > 1 ? " " + rest[1] : ""));
+                text.Write(Read(rest[0].Substring("include=".Length), indent + line.Substring(0, line.Length - trimmed.Length) + "  "));
+            }
+            return text.ToString();
         }
 
-        public static GameObject BuildText(string text)
+        // Builds a layout's roots as prefabs (they never run); those named as Bolt prefabs are registered with Bolt.
+        public static void Prefabs(string layout)
+        {
+            Engine.BeginAsset();
+            List<GameObject> roots = Build(layout);
+            Engine.EndAsset();
+            foreach (GameObject root in roots)
+                foreach (var pair in BoltPrefabs.paths)
+                    if (pair.Value == root.name) BoltNetwork.RegisterPrefab(pair.Key, root);
+        }
+
+        public static List<GameObject> BuildText(string text)
         {
             var setters = new List<Action>();
             var stack = new List<GameObject>();
-            GameObject first = null;
+            var roots = new List<GameObject>();
             foreach (string raw in text.Split('\n'))
             {
                 string line = raw.TrimEnd('\r');
@@ -47,14 +67,14 @@ namespace balmy.Host
                 string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 var go = new GameObject(words[0]);
                 if (depth > 0) go.transform.SetParent(stack[depth - 1].transform, false);
-                else if (first == null) first = go;
+                else roots.Add(go);
                 if (stack.Count > depth) stack.RemoveRange(depth, stack.Count - depth);
                 stack.Add(go);
                 GameObject root = stack[0];
                 for (int i = 1; i < words.Length; i++) Apply(go, root, words[i], setters);
             }
             foreach (Action set in setters) set();
-            return first;
+            return roots;
         }
 
         static void Apply(GameObject go, GameObject root, string word, List<Action> setters)
@@ -66,6 +86,7 @@ namespace balmy.Host
             switch (key)
             {
                 case "tag": go.tag = value; return;
+                case "path": Resources.Register(value, go); return;
                 case "layer": go.layer = int.Parse(value, CultureInfo.InvariantCulture); return;
                 case "pos": go.transform.localPosition = (Vector3)Parse(typeof(Vector3), value, root); return;
                 case "rot": Vector3 e = (Vector3)Parse(typeof(Vector3), value, root); go.transform.localRotation = Quaternion.Euler(e.x, e.y, e.z); return;
@@ -147,7 +168,8 @@ namespace balmy.Host
                 if (type == typeof(Transform)) return t;
                 return t.GetComponent(type);
             }
-            if (typeof(UnityEngine.Object).IsAssignableFrom(type)) return Resources.Load(value);
+            if (typeof(UnityEngine.Object).IsAssignableFrom(type))
+                return typeof(Resources).GetMethod("Load", 1, new[] { typeof(string) }).MakeGenericMethod(type).Invoke(null, new object[] { value });
             throw new ArgumentException("cannot set " + type.Name + " from " + value);
         }
     }

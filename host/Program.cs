@@ -34,6 +34,7 @@ namespace balmy.Host
         {
             Engine.Reset();
             UnityEngine.Random.InitState(seed);
+            Application.version = typeof(GameManager).Assembly.GetName().Version.ToString(3);
             Scenes.Register();
             Engine.LoadScene("Main");
             Engine.Frame();
@@ -68,7 +69,7 @@ namespace balmy.Host
                     Engine.Frame();
                     break;
                 case "show":
-                    output.Write(Screen.Show());
+                    output.Write(View.Show());
                     break;
                 case "quit":
                     Engine.quitRequested = true;
@@ -83,7 +84,7 @@ namespace balmy.Host
         // A pointer click on the button at that object path (its root's name first).
         static string Click(string path)
         {
-            GameObject target = Screen.FindPath(path);
+            GameObject target = View.FindPath(path);
             if (target == null || !target.activeInHierarchy) return "no active object " + path + "\n";
             var submitters = target.GetComponents<ISubmitHandler>();
             if (submitters.Length == 0) return "no button at " + path + "\n";

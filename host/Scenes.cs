@@ -7,11 +7,14 @@ namespace balmy.Host
     {
         public static void Register()
         {
+            Builder.Prefabs("Prefabs");
             Engine.scenes["Main"] = BuildMain;
         }
 
+        // The Main scene holds the menus and the managers; it stays while the arenas load.
         static void BuildMain()
         {
+            foreach (GameObject root in Builder.Build("Main")) Object.DontDestroyOnLoad(root);
         }
     }
 }

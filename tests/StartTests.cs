@@ -1,21 +1,21 @@
-using balmy.Host;
 using UnityEngine;
 using Xunit;
-
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace balmy.Tests
 {
     public class StartTests
     {
+        const string MainMenu = "MenuManager/AbsoluteMenus/MainMenu";
+
         [Fact]
-        public void StartsAndQuits()
+        public void StartsOnTheMainMenuAndQuits()
         {
-            var session = new Session(0);
-            session.Execute("wait 1");
-            Assert.Equal(61, Time.frameCount);
-            session.Execute("quit");
+            var game = new Game();
+            Assert.True(Game.Active(MainMenu));
+            Assert.Contains(MainMenu + "/Anchor_Version/T_Version: 1.0.0", game.Do("show"));
+            game.Do("click " + MainMenu + "/Panel/ButtonContainer/B_Quit");
             Assert.True(Engine.quitRequested);
+            Game.NoErrors();
         }
     }
 }

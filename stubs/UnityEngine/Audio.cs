@@ -55,9 +55,12 @@ namespace UnityEngine.Audio
         public bool GetFloat(string name, out float value) { return values.TryGetValue(name, out value); }
     }
 
+    // A group always belongs to a mixer.
     public class AudioMixerGroup : Object
     {
-        public AudioMixer audioMixer { get; set; }
+        AudioMixer mixer;
+
+        public AudioMixer audioMixer { get { return mixer ?? (mixer = new AudioMixer()); } set { mixer = value; } }
     }
 }
 

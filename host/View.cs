@@ -9,7 +9,7 @@ using Object = UnityEngine.Object;
 
 namespace balmy.Host
 {
-    public static class Screen
+    public static class View
     {
         public static GameObject FindPath(string path)
         {
@@ -35,8 +35,14 @@ namespace balmy.Host
             var text = new StringBuilder();
             GameObject selected = EventSystem.current == null ? null : EventSystem.current.currentSelectedGameObject;
             text.AppendLine("selected: " + (selected == null ? "none" : PathOf(selected.transform)));
+            foreach (Selectable button in Object.FindObjectsOfType<Selectable>())
+            {
+                Text label = button.GetComponentInChildren<Text>();
+                text.AppendLine("button " + PathOf(button.transform) + (label != null && label.text.Length > 0 ? " [" + label.text + "]" : "")
+                    + (button.interactable ? "" : " (off)"));
+            }
             foreach (Text label in Object.FindObjectsOfType<Text>())
-                if (label.isActiveAndEnabled && !string.IsNullOrEmpty(label.text))
+                if (label.isActiveAndEnabled && !string.IsNullOrEmpty(label.text) && label.GetComponentInParent<Selectable>() == null)
                     text.AppendLine(PathOf(label.transform) + ": " + label.text.Replace("\n", " "));
             foreach (IPlayer player in Object.FindObjectsOfType<IPlayer>())
             {
