@@ -1,8 +1,10 @@
 // The start: does Unity's part for the game. It builds the scenes and prefabs that the game's scripts
 // look up, runs the frames and takes typed commands, one a line, from standard input.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using Rewired;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -33,11 +35,56 @@ namespace balmy.Host
         public Session(int seed)
         {
             Engine.Reset();
+            ResetStatics();
             UnityEngine.Random.InitState(seed);
             Application.version = typeof(GameManager).Assembly.GetName().Version.ToString(3);
             Scenes.Register();
             Engine.LoadScene("Main");
             Engine.Frame();
+        }
+
+        static Dictionary<FieldInfo, object> firstValues;
+
+        // A run starts as a fresh process would: the game's static fields back to their first values.
+        static void ResetStatics()
+        {
+            if (firstValues == null)
+            {
+                firstValues = new Dictionary<FieldInfo, object>();
+                foreach (Type type in typeof(GameManager).Assembly.GetTypes())
+                {
+                    if (type.ContainsGenericParameters) continue;
+                    System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+                    foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (!field.IsLiteral && !field.IsInitOnly) firstValues[field] = Copy(field.GetValue(null), new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
+                }
+            }
+            var copies = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
+            foreach (var pair in firstValues) pair.Key.SetValue(null, Copy(pair.Value, copies));
+        }
+
+        static readonly MethodInfo memberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        static object Copy(object value, Dictionary<object, object> copies)
+        {
+            Type type = value?.GetType();
+            if (value == null || value is string || value is Delegate || value is MemberInfo || type.IsPrimitive || type.IsEnum
+                || (type.Assembly != typeof(GameManager).Assembly && type.Assembly != typeof(object).Assembly))
+                return value;
+            if (copies.TryGetValue(value, out object done)) return done;
+            if (value is Array array)
+            {
+                var copy = (Array)array.Clone();
+                copies[value] = copy;
+                for (int i = 0; i < array.Length; i++) copy.SetValue(Copy(array.GetValue(i), copies), i);
+                return copy;
+            }
+            object clone = memberwiseClone.Invoke(value, null);
+            copies[value] = clone;
+            for (Type t = type; t != null; t = t.BaseType)
+                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    field.SetValue(clone, Copy(field.GetValue(value), copies));
+            return clone;
         }
 
         public string Execute(string line)
@@ -64,6 +111,12 @@ namespace balmy.Host
                         output.WriteLine("no pad " + words[1] + " or action " + words[2]);
                     Engine.Frame();
                     break;
+                case "element":
+                    // element PLAYER Keyboard|Mouse|Joystick NAME: a physical element pressed, which ends a remap that listens.
+                    if (!ReInput.Feed.Element(int.Parse(words[1], CultureInfo.InvariantCulture), (ControllerType)Enum.Parse(typeof(ControllerType), words[2]), string.Join(" ", words, 3, words.Length - 3)))
+                        output.WriteLine("no remap listening for " + string.Join(" ", words, 1, words.Length - 1));
+                    Engine.Frame();
+                    break;
                 case "click":
                     output.Write(Click(words[1]));
                     Engine.Frame();
@@ -87,7 +140,8 @@ namespace balmy.Host
             GameObject target = View.FindPath(path);
             if (target == null || !target.activeInHierarchy) return "no active object " + path + "\n";
             var submitters = target.GetComponents<ISubmitHandler>();
-            if (submitters.Length == 0) return "no button at " + path + "\n";
+            // A click on a selectable with no submit (a slider button) only selects it, as in Unity.
+            if (submitters.Length == 0 && target.GetComponent<UnityEngine.UI.Selectable>() == null) return "no button at " + path + "\n";
             if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(target);
             foreach (ISubmitHandler submitter in submitters) submitter.OnSubmit(new BaseEventData(EventSystem.current));
             return "";

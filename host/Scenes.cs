@@ -8,7 +8,12 @@ namespace balmy.Host
         public static void Register()
         {
             Builder.Prefabs("Prefabs");
+            Builder.Prefabs("UIPrefabs");
+            Builder.Prefabs("LobbyPrefabs");
+            Builder.Prefabs("Players");
+            Builder.Prefabs("MatchPrefabs");
             Engine.scenes["Main"] = BuildMain;
+            foreach (string arena in BomsyData.environments) Engine.scenes[arena] = () => Builder.Build("Arena_" + arena);
         }
 
         // The Main scene holds the menus and the managers; it stays while the arenas load.

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using UnityEngine;
 
 namespace balmy
@@ -42,6 +43,31 @@ namespace balmy
         [NonSerialized] public static Action<int> LobbyPlayerRemovedEvent;
         [NonSerialized] public static Action BoltShutdownDoneEvent;
 
+        const float roundStartScreenDuration = 3f;
+
+        void Awake()
+        {
+            MatchStartEvent += OnMatchStart;
+            MatchEndEvent += OnMatchEnd;
+        }
+
+        void OnDestroy()
+        {
+            MatchStartEvent -= OnMatchStart;
+            MatchEndEvent -= OnMatchEnd;
+        }
+
+        // In a match the camera frames the players; back in the menus it goes to the menus' places.
+        void OnMatchStart()
+        {
+            if (CameraSetModeEvent != null) CameraSetModeEvent((int)CameraMovementMode.Game);
+        }
+
+        void OnMatchEnd()
+        {
+            if (CameraSetModeEvent != null) CameraSetModeEvent((int)CameraMovementMode.Menu);
+        }
+
         #region Round
 
         public override void OnEvent(RoundStartEvent evnt)
@@ -62,6 +88,17 @@ namespace balmy
         public override void OnEvent(RoundStartScreenEvent evnt)
         {
             if (RoundStartScreenEvent != null) RoundStartScreenEvent();
+            ControllerManager.SetControllerCategory(ControllerCategory.Menu);
+            StartCoroutine(RoundStartScreenRoutine());
+        }
+
+        // The round-start overlay holds the pads while it counts down; then it closes, the pads drive the players and the server starts the round.
+        IEnumerator RoundStartScreenRoutine()
+        {
+            yield return new WaitForSeconds(roundStartScreenDuration);
+            MenuManager.instance.transform.Find("OverlayMenus/RoundStart").gameObject.SetActive(false);
+            ControllerManager.SetControllerCategory(ControllerCategory.Player);
+            BomsyData.isInRoundStartScreen = false;
         }
 
         public override void OnEvent(GameManagerStartTimeLimitEvent evnt)

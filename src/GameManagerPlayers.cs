@@ -57,19 +57,17 @@ namespace balmy {
 			roundEndedWithJustAI = !_humanAlive && _aiAlive && !oneTeamleft;
 		}
 
-		// FFA: every player is a team of their own. Team games (Teams setting, Dodgebomb): whoever is on neither RED nor BLUE joins the smaller one.
+		// FFA: every player keeps the team of the lobby (their own, or the colour picked in the local lobby). Team games (Teams setting, Dodgebomb): whoever is on neither RED nor BLUE joins the smaller one.
 		public static void DetermineTeams() {
-			if(BoltNetwork.isServer) {
-				bool _teamGame = GameManager.instance.state.teamSetting == (int)TeamSetting.TEAM || GameManager.instance.state.gameMode == (int)GameMode.Dodgebomb;
+			bool _teamGame = GameManager.instance.state.teamSetting == (int)TeamSetting.TEAM || GameManager.instance.state.gameMode == (int)GameMode.Dodgebomb;
+			if(BoltNetwork.isServer && _teamGame) {
 				int _red = 0;
 				int _blue = 0;
 				List<LobbyPlayer> _unassigned = new List<LobbyPlayer>();
 
 				foreach( LobbyPlayer _lobbyPlayer in LobbyPlayerRegistry.lobbyPlayers ) {
 					if(_lobbyPlayer != null) {
-						if(!_teamGame) {
-							_lobbyPlayer.state.teamId = _lobbyPlayer.state.playerMatchId;
-						} else if(_lobbyPlayer.state.teamId == (int)Team.RED) {
+						if(_lobbyPlayer.state.teamId == (int)Team.RED) {
 							_red++;
 						} else if(_lobbyPlayer.state.teamId == (int)Team.BLUE) {
 							_blue++;

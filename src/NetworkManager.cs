@@ -41,11 +41,12 @@ namespace balmy
             StartCoroutine(StartupRoutine());
         }
 
-        // After every Start of the Main scene: the audio first (the settings set its volumes), then the settings, then the main menu.
+        // After every Start of the Main scene: the profile, the audio first (the settings set its volumes), then the settings, then the main menu.
         IEnumerator StartupRoutine()
         {
             yield return null;
 
+            SaveManager.Load();
             GameObject.Find("AudioManager").GetComponent<AudioManager>().Init();
             SettingsManager.Init();
             MenuManager.AbsStateSwitcher(MenuAbsState.MainMenu);
@@ -193,6 +194,10 @@ namespace balmy
         {
             _connectionToLobby = null;
             _hostedLobbyPublished = false;
+
+            // The online lobby screens let go of the old GameManager, so that the next lobby sets them up again.
+            if (UI_OnlineLobby.instance != null) UI_OnlineLobby.instance.Decommission();
+            if (UI_OnlineLobbyOptions.instance != null) UI_OnlineLobbyOptions.instance.Decommission();
 
             MenuManager.AbsStateSwitcher(MenuAbsState.MainMenu);
 

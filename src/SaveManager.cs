@@ -37,7 +37,8 @@ namespace balmy
         [System.NonSerialized] public static List<string> skinsHeadgearUnlocked = new List<string>() { BomsyData.skinsBody[0].headgearSet[0].name };
         [System.NonSerialized] public static List<string> skinsCannonUnlocked = new List<string>() { BomsyData.skinsCannon[0].name };
 
-        static SaveManager()
+        // At the game's start.
+        public static void Load()
         {
             if (File.Exists(savePath))
             {

@@ -61,6 +61,7 @@ namespace UnityEngine
         [NonSerialized] internal bool awoken;
         [NonSerialized] internal bool started;
         [NonSerialized] internal bool running;
+        [NonSerialized] internal bool registered;
         [NonSerialized] internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 
         public Coroutine StartCoroutine(IEnumerator routine)

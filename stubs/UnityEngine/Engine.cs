@@ -18,7 +18,7 @@ namespace UnityEngine
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<Object> destroyQueue = new List<Object>();
         static readonly List<KeyValuePair<double, Object>> delayedDestroy = new List<KeyValuePair<double, Object>>();
-        static readonly Dictionary<string, Delegate> messages = new Dictionary<string, Delegate>();
+        static readonly Dictionary<(Type, string), Delegate> messages = new Dictionary<(Type, string), Delegate>();
         static int phaseStamp;
         static string pendingScene;
 
@@ -60,7 +60,11 @@ namespace UnityEngine
         {
             if (!(c is MonoBehaviour mb)) return;
             if (buildDepth > 0) { pending.Add(c); return; }
-            if (!behaviours.Contains(mb) && !mb.destroyed && !mb.gameObject.isAsset) behaviours.Add(mb);
+            if (!mb.registered && !mb.destroyed && !mb.gameObject.isAsset)
+            {
+                mb.registered = true;
+                behaviours.Add(mb);
+            }
             if (mb.gameObject.activeInHierarchy && !mb.awoken)
             {
                 mb.awoken = true;
@@ -98,7 +102,7 @@ namespace UnityEngine
 
         static Delegate GetMessage(Type type, string name, int args)
         {
-            string key = type.FullName + ":" + name;
+            var key = (type, name);
             if (messages.TryGetValue(key, out var cached)) return cached;
             MethodInfo method = null;
             for (Type t = type; method == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
@@ -211,8 +215,9 @@ namespace UnityEngine
         static void Phase(string message)
         {
             RunStarts();
-            foreach (MonoBehaviour mb in behaviours.ToArray())
-                if (mb.running && mb.started && !mb.destroyed) Call(mb, message);
+            // As in Unity, a behaviour enabled during the phase runs from the next one.
+            foreach (MonoBehaviour mb in behaviours.FindAll(b => b.running && b.started))
+                if (mb.running && !mb.destroyed) Call(mb, message);
         }
 
         // Runs one frame.
