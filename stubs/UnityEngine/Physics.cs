@@ -20,6 +20,9 @@ namespace UnityEngine
         [NonSerialized] internal readonly int id;
         [NonSerialized] private Rigidbody bodyCache;
         [NonSerialized] private int bodyFrame = -1, bodyVersion = -1;
+        [NonSerialized] internal Shape shape;
+        [NonSerialized] internal long shapeStamp = -1;
+        [NonSerialized] internal Vector3 shapeCenter, shapeSize;
         public bool enabled { get; set; } = true;
         public bool isTrigger;
 
@@ -63,10 +66,16 @@ namespace UnityEngine
         public Vector3 size = Vector3.one;
 
         // Centre through the transform, half extents |size * lossyScale| / 2 on the world axes.
+        // Kept until the transforms above it or its centre and size change: queries run often.
         internal override Shape GetShape()
         {
+            long stamp = transform.Stamp();
+            if (stamp == shapeStamp && center.Equals(shapeCenter) && size.Equals(shapeSize)) return shape;
             Vector3 s = Vector3.Scale(size, transform.lossyScale) * 0.5f;
-            return new Shape { c = WorldCenter(center), h = new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z)) };
+            shapeStamp = stamp;
+            shapeCenter = center;
+            shapeSize = size;
+            return shape = new Shape { c = WorldCenter(center), h = new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z)) };
         }
     }
 
@@ -77,9 +86,14 @@ namespace UnityEngine
 
         internal override Shape GetShape()
         {
+            long stamp = transform.Stamp();
+            if (stamp == shapeStamp && center.Equals(shapeCenter) && radius == shapeSize.x) return shape;
             Vector3 s = transform.lossyScale;
             float r = Math.Abs(radius) * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
-            return new Shape { c = WorldCenter(center), h = new Vector3(r, r, r), r = r, sphere = true };
+            shapeStamp = stamp;
+            shapeCenter = center;
+            shapeSize = new Vector3(radius, 0f, 0f);
+            return shape = new Shape { c = WorldCenter(center), h = new Vector3(r, r, r), r = r, sphere = true };
         }
     }
 

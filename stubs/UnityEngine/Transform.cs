@@ -10,9 +10,25 @@ namespace UnityEngine
     {
         [NonSerialized] internal Transform parentValue;
         [NonSerialized] internal readonly List<Transform> children = new List<Transform>();
-        public Vector3 localPosition = Vector3.zero;
-        public Quaternion localRotation = Quaternion.identity;
-        public Vector3 localScale = Vector3.one;
+        [NonSerialized] Vector3 localPositionValue = Vector3.zero;
+        [NonSerialized] Quaternion localRotationValue = Quaternion.identity;
+        [NonSerialized] Vector3 localScaleValue = Vector3.one;
+        [NonSerialized] long version;
+        static long changes;
+
+        public Vector3 localPosition { get { return localPositionValue; } set { localPositionValue = value; version = ++changes; } }
+
+        public Quaternion localRotation { get { return localRotationValue; } set { localRotationValue = value; version = ++changes; } }
+
+        public Vector3 localScale { get { return localScaleValue; } set { localScaleValue = value; version = ++changes; } }
+
+        // Changes when this transform or one above it moves, turns, scales or is put under another parent.
+        internal long Stamp()
+        {
+            long stamp = 17;
+            for (Transform t = this; t != null; t = t.parentValue) stamp = stamp * 1000003 + t.version;
+            return stamp;
+        }
 
         public Transform parent
         {
@@ -75,6 +91,7 @@ namespace UnityEngine
             Vector3 worldScale = lossyScale;
             if (parentValue != null) parentValue.children.Remove(this);
             parentValue = newParent;
+            version = ++changes;
             if (newParent != null) newParent.children.Add(this);
             if (worldPositionStays)
             {
