@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using balmy.Host;
 using UnityEngine;
 using Xunit;
@@ -35,5 +36,37 @@ namespace balmy.Tests
         }
 
         public static void NoErrors() { Assert.Empty(Engine.errors); }
+
+        public static GamePlayer Player(int _matchId)
+        {
+            return UnityEngine.Object.FindObjectsOfType<GamePlayer>().FirstOrDefault(g => g.token.playerMatchId == _matchId && g.playerState != PlayerState.Dead);
+        }
+
+        public static int Team(int _matchId) { return LobbyPlayerRegistry.lobbyPlayers[_matchId].state.teamId; }
+
+        public static bool Damage(int _victim, int _attacker, int _amount)
+        {
+            return Player(_victim).health.AdjustHealthLocal(-_amount, _attacker, Team(_attacker), Vector3.up);
+        }
+
+        // Local lobby with pads 0 and 1 (and more pads' StartMenu in lobby), the options, Forest, Select; returns once the round runs.
+        public static Game StartMatch(string[] _lobby = null, string[] _options = null)
+        {
+            var game = new Game();
+            game.Do("click " + "MenuManager/AbsoluteMenus/MainMenu/Panel/ButtonContainer/B_Local", "wait 0.5", "press 1 StartMenu", "wait 0.2");
+            game.Do(_lobby ?? new string[0]);
+            game.Do("press 0 StartMenu", "wait 0.2");
+            game.Do(_options ?? new string[0]);
+            game.Do("press 0 StartMenu", "wait 0.2", "press 0 Select");
+            WaitFor(game, () => GameManager.roundActive);
+            return game;
+        }
+
+        public static void WaitFor(Game _game, System.Func<bool> _condition, float _seconds = 10f)
+        {
+            for (float t = 0f; t < _seconds && !_condition(); t += 0.1f) _game.Do("wait 0.1");
+            Assert.True(_condition());
+        }
+
     }
 }

@@ -18,37 +18,6 @@ namespace balmy.Tests
 
         static GameState State { get { return (GameState)Match.gameState; } }
 
-        static GamePlayer Player(int _matchId)
-        {
-            return Object.FindObjectsOfType<GamePlayer>().FirstOrDefault(g => g.token.playerMatchId == _matchId && g.playerState != PlayerState.Dead);
-        }
-
-        static int Team(int _matchId) { return LobbyPlayerRegistry.lobbyPlayers[_matchId].state.teamId; }
-
-        static bool Damage(int _victim, int _attacker, int _amount)
-        {
-            return Player(_victim).health.AdjustHealthLocal(-_amount, _attacker, Team(_attacker), Vector3.up);
-        }
-
-        // Local lobby with pads 0 and 1 (and more pads' StartMenu in lobby), the options, Forest, Select; returns once the round runs.
-        static Game StartMatch(string[] _lobby = null, string[] _options = null)
-        {
-            var game = new Game();
-            game.Do("click " + Menus + "MainMenu/Panel/ButtonContainer/B_Local", "wait 0.5", "press 1 StartMenu", "wait 0.2");
-            game.Do(_lobby ?? new string[0]);
-            game.Do("press 0 StartMenu", "wait 0.2");
-            game.Do(_options ?? new string[0]);
-            game.Do("press 0 StartMenu", "wait 0.2", "press 0 Select");
-            WaitFor(game, () => GameManager.roundActive);
-            return game;
-        }
-
-        static void WaitFor(Game _game, System.Func<bool> _condition, float _seconds = 10f)
-        {
-            for (float t = 0f; t < _seconds && !_condition(); t += 0.1f) _game.Do("wait 0.1");
-            Assert.True(_condition());
-        }
-
         static Color MedalColor(int _team, int _medal)
         {
             return Game.Object(Teams).transform.GetChild(_team).Find("Panel_Medals").GetChild(_medal).GetComponent<Image>().color;
@@ -57,7 +26,7 @@ namespace balmy.Tests
         [Fact]
         public void AMatchPlaysRoundsToTheWinnerboardAndReturnsToTheLobby()
         {
-            var game = StartMatch();
+            var game = Game.StartMatch();
             var states = new System.Collections.Generic.List<GameState> { State };
             Match.AddCallback("gameState", () => states.Add(State));
 
@@ -65,8 +34,8 @@ namespace balmy.Tests
             Assert.True(Game.Active("Forest/Grid"));
             Assert.Equal(46, Game.Object("Forest/Grid").transform.childCount);
             float[] spawnXs = Game.Object("Forest/SpawnPoints").transform.Cast<Transform>().Select(t => t.position.x).ToArray();
-            Assert.Contains(Player(0).transform.position.x, spawnXs);
-            Assert.Contains(Player(1).transform.position.x, spawnXs);
+            Assert.Contains(Game.Player(0).transform.position.x, spawnXs);
+            Assert.Contains(Game.Player(1).transform.position.x, spawnXs);
             string shown = game.Do("show");
             Assert.Contains("HUDManager/HUD1/Tag/Panel_Tag/Text_Tag: P2", shown);
             Assert.Contains("HUDManager/HUD0/HUD/Panel_Items/Panel_BombCount/Text_BombCount: 2", shown);
@@ -75,46 +44,46 @@ namespace balmy.Tests
             // J70: the camera frames the players: towards them, at a match's zoom (-75 to -55; map selection's is -35).
             Vector3 camera = Camera_Movement.instance.transform.position;
             Assert.InRange(camera.z, -75f, -54.9f);
-            Assert.Equal(Mathf.Sign(Player(0).transform.position.x + Player(1).transform.position.x), Mathf.Sign(camera.x));
+            Assert.Equal(Mathf.Sign(Game.Player(0).transform.position.x + Game.Player(1).transform.position.x), Mathf.Sign(camera.x));
 
             // J27, J24, J25: player 2 breaks a block and brings player 1 down; the round ends, P2's team gets a medal,
             // the board shows the stats.
             Game.Object("Forest/Grid").GetComponentsInChildren<GridBlock>().First(b => b.breakable).HitLocal(1);
             Assert.True(Game.Active("HUDManager/HUD0/HUD"));
-            Assert.True(Damage(0, 1, 100));
+            Assert.True(Game.Damage(0, 1, 100));
             game.Do("wait 0.1");
             Assert.False(Game.Active("HUDManager/HUD0/HUD"));
-            WaitFor(game, () => State == GameState.Scoreboard, 3f);
+            Game.WaitFor(game, () => State == GameState.Scoreboard, 3f);
             shown = game.Do("show");
             Assert.Contains(Teams + "/UI_TeamScore(Clone)/Panel_Tags/UI_TeamPlayer(Clone)/Panel_Stats/T_Dmg: DMG: 100", shown);
             Assert.Contains(Teams + "/UI_TeamScore(Clone)/Panel_Tags/UI_TeamPlayer(Clone)/Panel_Stats/T_Blocks: BLOCKS: 1", shown);
-            Assert.Equal(1, Match.teamScore[Team(1)].scoreTotal);
+            Assert.Equal(1, Match.teamScore[Game.Team(1)].scoreTotal);
             Assert.NotEqual(MedalColor(1, 0), MedalColor(0, 0));
             Assert.Equal(3, Game.Object(Teams).transform.GetChild(1).Find("Panel_Medals").childCount);
 
             // The next round starts on its overlay, the pads still off the players; then they move them.
-            WaitFor(game, () => BomsyData.isInRoundStartScreen, 12f);
+            Game.WaitFor(game, () => BomsyData.isInRoundStartScreen, 12f);
             Assert.True(Game.Active("MenuManager/OverlayMenus/RoundStart"));
-            float x = Player(0).transform.position.x;
+            float x = Game.Player(0).transform.position.x;
             game.Do("axis 0 X 1", "wait 0.5");
-            Assert.Equal(x, Player(0).transform.position.x);
-            WaitFor(game, () => GameManager.roundActive, 4f);
+            Assert.Equal(x, Game.Player(0).transform.position.x);
+            Game.WaitFor(game, () => GameManager.roundActive, 4f);
             game.Do("wait 0.15", "axis 0 X 0");
             Assert.False(Game.Active("MenuManager/OverlayMenus/RoundStart"));
-            Assert.True(Player(0).transform.position.x > x);
+            Assert.True(Game.Player(0).transform.position.x > x);
 
             // Two more kills to the three medals: the winnerboard, then the lobby.
             for (int round = 2; round <= 3; round++)
             {
-                WaitFor(game, () => GameManager.roundActive, 12f);
-                Damage(0, 1, 100);
-                WaitFor(game, () => State != GameState.Round, 3f);
+                Game.WaitFor(game, () => GameManager.roundActive, 12f);
+                Game.Damage(0, 1, 100);
+                Game.WaitFor(game, () => State != GameState.Round, 3f);
             }
             Assert.Equal(GameState.Scoreboard, State);
             Assert.True(BomsyData.gameFinished);
-            WaitFor(game, () => State == GameState.Winnerboard, 6f);
-            Assert.Contains("WinnerBoard/Panel/T_Winner: " + BomsyData.teamData[Team(1)].teamName + " WINS!", game.Do("show"));
-            WaitFor(game, () => State == GameState.Lobby, 9f);
+            Game.WaitFor(game, () => State == GameState.Winnerboard, 6f);
+            Assert.Contains("WinnerBoard/Panel/T_Winner: " + BomsyData.teamData[Game.Team(1)].teamName + " WINS!", game.Do("show"));
+            Game.WaitFor(game, () => State == GameState.Lobby, 9f);
             game.Do("wait 0.2");
             Assert.True(Game.Active(Menus + "LocalLobby"));
             Assert.False(Game.Active("WinnerBoard/Panel"));
@@ -128,7 +97,7 @@ namespace balmy.Tests
         [Fact]
         public void TheTimeLimitWipesTheArenaRowByRowAndEndsTheRoundWithNoMedal()
         {
-            var game = StartMatch(null, new[] { "click " + Options + "Panel_Left/SB_TimeLimit", "press 0 SliderRight", "wait 0.1",
+            var game = Game.StartMatch(null, new[] { "click " + Options + "Panel_Left/SB_TimeLimit", "press 0 SliderRight", "wait 0.1",
                 "click " + Options + "Panel_Mid/SB_ItemSet", "press 0 SliderRight", "wait 0.1" });
             GridBlock[] breakables = Game.Object("Forest/Grid").GetComponentsInChildren<GridBlock>().Where(b => b.breakable).ToArray();
             Assert.Equal(14, breakables.Length);
@@ -150,7 +119,7 @@ namespace balmy.Tests
 
             // At zero both players still stand: the round ends with no medal.
             Match.timeLeft = 1f;
-            WaitFor(game, () => State == GameState.Scoreboard, 3f);
+            Game.WaitFor(game, () => State == GameState.Scoreboard, 3f);
             Assert.True(LobbyPlayerRegistry.instance.state.lobbyPlayers[0].isAlive && LobbyPlayerRegistry.instance.state.lobbyPlayers[1].isAlive);
             for (int t = 0; t < 6; t++) Assert.Equal(0, Match.teamScore[t].scoreTotal);
             Game.NoErrors();
@@ -159,7 +128,7 @@ namespace balmy.Tests
         [Fact]
         public void PauseHidesTheHudResumesAndReturnsToTheLobby()
         {
-            var game = StartMatch();
+            var game = Game.StartMatch();
             game.Do("press 1 StartPlayer", "wait 0.2");
             Assert.True(Game.Active(Menus + "PauseMenu"));
             Assert.Contains(Pause + "B_QuitMatch [RETURN TO LOBBY]", game.Do("show"));
@@ -176,7 +145,7 @@ namespace balmy.Tests
 
             // The next match starts afresh.
             game.Do("press 0 StartMenu", "wait 0.2", "press 0 StartMenu", "wait 0.2", "press 0 Select");
-            WaitFor(game, () => GameManager.roundActive);
+            Game.WaitFor(game, () => GameManager.roundActive);
             Assert.Equal(2, Object.FindObjectsOfType<GamePlayer>().Length);
             Assert.Equal(46, Game.Object("Forest/Grid").transform.childCount);
             Game.NoErrors();
@@ -191,34 +160,34 @@ namespace balmy.Tests
             string[] up = { "axis 1 UIVertical 1", "wait 0.1", "axis 1 UIVertical 0", "wait 0.1" };
             var lobby = new[] { "press 2 StartMenu", "wait 0.2" }.Concat(down).Concat(down).Concat(down).Concat(down)
                 .Concat(new[] { "press 1 Select", "wait 0.1" }).Concat(up).Concat(new[] { "press 1 Select", "wait 0.2" }).ToArray();
-            var game = StartMatch(lobby);
-            Assert.Equal(Team(0), Team(1));
-            Assert.NotEqual(Team(0), Team(2));
+            var game = Game.StartMatch(lobby);
+            Assert.Equal(Game.Team(0), Game.Team(1));
+            Assert.NotEqual(Game.Team(0), Game.Team(2));
 
-            Damage(0, 1, 50);
-            Damage(0, 2, 50);
-            Damage(0, 0, 10);
+            Game.Damage(0, 1, 50);
+            Game.Damage(0, 2, 50);
+            Game.Damage(0, 0, 10);
             game.Do("wait 0.1");
-            Assert.Equal(40, Player(0).state.health);
+            Assert.Equal(40, Game.Player(0).state.health);
             Match.friendlyFireEnabled = true;
-            Damage(0, 1, 10);
-            Player(1).state.diamondSkinIsActive = true;
-            Damage(1, 2, 50);
+            Game.Damage(0, 1, 10);
+            Game.Player(1).state.diamondSkinIsActive = true;
+            Game.Damage(1, 2, 50);
             game.Do("wait 0.1");
-            Assert.Equal(30, Player(0).state.health);
-            Assert.Equal(100, Player(1).state.health);
+            Assert.Equal(30, Game.Player(0).state.health);
+            Assert.Equal(100, Game.Player(1).state.health);
 
             // Pad 2 falls: one team is left, but the board waits until every player has caught up with the round.
             LobbyPlayerRegistry.lobbyPlayers[1].state.clientGameState = (int)GameState.PreRound;
-            Damage(2, 0, 100);
+            Game.Damage(2, 0, 100);
             game.Do("wait 2");
             Assert.False(GameManager.roundActive);
             Assert.Equal(GameState.Round, State);
             LobbyPlayerRegistry.lobbyPlayers[1].state.clientGameState = (int)GameState.Round;
             game.Do("wait 0.2");
             Assert.Equal(GameState.Scoreboard, State);
-            Assert.Equal(1, Match.teamScore[Team(0)].scoreTotal);
-            Assert.Equal(0, Match.teamScore[Team(2)].scoreTotal);
+            Assert.Equal(1, Match.teamScore[Game.Team(0)].scoreTotal);
+            Assert.Equal(0, Match.teamScore[Game.Team(2)].scoreTotal);
             Game.NoErrors();
         }
     }
