@@ -17,7 +17,7 @@ namespace balmy.Host
 {
     public static class Builder
     {
-        static readonly Assembly[] assemblies = { typeof(GameObject).Assembly, Assembly.Load("Bomsy") };
+        static readonly Assembly[] assemblies = { typeof(GameObject).Assembly, Assembly.Load("Bomsy"), typeof(Builder).Assembly };
         static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
 
         public static string LayoutFolder = Path.Combine(AppContext.BaseDirectory, "layouts");
@@ -44,7 +44,7 @@ namespace balmy.Host
         }
 
         // Builds a layout's roots as prefabs (they never run); those named as Bolt prefabs are registered with Bolt.
-        public static void Prefabs(string layout)
+        public static List<GameObject> Prefabs(string layout)
         {
             Engine.BeginAsset();
             List<GameObject> roots = Build(layout);
@@ -52,6 +52,7 @@ namespace balmy.Host
             foreach (GameObject root in roots)
                 foreach (var pair in BoltPrefabs.paths)
                     if (pair.Value == root.name) BoltNetwork.RegisterPrefab(pair.Key, root);
+            return roots;
         }
 
         public static List<GameObject> BuildText(string text)

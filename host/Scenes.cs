@@ -12,14 +12,19 @@ namespace balmy.Host
             Builder.Prefabs("LobbyPrefabs");
             Builder.Prefabs("Players");
             Builder.Prefabs("MatchPrefabs");
+            Builder.Prefabs("Bombs");
+            Builder.Prefabs("Items");
+            Builder.Prefabs("Hazards");
+            foreach (GameObject drone in Builder.Prefabs("Drone")) drone.GetComponent<NodeCanvas.BehaviourTrees.BehaviourTreeOwner>().behaviour = DroneTree.Build();
             Engine.scenes["Main"] = BuildMain;
             foreach (string arena in BomsyData.environments) Engine.scenes[arena] = () => Builder.Build("Arena_" + arena);
         }
 
-        // The Main scene holds the menus and the managers; it stays while the arenas load.
+        // The Main scene holds the menus and the managers (and the tutorial's prompts); it stays while the arenas load.
         static void BuildMain()
         {
             foreach (GameObject root in Builder.Build("Main")) Object.DontDestroyOnLoad(root);
+            foreach (GameObject root in Builder.Build("Tutorial")) Object.DontDestroyOnLoad(root);
         }
     }
 }

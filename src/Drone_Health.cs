@@ -59,7 +59,7 @@ namespace balmy
 			{
 				state.health += _healthDelta;
 
-				if (state.health == 0)
+				if (state.health <= 0 && state.health - _healthDelta > 0)
 				{
 					GamePlayerDeathEvent _event = GamePlayerDeathEvent.Create();
 					_event.playerMatchId = state.playerMatchId;

@@ -27,7 +27,7 @@ namespace balmy
         [NonSerialized] public static Action<int> CameraSetModeEvent;
         [NonSerialized] public static Action<float> CameraUpdateTargetsEvent;
         [NonSerialized] public static Action<CamShakeData> ExplosionEvent;
-        [NonSerialized] public static Action<CamShakeData> ExplosionLobbyPlayer;
+        [NonSerialized] public static Action<CamShakeData> ExplosionLobbyPlayer = delegate { }; // Volcano_Volcano invokes it with no listener
 
         [NonSerialized] public static Action<bool> BloomSettingChangedEvent;
         [NonSerialized] public static Action<Color> MouseJoystickColorChangedEvent;

@@ -16,6 +16,9 @@ namespace balmy {
 		[System.NonSerialized]
 		public PathfindingMap m_pathfindingMap = new PathfindingMap( gridColumns, gridRows, Vector3.zero, 1f );
 
+		// The layout's last row, the map's y = 0 (the map counts up from the bottom).
+		private int bottomRow;
+
 		private Coroutine setupGridRoutine;
 		private bool isInSetupGridRoutine;
 
@@ -57,19 +60,20 @@ namespace balmy {
 			yield return null;
 
 			ArenaLayout _layout = GameObject.Find( "Grid" ).GetComponent<ArenaLayout>();
-			m_pathfindingMap = new PathfindingMap( gridColumns, gridRows, _layout.transform.position, _layout.blockSize );
+			bottomRow = _layout.rows.Length - 1;
+			m_pathfindingMap = new PathfindingMap( gridColumns, gridRows, _layout.transform.position + Vector3.down * ( bottomRow * _layout.blockSize ), _layout.blockSize );
 
 			for( int _r = 0; _r < Mathf.Min( _layout.rows.Length, gridRows ); _r++ ) {
 				for( int _c = 0; _c < Mathf.Min( _layout.rows[ _r ].Length, gridColumns ); _c++ ) {
 					char _cell = _layout.rows[ _r ][ _c ];
 					if(_cell == '#' || _cell == 'B') {
 						string _prefab = _cell == '#' ? _layout.solidBlockPrefab : _layout.breakableBlockPrefab;
-						GameObject _block = (GameObject)Instantiate( Resources.Load( _prefab ), m_pathfindingMap.GetMapTilePosition( new Vector2i( _c, _r ) ), Quaternion.identity );
+						GameObject _block = (GameObject)Instantiate( Resources.Load( _prefab ), m_pathfindingMap.GetMapTilePosition( new Vector2i( _c, bottomRow - _r ) ), Quaternion.identity );
 						_block.transform.SetParent( _layout.transform, true );
 						_block.AddComponent<GridBlock>().Init( _r, _c, _cell == 'B' );
 
 						InstantiatedGrid[ _r ][ _c ] = _block;
-						m_pathfindingMap.mGrid[ _c, _r ] = 1;
+						m_pathfindingMap.mGrid[ _c, bottomRow - _r ] = 0;
 					}
 				}
 			}
@@ -86,7 +90,7 @@ namespace balmy {
 
 		public void BlockRemoved( int _row, int _column ) {
 			InstantiatedGrid[ _row ][ _column ] = null;
-			m_pathfindingMap.mGrid[ _column, _row ] = 0;
+			m_pathfindingMap.mGrid[ _column, bottomRow - _row ] = 1;
 		}
 
 		public void DestroyGrid() {
@@ -99,7 +103,7 @@ namespace balmy {
 			}
 
 			InstantiatedGrid = NewInstantiatedGrid();
-			m_pathfindingMap.mGrid = new int[ gridColumns, gridRows ];
+			m_pathfindingMap = new PathfindingMap( gridColumns, gridRows, Vector3.zero, 1f );
 		}
 	}
 }

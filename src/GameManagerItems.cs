@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace balmy {
@@ -12,6 +13,7 @@ namespace balmy {
 		}
 
 		// MANUAL: itemCountBase[ i ] of each item, scaled by itemModifier. RANDOM: as many items in all, each of a random kind. NONE: no items.
+		// A giftbox in another block, and in Dodgebomb the ball.
 		public void SetupItems() {
 			List<int> _items = new List<int>();
 			int _total = 0;
@@ -45,6 +47,17 @@ namespace balmy {
 
 			for( int _i = 0; _i < Mathf.Min( _items.Count, _blocks.Count ); _i++ ) {
 				_blocks[ _i ].itemId = _items[ _i ];
+			}
+
+			// And one giftbox a round (the id after the items').
+			if(_blocks.Count > _items.Count) {
+				_blocks[ _items.Count ].itemId = BomsyData.itemPrefabIds.Count;
+			}
+
+			// Dodgebomb: the round's ball, unfired, on the arena's line of scrimmage.
+			Dodgeball_LineofScrimmage _line = FindObjectsOfType<Dodgeball_LineofScrimmage>().FirstOrDefault();
+			if(GameManager.instance.state.gameMode == (int)GameMode.Dodgebomb && _line != null) {
+				BoltNetwork.Instantiate( BoltPrefabs.Bomb_Dodgeball, new BombToken(), _line.transform.position, Quaternion.identity );
 			}
 		}
 	}

@@ -311,6 +311,7 @@ namespace balmy {
 
         //On Explode Trigger
         void OnExplodeTrigger () {
+            if (hasExploded) return; // its own blast hits its own IHealth and triggers it again
             hasExploded = true;
             ExplosionView ();
 

@@ -32,7 +32,7 @@ namespace balmy {
 
 		public void HitGlobal() {
 			if(itemId != -1 && BoltNetwork.isServer) {
-				BoltNetwork.Instantiate( BomsyData.itemPrefabIds[ itemId ], transform.position, Quaternion.identity );
+				BoltNetwork.Instantiate( itemId < BomsyData.itemPrefabIds.Count ? BomsyData.itemPrefabIds[ itemId ] : BoltPrefabs.Item_Giftbox, transform.position, Quaternion.identity );
 			}
 			Break();
 		}

@@ -75,7 +75,7 @@ namespace balmy.Tests
             Game.NoErrors();
         }
 
-        // J2: one absolute menu, the overlay over it, the selection back on close, camera (its y clamped to 2.6 when zoomed in) and music per state.
+        // J2 and J72: one absolute menu, the overlay over it (its sound on the SFX channel), the selection back on close, camera (its y clamped to 2.6 when zoomed in) and music per state.
         [Fact]
         public void MenuRouterShowsOneMenuRestoresTheSelectionAndMovesCameraAndMusic()
         {
@@ -86,7 +86,11 @@ namespace balmy.Tests
             Assert.True(Music().isPlaying);
             Assert.True(Vector3.Distance(new Vector3(0f, 0f, -55f), Game.Object("Camera").transform.position) < 0.5f);
 
-            game.Do("click " + MainMenu + "B_Options", "wait 0.5");
+            game.Do("click " + MainMenu + "B_Options");
+            AudioSource _sfx = Game.Object("AudioManager").GetComponents<AudioSource>().Single(s => s.clip != null && s.clip.name == "UI_Next");
+            Assert.True(_sfx.isPlaying);
+            Assert.Equal("SFX", _sfx.outputAudioMixerGroup.name);
+            game.Do("wait 0.5");
             Assert.Equal(MenuOverlayState.GameOptions, MenuManager.overlayState);
             Assert.Equal("selected: " + Left + "SB_Resolution", Selected(game));
             game.Do("press 0 Back", "wait 0.5");

@@ -49,15 +49,18 @@ namespace balmy.Tests
             return Player(_victim).health.AdjustHealthLocal(-_amount, _attacker, Team(_attacker), Vector3.up);
         }
 
-        // Local lobby with pads 0 and 1 (and more pads' StartMenu in lobby), the options, Forest, Select; returns once the round runs.
-        public static Game StartMatch(string[] _lobby = null, string[] _options = null)
+        // Local lobby with pads 0 and 1 (and more pads' StartMenu in lobby), the options, the arena (BomsyData.environments
+        // index, Forest by default), Select; returns once the round runs.
+        public static Game StartMatch(string[] _lobby = null, string[] _options = null, int _arena = 1)
         {
             var game = new Game();
             game.Do("click " + "MenuManager/AbsoluteMenus/MainMenu/Panel/ButtonContainer/B_Local", "wait 0.5", "press 1 StartMenu", "wait 0.2");
             game.Do(_lobby ?? new string[0]);
             game.Do("press 0 StartMenu", "wait 0.2");
             game.Do(_options ?? new string[0]);
-            game.Do("press 0 StartMenu", "wait 0.2", "press 0 Select");
+            game.Do("press 0 StartMenu", "wait 0.2");
+            for (int i = 1; i < _arena; i++) game.Do("axis 0 UIHorizontal 1", "wait 0.1", "axis 0 UIHorizontal 0", "wait 0.1");
+            game.Do("press 0 Select");
             WaitFor(game, () => GameManager.roundActive);
             return game;
         }
