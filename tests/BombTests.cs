@@ -52,12 +52,14 @@ namespace balmy.Tests
             Assert.Equal(0, P(0).state.bombTypeCurrent);
             Assert.True(ItemSetSlider.enabled);
 
-            // J42, J43: a direct hit takes 50; the ring and the shockwave play and go back to the pool; the bomb goes 2 s after.
+            // J42, J43, J71: a direct hit takes 50 and shakes the camera; the ring and the shockwave play and go back to
+            // the pool; the bomb goes 2 s after.
             Place(-2f, 5f);
             Fire(game);
             Assert.Equal(1, P(0).aim.bombsCurrent[0]);
             game.Do("wait 0.4");
             Assert.Equal(50, Health(1));
+            Assert.NotEqual(Vector3.zero, Game.Object("Camera/Shake").transform.localPosition);
             Assert.Contains(Object.FindObjectsOfType<Bomb_ExplodeVisual>(), v => v.gameObject.activeSelf);
             Assert.Contains(Object.FindObjectsOfType<Shockwave>(), v => v.gameObject.activeSelf);
             Assert.Single(Bombs("Bomb_Default"));
