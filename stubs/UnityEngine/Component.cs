@@ -17,10 +17,6 @@ namespace UnityEngine
 
         public override string name { get { return owner.name; } set { owner.name = value; } }
 
-        public string tag { get { return owner.tag; } set { owner.tag = value; } }
-
-        public bool CompareTag(string tag) { return owner.tag == tag; }
-
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
 
         public Component GetComponent(Type type) { return owner.GetComponent(type); }
@@ -83,18 +79,10 @@ namespace UnityEngine
             if (routine != null) routine.Stop();
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine co in coroutines.ToArray())
-                if (co.Runs(routine)) co.Stop();
-        }
-
         public void StopAllCoroutines()
         {
             foreach (Coroutine co in coroutines.ToArray()) co.Stop();
         }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class YieldInstruction { }
@@ -108,11 +96,9 @@ namespace UnityEngine
 
     public sealed class WaitForFixedUpdate : YieldInstruction { }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
     public sealed class Coroutine : YieldInstruction
     {
-        internal enum Wait { Frame, Seconds, Fixed, EndOfFrame, Coroutine }
+        internal enum Wait { Frame, Seconds, Fixed, Coroutine }
 
         internal readonly MonoBehaviour owner;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
@@ -127,8 +113,6 @@ namespace UnityEngine
             this.owner = owner;
             stack.Push(routine);
         }
-
-        internal bool Runs(IEnumerator routine) { return stack.Contains(routine); }
 
         internal void Stop()
         {

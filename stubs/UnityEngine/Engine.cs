@@ -168,7 +168,6 @@ namespace UnityEngine
                 {
                     case WaitForSeconds w: co.wait = Coroutine.Wait.Seconds; co.resumeTime = time + w.seconds - 1e-9; return;
                     case WaitForFixedUpdate _: co.wait = Coroutine.Wait.Fixed; return;
-                    case WaitForEndOfFrame _: co.wait = Coroutine.Wait.EndOfFrame; return;
                     case Coroutine nested:
                         if (nested.done) continue;
                         co.wait = Coroutine.Wait.Coroutine;
@@ -233,10 +232,8 @@ namespace UnityEngine
             Phase("Update");
             RunCoroutines(Coroutine.Wait.Frame, updateStamp);
             RunCoroutines(Coroutine.Wait.Seconds, updateStamp);
-            int lateStamp = ++phaseStamp;
-            Phase("LateUpdate");
-            RunCoroutines(Coroutine.Wait.EndOfFrame, lateStamp + 1);
             ++phaseStamp;
+            Phase("LateUpdate");
             ProcessDestroyQueue();
             if (pendingScene != null)
             {

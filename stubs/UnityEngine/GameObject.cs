@@ -19,9 +19,7 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
 
-        public GameObject(string name) : this(name, null) { }
-
-        public GameObject(string name, params Type[] components)
+        public GameObject(string name)
         {
             this.name = name;
             isAsset = Engine.buildingAsset;
@@ -29,8 +27,6 @@ namespace UnityEngine
             transformValue.Attach(this);
             this.components.Add(transformValue);
             all.Add(this);
-            if (components != null)
-                foreach (Type t in components) AddComponent(t);
         }
 
         public Transform transform { get { return transformValue; } }
@@ -63,8 +59,6 @@ namespace UnityEngine
             components[components.IndexOf(transformValue)] = t;
             transformValue = t;
         }
-
-        public bool CompareTag(string tag) { return this.tag == tag; }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
@@ -155,8 +149,6 @@ namespace UnityEngine
                 if (go.name == name && go.activeInHierarchy) return go;
             return null;
         }
-
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
 
         public static GameObject FindGameObjectWithTag(string tag)
         {

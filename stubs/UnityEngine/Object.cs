@@ -36,8 +36,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj, float t) { Engine.QueueDestroy(obj, t); }
 
-        public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
-
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -53,19 +51,15 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public static Object Instantiate(Object original) { return Instantiate(original, null, null, null); }
+        public static Object Instantiate(Object original) { return Instantiate(original, null, null); }
 
-        public static Object Instantiate(Object original, Transform parent) { return Instantiate(original, null, null, parent); }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Instantiate(original, position, rotation, null); }
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Instantiate(original, (Vector3?)position, rotation); }
 
         public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent); }
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
 
-        static Object Instantiate(Object original, Vector3? position, Quaternion? rotation, Transform parent)
+        static Object Instantiate(Object original, Vector3? position, Quaternion? rotation)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject source = original as GameObject ?? ((Component)original).gameObject;
@@ -73,7 +67,6 @@ namespace UnityEngine
             var map = new Dictionary<Object, Object>();
             GameObject copy = CloneTree(source, map);
             if (source.name != null) copy.name = source.name + "(Clone)";
-            if (parent != null) copy.transform.SetParent(parent, false);
             if (position.HasValue) copy.transform.position = position.Value;
             if (rotation.HasValue) copy.transform.rotation = rotation.Value;
             foreach (var pair in map)
