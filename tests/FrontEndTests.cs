@@ -56,6 +56,7 @@ namespace balmy.Tests
             game.Do("click " + MainMenu + "B_About", "wait 0.2");
             Assert.True(Game.Active(Menus + "About"));
             Assert.False(Game.Active(Menus + "MainMenu"));
+            Assert.Contains(Menus + "MainMenu/Anchor_Version/T_Version", game.Do("press 0 Back", "wait 0.2", "show"));
             Game.NoErrors();
 
             game = new Game();
@@ -186,7 +187,7 @@ namespace balmy.Tests
             Game.NoErrors();
         }
 
-        // J7: the controller map opens; a remap binds the next element pressed; reset puts the defaults back.
+        // J7: the controller map opens and Back closes it; a remap binds the next element pressed; reset puts the defaults back.
         [Fact]
         public void ControlsRemapAnActionAndResetToDefaults()
         {
@@ -194,7 +195,8 @@ namespace balmy.Tests
             game.Do("click " + MainMenu + "B_Options", "wait 0.5", "click " + Right + "B_ControllerMap", "wait 0.2");
             Assert.Equal(MenuOverlayState.JoystickMap, MenuManager.overlayState);
             Assert.True(Game.Active("MenuManager/OverlayMenus/JoystickMap"));
-            game.Do("press 0 GlobalMenu", "wait 0.2", "click " + Global + "B_GameOptions", "wait 0.5");
+            game.Do("press 0 Back", "wait 0.5");
+            Assert.Equal("selected: " + Right + "B_ControllerMap", Selected(game));
 
             game.Do("click " + Right + "B_ChangeControls", "wait 0.2");
             Assert.Contains(Remaps + "Keyboard/R_Jump/T_Element: Space", game.Do("show"));

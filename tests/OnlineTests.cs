@@ -126,6 +126,18 @@ namespace balmy.Tests
         }
 
         [Fact]
+        public void LobbyBrowserSaysNoLobbyFoundAndBackEndsTheClientSession()
+        {
+            var game = OnlineOptions();
+            string shown = game.Do("click " + Content + "Panel_Mid/B_LobbyBrowser", "wait 0.5", "show");
+            Assert.Contains(Menus + "LobbyBrowser/Panel_Main/T_NoLobbies: NO LOBBIES FOUND", shown);
+            game.Do("press 0 Back", "wait 0.2");
+            Assert.False(BoltNetwork.isRunning);
+            Assert.True(Game.Active(Menus + "MainMenu"));
+            Game.NoErrors();
+        }
+
+        [Fact]
         public void LobbySlotsSwapPublishMapAndStartCountdownIntoTheMatch()
         {
             var game = Hosted();

@@ -25,6 +25,9 @@ public static class BoltNetwork
 
     public static Dictionary<Guid, UdpKit.UdpSession> SessionList { get { return new Dictionary<Guid, UdpKit.UdpSession>(); } }
 
+    // The list is always empty here, so no session is ever there to join.
+    public static void Connect(UdpKit.UdpSession session) { }
+
     // The stand-in's prefab table, filled by the host with prefabs built between Engine.BeginAsset and EndAsset.
     public static void RegisterPrefab(PrefabId id, GameObject prefab)
     {
