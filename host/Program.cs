@@ -142,7 +142,7 @@ namespace balmy.Host
             var submitters = target.GetComponents<ISubmitHandler>();
             // A click on a selectable with no submit (a slider button) only selects it, as in Unity.
             if (submitters.Length == 0 && target.GetComponent<UnityEngine.UI.Selectable>() == null) return "no button at " + path + "\n";
-            if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(target);
+            if (EventSystem.current != null && target.GetComponent<UnityEngine.UI.Selectable>()?.interactable != false) EventSystem.current.SetSelectedGameObject(target);
             foreach (ISubmitHandler submitter in submitters) submitter.OnSubmit(new BaseEventData(EventSystem.current));
             return "";
         }

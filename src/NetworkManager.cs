@@ -171,7 +171,8 @@ namespace balmy
             else
             {
                 MenuManager.disconnectedWithError = true;
-                MenuManager.disconnectionMessage = "THE CONNECTION TO THE LOBBY WAS LOST.";
+                DisconnectToken _token = _connection.DisconnectToken as DisconnectToken;
+                MenuManager.disconnectionMessage = _token != null && _token.data == "Kicked" ? "YOU WERE KICKED FROM THE LOBBY." : "THE CONNECTION TO THE LOBBY WAS LOST.";
                 NetworkingShutdown();
             }
         }

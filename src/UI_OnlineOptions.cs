@@ -173,6 +173,7 @@ namespace balmy
                 _panelDemoWaiting.SetActive(false);
                 _panelDemoLocked.SetActive(false);
                 _bCreateLobbyImage.color = Color.white;
+                _bCreateLobby.SetEnabled(true);
             }
             else
             {
@@ -180,6 +181,7 @@ namespace balmy
                 _panelDemoLocked.SetActive(true);
                 _tDemoLocked.text = string.Format("{0} HOURS REMAINING", _timeRemaining);
                 _bCreateLobbyImage.color = Color.grey;
+                _bCreateLobby.SetEnabled(false);
             }
         }
         void BCreateLobbyHandler(Button target)

@@ -5,8 +5,8 @@ using Xunit;
 namespace balmy.Tests
 {
     // The online front end with this process as the host (jobs J17-J20, J10). The main menu's Online opens
-    // OnlineGateway, a screen with no script: nothing in the code leads on from it to OnlineOptions, so the
-    // tests enter OnlineOptions through MenuManager, the way any screen of the game is entered.
+    // OnlineGateway, which signs the player in and opens OnlineOptions. Hosting is locked there, so the tests
+    // begin behind the gate: they start the server session as the Create Lobby button's handler would.
     public class OnlineTests
     {
         const string Menus = "MenuManager/AbsoluteMenus/";
@@ -23,11 +23,12 @@ namespace balmy.Tests
             return game;
         }
 
-        // Hosts a lobby: the locked Create Lobby button still starts a server session, as its handler says.
+        // Hosts a lobby behind the gate: starts the server session as the Create Lobby button's handler does.
         static Game Hosted()
         {
             var game = OnlineOptions();
-            game.Do("click " + Content + "Panel_Right/B_CreateLobby", "wait 1");
+            NetworkManager.NetworkStartup(NetworkState.Server);
+            game.Do("wait 1");
             return game;
         }
 
@@ -59,6 +60,9 @@ namespace balmy.Tests
             Assert.False(Game.Active(Content + "Panel_Right/Panel_Demo/Panel_Waiting"));
             Assert.Equal("0 HOURS REMAINING", Text(Content + "Panel_Right/Panel_Demo/Panel_Locked/T_Message"));
             Assert.Equal(Color.grey, Game.Object(Content + "Panel_Right/B_CreateLobby").GetComponent<Image>().color);
+            game.Do("click " + Content + "Panel_Right/B_CreateLobby", "wait 1");
+            Assert.True(Game.Active(Menus + "OnlineOptions"));
+            Assert.False(BoltNetwork.isRunning);
 
             game.Do("click " + Content + "Panel_Left/B_ProfileOptions", "wait 0.2");
             Assert.Equal(MenuOverlayState.ProfileOptions, MenuManager.overlayState);
@@ -96,7 +100,8 @@ namespace balmy.Tests
 
             // A second lobby follows its own GameManager: the screens let go of the first one at shutdown.
             game.Do("click " + Menus + "MainMenu/Panel/ButtonContainer/B_Online", "wait 0.5");
-            game.Do("wait 0.2", "click " + Content + "Panel_Right/B_CreateLobby", "wait 1");
+            NetworkManager.NetworkStartup(NetworkState.Server);
+            game.Do("wait 1");
             Match.lobbyName = "SECOND";
             game.Do("wait 0.1");
             Assert.Equal("SECOND", Text(Summary + "LobbyName/T_Setting"));
@@ -122,6 +127,13 @@ namespace balmy.Tests
             Assert.Contains("Modal/Panel/T_Message: THE CONNECTION TO THE LOBBY WAS LOST.", shown);
             game.Do("click Modal/Panel/B_Right", "wait 0.2");
             Assert.False(Game.Active("Modal/Panel"));
+
+            // A kicked client's connection carries the token that the host's kick sent.
+            game.Do("click " + Menus + "MainMenu/Panel/ButtonContainer/B_Online", "wait 0.5", "click " + Content + "Panel_Mid/B_LobbyBrowser", "wait 0.5");
+            var kicked = new BoltConnection();
+            kicked.Disconnect(new DisconnectToken { data = "Kicked" });
+            NetworkManager.Instance.Disconnected(kicked);
+            Assert.Contains("Modal/Panel/T_Message: YOU WERE KICKED FROM THE LOBBY.", game.Do("wait 0.2", "show"));
             Game.NoErrors();
         }
 

@@ -99,7 +99,9 @@ public class BoltConnection
 {
     public float PingNetwork { get { return 0f; } }
 
-    public void Disconnect(IProtocolToken token) { }
+    public IProtocolToken DisconnectToken { get; private set; }
+
+    public void Disconnect(IProtocolToken token) { DisconnectToken = token; }
 }
 
 namespace BoltInternal
