@@ -111,6 +111,10 @@ namespace balmy.Host
                         output.WriteLine("no pad " + words[1] + " or action " + words[2]);
                     Engine.Frame();
                     break;
+                case "mouse":
+                    Input.mousePosition = new Vector3(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture), 0f);
+                    Engine.Frame();
+                    break;
                 case "element":
                     // element PLAYER Keyboard|Mouse|Joystick NAME: a physical element pressed, which ends a remap that listens.
                     if (!ReInput.Feed.Element(int.Parse(words[1], CultureInfo.InvariantCulture), (ControllerType)Enum.Parse(typeof(ControllerType), words[2]), string.Join(" ", words, 3, words.Length - 3)))

@@ -52,6 +52,8 @@ namespace balmy {
             if (agent != null && agent.gameObject.activeInHierarchy) {
                 drone.BombFired();
                 var token = new BombToken();
+                token.playerLocalId = drone.token.playerLocalId;
+                token.playerMatchId = drone.state.playerMatchId;
                 token.velocity = direction * charge;
                 token.radiusSize = 0.45f;
                 token.contact = false;

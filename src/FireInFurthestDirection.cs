@@ -63,6 +63,8 @@ namespace balmy {
             if (agent.gameObject.activeInHierarchy) {
                 drone.BombFired();
                 var token = new BombToken();
+                token.playerLocalId = drone.token.playerLocalId;
+                token.playerMatchId = drone.state.playerMatchId;
                 token.velocity = _direction * charge;
                 token.radiusSize = 0.45f;
                 token.contact = false;

@@ -30,7 +30,7 @@ namespace balmy
 
         public void PoisonExit()
         {
-            if (poisonCount == 0)
+            if (poisonCount == 0 || this == null) // this == null: its object is gone (a dead player at round cleanup)
             {
                 return;
             }

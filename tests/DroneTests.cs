@@ -103,6 +103,17 @@ namespace balmy.Tests
         }
 
         [Fact]
+        public void DronesShotsAreCreditedToThemNotToTheIdlePad0()
+        {
+            var game = CpuMatch(2);
+            // The drones' shots, at targets, at blocks in the way (FireAtPosition) and into the open (FireInFurthestDirection), are theirs.
+            game.Do("wait 40");
+            MatchStats pad0 = LobbyPlayerRegistry.lobbyPlayers[0].state.matchStats;
+            Assert.Equal(0, pad0.blocksDestroyed + pad0.playerDamage);
+            Game.NoErrors();
+        }
+
+        [Fact]
         public void DronesTargetTheNearestVisibleFoeDodgeOnlyEnemyBombsAndAimAtTheirTarget()
         {
             var game = CpuMatch(2);
