@@ -196,9 +196,11 @@ namespace balmy
             _connectionToLobby = null;
             _hostedLobbyPublished = false;
 
-            // The online lobby screens let go of the old GameManager, so that the next lobby sets them up again.
+            // The lobby screens let go of the old GameManager, so that the next lobby sets them up again.
             if (UI_OnlineLobby.instance != null) UI_OnlineLobby.instance.Decommission();
             if (UI_OnlineLobbyOptions.instance != null) UI_OnlineLobbyOptions.instance.Decommission();
+            if (UI_LocalLobby.instance != null) UI_LocalLobby.instance.Decommission();
+            if (UI_MatchOptions.instance != null) UI_MatchOptions.instance.Decommission();
 
             MenuManager.AbsStateSwitcher(MenuAbsState.MainMenu);
 

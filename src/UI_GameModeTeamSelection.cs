@@ -65,6 +65,7 @@ namespace balmy
         {
             // awakens the character selectors on start of team selection page
             SelectorOnEnable();
+            SelectorStart();
 
             for (int i = 0; i < 6; i++)
             {
@@ -76,11 +77,6 @@ namespace balmy
                     }
                 }
             }
-        }
-
-        private void Start()
-        {
-            SelectorStart();
         }
 
         private void FixedUpdate()
@@ -220,6 +216,7 @@ namespace balmy
             {
                 if (LobbyPlayerRegistry.instance.state.lobbyPlayers[i].slotFilled)
                 {
+                    LobbyPlayerRegistry.instance.state.lobbyPlayers[i].entity.GetComponent<LobbyPlayer>().state.RemoveCallback("teamId", PlayerTeamChanged);
                     LobbyPlayerRegistry.instance.state.lobbyPlayers[i].entity.GetComponent<LobbyPlayer>().state.AddCallback("teamId", PlayerTeamChanged);
                 }
             }

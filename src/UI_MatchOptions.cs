@@ -220,6 +220,7 @@ namespace balmy
 
         void OnGameManagerAttached()
         {
+            gameManagerAttached = true;
             GameModeOnGameManagerAttached();
             VictoryOnGameManagerAttached();
             TimelimitOnGameManagerAttached();

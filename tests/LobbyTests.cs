@@ -243,6 +243,33 @@ namespace balmy.Tests
             Game.NoErrors();
         }
 
+        // Match options keep their settings over Next and Back. A second local session sets its screens up again: the join
+        // panels, match options on its new GameManager, team selection on its LobbyPlayers, one who joined late too.
+        [Fact]
+        public void ASecondVisitKeepsTheOptionsAndASecondSessionSetsTheScreensUpAgain()
+        {
+            string item3 = "button " + Options + "Panel_Mid/Panel_ItemButtons/Button_Item3 ";
+            string[] dodgebomb = { "click " + Options + "Panel_Left/SB_GameType", "press 0 SliderRight", "wait 0.2", "press 0 StartMenu", "wait 0.3" };
+            var game = LocalLobby();
+            game.Do("press 1 StartMenu", "press 3 StartMenu", "wait 0.3", "press 0 StartMenu", "wait 0.3", "click " + Options + "Panel_Mid/SB_ItemSet", "press 0 SliderRight", "wait 0.1");
+            game.Do("click " + Options + "Panel_Mid/Panel_ItemButtons/Button_Item3", "press 0 SliderRight", "wait 0.1", "press 0 StartMenu", "wait 0.3", "press 0 Back", "wait 0.3");
+            Assert.Contains(item3 + "[2]", game.Do("show"));
+            game.Do(dodgebomb);
+            game.Do("press 0 Back", "wait 0.3", "press 0 Back", "wait 0.3", "click " + Lobby + "Navigation/Anchor/Nav_Back", "wait 0.5");
+
+            game.Do("click " + Menus + "MainMenu/Panel/ButtonContainer/B_Local", "wait 1");
+            Assert.True(Game.Active(Panels + "1/Panel_Join") && Game.Active(Panels + "3/Panel_Join"));
+            game.Do("press 1 StartMenu", "press 3 StartMenu", "wait 0.3", "press 0 StartMenu", "wait 0.3");
+            Assert.Contains(item3 + "[1]", game.Do("show"));
+            game.Do(dodgebomb);
+            game.Do("press 0 Back", "wait 0.3", "press 0 Back", "wait 0.3", "press 2 StartMenu", "wait 0.3", "press 0 StartMenu", "wait 0.3", "press 0 StartMenu", "wait 0.3");
+            for (int pad = 0; pad < 4; pad++) game.Do("press " + pad + " SliderLeft", "wait 0.1");
+            Assert.True(Game.Active(Teams + "Panel_Main/Panel_Content/Panel_Left/SlotContainer/Slot2/UI_PlayerTeamSelector(Clone)"));
+            game.Do("click " + Teams + "Navigation/Anchor/Nav_Next", "wait 0.2");
+            Assert.Equal(new[] { 0, 0, 0, 3 }, new[] { 0, 1, 2, 3 }.Select(i => Player(i).state.teamId));
+            Game.NoErrors();
+        }
+
         [Fact]
         public void MapSelectionSetsTheArenaAndSelectStartsTheMatch()
         {
