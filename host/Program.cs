@@ -144,9 +144,10 @@ namespace balmy.Host
             GameObject target = View.FindPath(path);
             if (target == null || !target.activeInHierarchy) return "no active object " + path + "\n";
             var submitters = target.GetComponents<ISubmitHandler>();
+            var selectable = target.GetComponent<UnityEngine.UI.Selectable>();
             // A click on a selectable with no submit (a slider button) only selects it, as in Unity.
-            if (submitters.Length == 0 && target.GetComponent<UnityEngine.UI.Selectable>() == null) return "no button at " + path + "\n";
-            if (EventSystem.current != null && target.GetComponent<UnityEngine.UI.Selectable>()?.interactable != false) EventSystem.current.SetSelectedGameObject(target);
+            if (submitters.Length == 0 && selectable == null) return "no button at " + path + "\n";
+            if (EventSystem.current != null && selectable?.interactable != false) EventSystem.current.SetSelectedGameObject(target);
             foreach (ISubmitHandler submitter in submitters) submitter.OnSubmit(new BaseEventData(EventSystem.current));
             return "";
         }
