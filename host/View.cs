@@ -1,5 +1,5 @@
 // What the `show` command prints: the selected object, the texts of the active menus, and the active
-// players with their positions and health.
+// players with their positions and health, and the flying bombs (layer 10) with their positions.
 using System.Linq;
 using System.Text;
 using UnityEngine;
@@ -54,6 +54,10 @@ namespace balmy.Host
                 text.AppendLine(string.Format(System.Globalization.CultureInfo.InvariantCulture,
                     "player {0} {1}: position ({2:F2}, {3:F2}) health {4}", player.GetPlayerMatchId(), behaviour.name, p.x, p.y, health));
             }
+            foreach (BoltEntity bomb in Object.FindObjectsOfType<BoltEntity>())
+                if (bomb.gameObject.layer == 10 && bomb.gameObject.activeInHierarchy)
+                    text.AppendLine(string.Format(System.Globalization.CultureInfo.InvariantCulture,
+                        "bomb {0}: position ({1:F2}, {2:F2})", bomb.name, bomb.transform.position.x, bomb.transform.position.y));
             return text.ToString();
         }
     }

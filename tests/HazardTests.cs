@@ -225,13 +225,17 @@ namespace balmy.Tests
             Game.NoErrors();
         }
 
-        // J65: player 1 runs right into the wormhole at the left ledge's end and comes out of the other one over the right
-        // ledge, where it lands.
+        // J65: a bomb that player 1 fires right from the left ledge goes into the wormhole at the ledge's end, comes out by
+        // the other one over the right ledge and flies on; then player 1 runs right into it, comes out by the other one and
+        // lands on the right ledge.
         [Fact]
         public void AWormholeTakesAPlayerToTheOtherOne()
         {
             var game = Game.StartMatch(null, null, Space);
-            Vector3 exit = Game.Object("Space/WormholeB").transform.position;
+            Vector3 exit = Game.Object("Space/WormholeB/Exit").transform.position;
+            game.Do("axis 0 X 1", "hold 0 Fire", "wait 0.1", "release 0 Fire", "axis 0 X 0");
+            Transform bomb = All<Bomb_Default>().Single().transform;
+            Game.WaitFor(game, () => bomb.position.x > exit.x + 1f, 1.5f);
             game.Do("axis 0 X 1");
             Game.WaitFor(game, () => P(0).playerState == PlayerState.Wormhole, 2f);
             game.Do("axis 0 X 0", "wait 0.75");
