@@ -22,7 +22,12 @@ namespace balmy.Host
             string line;
             while (!Engine.quitRequested && (line = Console.ReadLine()) != null)
             {
-                string output = session.Execute(line);
+                string output;
+                try { output = session.Execute(line); }
+                catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is OverflowException || e is ArgumentException)
+                {
+                    output = "bad arguments: " + line.Trim() + Environment.NewLine;
+                }
                 if (output.Length > 0) Console.Write(output);
             }
             return 0;
@@ -51,12 +56,13 @@ namespace balmy.Host
             if (firstValues == null)
             {
                 firstValues = new Dictionary<FieldInfo, object>();
+                var captured = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
                 foreach (Type type in typeof(GameManager).Assembly.GetTypes())
                 {
                     if (type.ContainsGenericParameters) continue;
                     System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
                     foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                        if (!field.IsLiteral && !field.IsInitOnly) firstValues[field] = Copy(field.GetValue(null), new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
+                        if (!field.IsLiteral && !field.IsInitOnly) firstValues[field] = Copy(field.GetValue(null), captured);
                 }
             }
             var copies = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
