@@ -23,8 +23,8 @@ namespace balmy {
             foreach (Collider collider in colliders) {
                 IBomb bomb = collider.GetComponent<IBomb>();
                 if (bomb != null && bomb.GetTeamId() != drone.state.teamId && UnityEngine.Random.Range(0.0f, 1.0f) < dodgeChance) {
-                    float x = UnityEngine.Random.Range(0.0f, 1.0f);
-                    float y = UnityEngine.Random.Range(0.0f, 1.0f);
+                    float x = UnityEngine.Random.Range(0.0f, 1.0f) * Mathf.Sign(position.x - collider.transform.position.x);
+                    float y = UnityEngine.Random.Range(0.0f, 1.0f) * Mathf.Sign(position.y - collider.transform.position.y);
                     Vector3 direction = Vector3.Normalize(new Vector3(x, y, 0.0f));
                     drone.AddForce(direction * dodgeForce, true, ForcerId.None, drone.token.playerMatchId, false, false);
                     break;

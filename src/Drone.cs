@@ -463,7 +463,7 @@ namespace balmy
 
             cannonChargeMesh.transform.localScale = new Vector3(1.3f, 1.3f, 1.3f);
 
-            isInScaleChargeMeshRoutine = true;
+            isInScaleChargeMeshRoutine = false;
         }
 
         private void FreezeAwake()
@@ -936,6 +936,8 @@ namespace balmy
 
         private IEnumerator SquishRoutine()
         {
+            isInSquishRoutine = true;
+
             float _time = 0f;
             float _curveValueY = 0f;
             float _curveValueXZ = 0f;
@@ -953,6 +955,8 @@ namespace balmy
             }
 
             view.transform.localScale = Vector3.one;
+
+            isInSquishRoutine = false;
         }
 
         #endregion IStompable
@@ -1013,7 +1017,7 @@ namespace balmy
             }
 
             miningTime = 0f;
-            isInRandomMovementTimeRoutine = true;
+            isInRandomMovementTimeRoutine = false;
         }
 
         #endregion Achievements

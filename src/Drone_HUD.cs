@@ -27,7 +27,7 @@ namespace balmy
 
 		Image imageHealth;
 		Material matHealth;
-		int oldHealth;
+		float oldHealth;
 		int hash_EmptyColor;
 		int hash_FillColor;
 		Coroutine changeHealthRoutine;
@@ -145,6 +145,11 @@ namespace balmy
 			TagLateUpdate();
 		}
 
+		void OnDestroy()
+		{
+			EventManager.TagVisibilitySettingChangedEvent -= OnTagVisibilitySettingsChangedEvent;
+		}
+
 		void HUDAwake()
 		{
 			canvasHUD = transform.Find("RenderTransform/Canvas_HUD").GetComponent<Canvas>();
@@ -230,7 +235,7 @@ namespace balmy
 				canvasHUD.enabled = false;
 			}
 
-			oldHealth = state.health;
+			oldHealth = _newHealth;
 			isInChangeHealthRoutine = false;
 		}
 		public float Remap(float value, float startLow, float startHigh, float endLow, float endHigh)
@@ -500,8 +505,8 @@ namespace balmy
 			float _alpha = 0f;
 			float _newY = 0f;
 
-			float _startPos = Mathf.Lerp(itemPickupCloseStart, itemPickupFarStart, 1f);
-			float _endPos = Mathf.Lerp(itemPickupCloseEnd, itemPickupFarEnd, 1f);
+			float _startPos = Mathf.Lerp(itemPickupCloseStart, itemPickupFarStart, 1f - cameraZoomRatio);
+			float _endPos = Mathf.Lerp(itemPickupCloseEnd, itemPickupFarEnd, 1f - cameraZoomRatio);
 
 			while (_time < itemPickupAnimationTime)
 			{
@@ -537,7 +542,10 @@ namespace balmy
 
 		public override void OnEvent(GamePlayerCommotionEntityEvent evnt)
 		{
-			StartCoroutine(CommotionRoutine(evnt.commotionId));
+			if (isInCommotionRoutine == false)
+			{
+				StartCoroutine(CommotionRoutine(evnt.commotionId));
+			}
 		}
 
 		IEnumerator CommotionRoutine(int _commotionId)

@@ -30,7 +30,10 @@ namespace balmy {
             var target = this.target.value.position + playerOffset;
             Vector3 direction = Vector3.Normalize(target - origin);
             RaycastHit hit;
-            Physics.BoxCast(origin, detectionHalfExtents, direction, out hit, Quaternion.identity, 200.0f);
+            if (!Physics.BoxCast(origin, detectionHalfExtents, direction, out hit, Quaternion.identity, 200.0f)) {
+                EndAction(false);
+                return;
+            }
             mineFromPosition.value = hit.point + (-direction * safeDistance);
             minePosition.value = hit.point;
             EndAction(true);
