@@ -84,7 +84,7 @@ namespace balmy {
                 token.teamId = drone.state.teamId;
                 BoltNetwork.Instantiate(BoltPrefabs.Bomb_Default, token, drone.firePosition.position, Quaternion.identity);
                 AudioManager.instance.PlaySFX("sfx/Player_Shoot", agent.gameObject);
-                Quaternion flipState = Quaternion.Euler(0.0f, drone.directionLast ? 0.0f : 180.0f, drone.cannonCharge2dfx.transform.rotation.z);
+                Quaternion flipState = Quaternion.Euler(0.0f, drone.directionLast ? 0.0f : 180.0f, drone.cannonCharge2dfx.transform.rotation.eulerAngles.z);
                 ObjectPooler.GetFromPool("prefabs/2dfx/2dfx_CannonFire01", drone.firePosition.position, flipState);
                 drone.state.chargeRatio = 0.0f;
                 drone.inputIsAiming = false;

@@ -253,6 +253,7 @@ namespace balmy
             velocity = Vector3.zero;
             physicsController.movementEnabled = true;
             physicsController.collisions.Reset();
+            boxCollider.enabled = true;
         }
         #endregion
 
@@ -433,6 +434,12 @@ namespace balmy
             meshRotator.gameObject.SetActive(true);
             radiusObject.SetActive(true);
             trail.enabled = true;
+
+            isInRadiusAnimationRoutine = false;
+            isInImpactAnimationRoutine = false;
+            meshScaler.localScale = new Vector3(1, 1, 1);
+            radiusRenderer.material.SetFloat("_Opacity", 0);
+            radiusRenderer.material.SetFloat("_Progress", 0);
         }
         #endregion
 

@@ -451,6 +451,8 @@ namespace balmy
             {
                 StopCoroutine(wormholeRoutine);
                 isInWormholeRoutine = false;
+                bombRenderer.material.SetColor("_Color", Color.white);
+                wormholeTrail.enabled = false;
             }
             wentThroughWormhole = false;
         }

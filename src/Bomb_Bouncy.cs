@@ -93,7 +93,7 @@ namespace balmy
 
         void DecommissionAttached()
         {
-            StartAutoDestructRoutine(true);
+            if(entity.isOwner) StartAutoDestructRoutine(true);
         }
 
         void OnDisable()

@@ -492,7 +492,10 @@ namespace balmy
                         var evnt = ItemPickupDodgeballEntityEvent.Create(entity);
                         evnt.Send();
 
-                        Repool();
+                        if (entity.isOwner)
+                        {
+                            Repool();
+                        }
                     }
                 }
             }
@@ -501,6 +504,15 @@ namespace balmy
         public override void OnEvent(ItemPickupDodgeballEntityEvent evnt)
         {
             ViewHide();
+
+            if (canPickup)
+            {
+                canPickup = false;
+                if (entity.isOwner)
+                {
+                    Repool();
+                }
+            }
         }
         #endregion
 

@@ -565,7 +565,7 @@ public class Bomb_Poison : EntityEventListener<IBombState>, IWormholeable
     {
         isInWormholeRoutine = true;
 
-        OnWormholeEnterTrigger();
+        state.WormholeEnterTrigger();
 
         Vector3 _velocity = velocity;
         Vector3[] _path = new Vector3[7];
@@ -596,7 +596,7 @@ public class Bomb_Poison : EntityEventListener<IBombState>, IWormholeable
 
         yield return new WaitForSeconds(wormholeTravelTime - 0.05f); // account for quad nuance
 
-        OnWormholeExitTrigger();
+        state.WormholeExitTrigger();
 
         transform.position = new Vector3(transform.position.x, transform.position.y, 0f); // clean-up of itween + quad nuance
         transform.rotation = Quaternion.Euler(0f, 0f, 0f); // clean up of itween orienttopath

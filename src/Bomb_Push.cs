@@ -462,7 +462,7 @@ namespace balmy
 
 			iTween.MoveTo(gameObject, iTween.Hash("name", "wormhole", "path", _bezierPoints, "movetopath", true, "orienttopath", false, "time", wormholeTravelTime, "easetype", "easeOutQuad"));
 
-			yield return new WaitForSeconds(wormholeTravelTime + wormholeTravelTime);
+			yield return new WaitForSeconds(wormholeTravelTime + 0.05f);
 			state.WormholeExitTrigger();
 			transform.position=new Vector3(transform.position.x, transform.position.y, 0);
 			transform.rotation=Quaternion.Euler(0,0,0);

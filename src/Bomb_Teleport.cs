@@ -264,6 +264,7 @@ namespace balmy
         }
         private void Teleport()
         {
+            exploded = true;
             gamePlayer.Teleport(transform.position, token.contact);
             Repool();
         }

@@ -140,6 +140,7 @@ namespace balmy
             WormholeDecommission();
 
             hidden = false;
+            exploded = false;
         }
 
 
@@ -324,7 +325,7 @@ namespace balmy
         }
         private void OnExplodeTrigger()
         {
-            exploded = false;
+            exploded = true;
 
             ExplosionView();
             Hide();
@@ -539,7 +540,7 @@ namespace balmy
 
         public void HitLocal(int _causerId)
         {
-            if (entity.isOwner)
+            if (entity.isOwner && !exploded)
             {
                 state.ExplodeTrigger();
             }
@@ -636,7 +637,7 @@ namespace balmy
 
         private void OnWormholeExitTrigger()
         {
-            boxCollider.enabled = false;
+            boxCollider.enabled = true;
 
             wormholeTrail.enabled = false;
 
@@ -667,7 +668,7 @@ namespace balmy
 
         private void OnHitDeathline()
         {
-            if (entity.isOwner)
+            if (entity.isOwner && !exploded)
             {
                 state.ExplodeTrigger();
             }

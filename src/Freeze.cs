@@ -108,7 +108,10 @@ namespace balmy
             isInFreezeRoutine = false;
             isInFreezeEffectRoutine = false;
             animator.enabled = true;
-            material.SetFloat(HashManager.hash_FreezeProgress, 0f);
+            if (material != null)
+            {
+                material.SetFloat(HashManager.hash_FreezeProgress, 0f);
+            }
         }
 
         // coroutines die with the object

@@ -134,12 +134,26 @@ namespace balmy.Tests
             Fire(game);
             Game.WaitFor(game, () => P(1).playerState == PlayerState.Frozen, 1f);
             Assert.Equal(hurt, Health(1));
+            // The freeze stopped at once on a player (who gives no material): the animator runs again.
+            Freeze freeze = P(1).GetComponent<Freeze>();
+            freeze.ClientStopFreeze();
+            Assert.True(freeze.animator.enabled);
 
             // J53: the thrower lands where the bomb hits.
             Place(-2f, 9f);
             Fire(game, (int)ItemId.BombWormhole);
             Game.WaitFor(game, () => P(0).transform.position.x > 4f, 1f);
             Assert.Equal(Bombs("Bomb_Teleport")[0].transform.position.x, P(0).transform.position.x, 1);
+
+            // One made against a wall (contact) teleports at once, and not again when it lands.
+            ParticleSystem teleported = P(0).transform.Find("RenderTransform/Particle_Char_ItemTele2").GetComponent<ParticleSystem>();
+            teleported.Stop();
+            BoltNetwork.Instantiate(BomsyData.bombPrefabs[1], new BombToken { entity = P(0).entity, playerMatchId = 0, teamId = Game.Team(0), contact = true, fired = true }, P(0).transform.position + Vector3.up, Quaternion.identity);
+            game.Do("wait 0.05");
+            Assert.True(teleported.isPlaying);
+            teleported.Stop();
+            game.Do("wait 0.5");
+            Assert.False(teleported.isPlaying);
             Game.NoErrors();
         }
 
@@ -180,6 +194,14 @@ namespace balmy.Tests
             game.Do("wait 1.6");
             Assert.Contains(Object.FindObjectsOfType<Bomb_Default>(), b => b.GetComponent<BoltEntity>().attachToken is BombToken t && t.turretBomb);
             Assert.True(P(1) == null || Health(1) < poisoned);
+
+            // Hit again before it goes, the turret does not explode again.
+            Vector3 turret = Bombs("Bomb_Turret")[0].transform.position;
+            Blast(turret, 0, Game.Team(0));
+            game.Do("wait 1");
+            Blast(turret + new Vector3(0.3f, 0f, 0f), 0, Game.Team(0));
+            game.Do("wait 0.1");
+            Assert.DoesNotContain(Object.FindObjectsOfType<Bomb_ExplodeVisual>(), v => v.gameObject.activeSelf && Vector3.Distance(v.transform.position, turret) < 0.1f);
             Game.NoErrors();
         }
 

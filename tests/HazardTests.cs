@@ -232,7 +232,7 @@ namespace balmy.Tests
         public void AWormholeTakesAPlayerToTheOtherOne()
         {
             var game = Game.StartMatch(null, null, Space);
-            Vector3 exit = Game.Object("Space/WormholeB/Exit").transform.position;
+            Vector3 exit = Game.Object("Space/WormholeB/Exit").transform.position, start = P(0).transform.position;
             game.Do("axis 0 X 1", "hold 0 Fire", "wait 0.1", "release 0 Fire", "axis 0 X 0");
             Transform bomb = All<Bomb_Default>().Single().transform;
             Game.WaitFor(game, () => bomb.position.x > exit.x + 1f, 1.5f);
@@ -243,6 +243,14 @@ namespace balmy.Tests
             game.Do("wait 1");
             Assert.Equal(2f, P(0).transform.position.y, 1);
             Assert.NotEqual(PlayerState.Wormhole, P(0).playerState);
+
+            // A turret fired the same way comes out by the other one with its collider on.
+            P(0).transform.position = start;
+            P(0).ItemPickupLocal((int)ItemId.BombStickySuper);
+            game.Do("wait 0.1", "press 0 CycleBombs", "wait 0.5", "axis 0 X 1", "hold 0 Fire", "wait 0.1", "release 0 Fire", "axis 0 X 0");
+            Transform turret = All<Bomb_Turret>().Single().transform;
+            Game.WaitFor(game, () => turret.position.x > exit.x + 0.5f, 1.5f);
+            Assert.True(turret.GetComponent<BoxCollider>().enabled);
             Game.NoErrors();
         }
     }
