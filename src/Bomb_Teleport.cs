@@ -123,7 +123,7 @@ namespace balmy
 
             if (!exploded)
             {
-                Teleport();
+                state.ExplodeTrigger();
             }
 
             isInAutoDestructRoutine = false;
@@ -247,7 +247,7 @@ namespace balmy
 
             if (entity.isOwner && token.contact)
             {
-                Teleport();         // teleport immediately if the bomb was contact instead of grenade
+                state.ExplodeTrigger();         // teleport immediately if the bomb was contact instead of grenade
             }
         }
         private void OnExplodeTrigger()
@@ -264,7 +264,6 @@ namespace balmy
         }
         private void Teleport()
         {
-            exploded = true;
             gamePlayer.Teleport(transform.position, token.contact);
             Repool();
         }
