@@ -1615,10 +1615,10 @@ namespace balmy
             if (entity.isOwner)
             {
                 motor.moveSpeedResult = motor.moveSpeedDefault;
-                speedboostParticle.Stop();
-                particleItemChar.Stop();
-                StopSpeedBoostTrailEffect();
             }
+            speedboostParticle.Stop();
+            particleItemChar.Stop();
+            StopSpeedBoostTrailEffect();
         }
 
         private void StartSpeedBoostTrailEffect()

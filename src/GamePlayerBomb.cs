@@ -166,6 +166,7 @@ namespace balmy {
         //Events Decommission
         void EventsDecommission () {
             EventManager.RoundEndEvent -= OnRoundEnd;
+            EventManager.TagVisibilitySettingChangedEvent -= OnTagVisibilitySettingsChangedEvent;
         }
 
         //GamePlayerBomb Awake
@@ -417,6 +418,7 @@ namespace balmy {
 
         //Squish Routine
         IEnumerator SquishRoutine () {
+            isInSquishRoutine = true;
             float _time = 0f;
             float _curveValueY = 0f;
             float _curveValueXZ = 0f;
@@ -432,6 +434,7 @@ namespace balmy {
             _curveValueY = squishCurveY.Evaluate (squishCurveTime);
             _curveValueXZ = squishCurveXZ.Evaluate (squishCurveTime);
             anchor.localScale = new Vector3 (_curveValueXZ, _curveValueY, _curveValueXZ);
+            isInSquishRoutine = false;
         }
 
         //Spawn Effects

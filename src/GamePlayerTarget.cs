@@ -160,6 +160,7 @@ namespace balmy
         void EventsDecommission()
         {
             EventManager.RoundEndEvent -= OnRoundEndEvent;
+            EventManager.TagVisibilitySettingChangedEvent -= OnTagVisibilitySettingsChangedEvent;
         }
 
         void OnRoundEndEvent()
@@ -272,7 +273,7 @@ namespace balmy
 
             anchor.transform.position = cam.WorldToScreenPoint(transform.position + new Vector3(0f, 1.2f, 0f));
 
-            Vector3 _offset = new Vector3(0f, Mathf.Lerp(hudZoomInOffset, hudZoomInOffset, cameraZoomRatio), 0f);
+            Vector3 _offset = new Vector3(0f, Mathf.Lerp(hudZoomoutOffset, hudZoomInOffset, cameraZoomRatio), 0f);
 
             hud.transform.localPosition = _offset;
             

@@ -151,6 +151,7 @@ namespace balmy
 						if (bombsRegen[0] > 0)
 						{
 								state.bombTypeCurrent = 0;
+								state.hudBombCount = bombsCurrent[state.bombTypeCurrent];
 						}
 				}
 

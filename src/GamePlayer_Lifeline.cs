@@ -216,6 +216,7 @@ namespace balmy {
 
 		//handles fading in the lifeline dock mesh
 		private IEnumerator FadeInLifelineDockRoutine() {
+			isInFadeInLifelineDockRoutine = true;
 			float _time = 0f;
 			float _normalizedTime;
 
@@ -226,6 +227,7 @@ namespace balmy {
 				_time += Time.deltaTime;
 				yield return null;
 			}
+			isInFadeInLifelineDockRoutine = false;
 		}
 
 		//updates lifeline dock height

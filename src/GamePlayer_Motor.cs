@@ -386,7 +386,7 @@ namespace balmy
 			{
 				slipperyInputX = Mathf.Lerp(0f, inputMovement.x, (_time / _lerpTime));
 				_time += Time.fixedDeltaTime;
-				yield return null;
+				yield return new WaitForFixedUpdate();
 			}
 			isInSlipperyInputRoutine = false;
 		}
@@ -401,7 +401,7 @@ namespace balmy
 			{
 				slipperyAcceleration = Mathf.Lerp(accelerationIce, accelerationExternalForce, (_time / _lerpTime));
 				_time += Time.fixedDeltaTime;
-				yield return null;
+				yield return new WaitForFixedUpdate();
 			}
 			isInSlipperyAccelerationRoutine = false;
 		}
@@ -508,7 +508,7 @@ namespace balmy
 					break;
                 }
 				_timer += Time.fixedDeltaTime;
-				yield return null;
+				yield return new WaitForFixedUpdate();
 			}
 			jumpBufferGrounded = physicsController.collisions.below;
 			jumpBufferActive = false;
@@ -576,7 +576,7 @@ namespace balmy
 				{
 					velocity.y -= wallSlideAcceleration * Time.fixedDeltaTime;
 				}
-				yield return null;
+				yield return new WaitForFixedUpdate();
 			}
 			WallSlideExitEvent();
 			isInWallSlideRoutine = false;

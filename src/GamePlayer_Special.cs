@@ -13,6 +13,8 @@ namespace balmy
 
 		//passthrough
 		private const float passthroughDuration = 10f;
+		private Coroutine passthroughRoutine;
+		private bool isInPassthroughRoutine;
 		public SpecialDelegate PassthroughEnterEvent;
 		public SpecialDelegate PassthroughExitEvent;
 
@@ -92,13 +94,20 @@ namespace balmy
 		#region passthrough
 		private void StartPassthrough()
         {
-			StartCoroutine(PassthroughRoutine());
+			if (isInPassthroughRoutine)
+            {
+				StopCoroutine(passthroughRoutine);
+				isInPassthroughRoutine = false;
+			}
+			passthroughRoutine = StartCoroutine(PassthroughRoutine());
 		}
 		private IEnumerator PassthroughRoutine()
         {
+			isInPassthroughRoutine = true;
 			PassthroughEnterEvent();
 			yield return new WaitForSeconds(passthroughDuration);
 			PassthroughExitEvent();
+			isInPassthroughRoutine = false;
 		}
 		#endregion
 		#region speedboost

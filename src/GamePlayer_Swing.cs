@@ -65,9 +65,17 @@ namespace balmy
             swingTransform = transform.Find("RenderTransform/RotationTransform/ScaleTransform/mesh_body/Racer/global-control/hips_main/hips/spine/chest/head/SwingTransform");
             swingRenderer = transform.Find("RenderTransform/SwingLineRenderer").GetComponent<LineRenderer>();
 
-            swingAnchor = Instantiate(new GameObject(), Vector3.zero, Quaternion.identity).transform;
-            swingHandle = Instantiate(new GameObject(), Vector3.zero, Quaternion.identity).transform;
+            swingAnchor = new GameObject().transform;
+            swingHandle = new GameObject().transform;
             swingHandle.SetParent(swingAnchor, true);
+        }
+
+        void OnDestroy()
+        {
+            if (swingAnchor != null)
+            {
+                Destroy(swingAnchor.gameObject);
+            }
         }
 
         public override void Attached()
@@ -368,7 +376,7 @@ namespace balmy
             }
 
             StartSwingDrawLineRoutine(false, _hit);
-            StartCoroutine(SwingEndDrawLineRoutine(true));
+            StartSwingEndDrawLineRoutine(true, true);
 
             isInCutRopeRoutine = false;
         }
