@@ -109,6 +109,7 @@ namespace balmy
             }
 
             playerConnections[registerIndex] = _connection;
+            lobbyPlayers[registerIndex] = _lobbyPlayer;
             UpdateLobbyPlayerCount();
 
             LobbyPlayerRegisteredEvent lobbyPlayerRegisteredEvent = LobbyPlayerRegisteredEvent.Create();

@@ -79,6 +79,17 @@ namespace balmy
             }
         }
 
+        private void OnDisable()
+        {
+            for (int i = 0; i < 6; i++)
+            {
+                if (LobbyPlayerRegistry.instance.state.lobbyPlayers[i].slotFilled)
+                {
+                    LobbyPlayerRegistry.instance.state.lobbyPlayers[i].entity.GetComponent<LobbyPlayer>().state.RemoveCallback("teamId", PlayerTeamChanged);
+                }
+            }
+        }
+
         private void FixedUpdate()
         {
             InputFixedUpdate();
@@ -198,11 +209,11 @@ namespace balmy
                 bIndicator[i].color = new UnityEngine.Color(bIndicatorColor.r, bIndicatorColor.g, bIndicatorColor.b, 0.2f);
             }
             // sets all indixators to the chosen colors
-            for (int i = 0; i < rSlotsFilled; i++)
+            for (int i = 0; i < UnityEngine.Mathf.Min(rSlotsFilled, teamLimitMax); i++)
             {
                 rIndicator[i].color = new UnityEngine.Color(rIndicatorColor.r, rIndicatorColor.g, rIndicatorColor.b, 1f);
             }
-            for (int i = 0; i < bSlotsFilled; i++)
+            for (int i = 0; i < UnityEngine.Mathf.Min(bSlotsFilled, teamLimitMax); i++)
             {
                 bIndicator[i].color = new UnityEngine.Color(bIndicatorColor.r, bIndicatorColor.g, bIndicatorColor.b, 1f);
             }

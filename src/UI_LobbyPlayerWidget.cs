@@ -104,6 +104,7 @@ using System.Collections.Generic;
 
 			EventsOnEnable();
 			OverlayOnEnable();
+			if (lobbyPlayer != null) PreviewStart();
 		}
 
 		protected override void Start()
@@ -529,7 +530,7 @@ using System.Collections.Generic;
 		void ScrollViewUpdatePosition(int _index)
 		{
 			int _contentCount = menuItems[state].Count;
-			float _barSize = buttonHeight / (buttonHeight * (_contentCount - 1));
+			float _barSize = buttonHeight / (buttonHeight * Mathf.Max(_contentCount - 1, 1));
 			float _normalizedPos = 1f - (_index * _barSize);
 			scrollRect.normalizedPosition = new Vector2(0, _normalizedPos); // 0 = Left, 1 = Top
 		}

@@ -24,6 +24,8 @@ namespace balmy
 		{
 			instance = this;
 			
+			lobbyPlayerPanels.Clear();
+			lobbyPlayerJoinMessage.Clear();
 			for(int i = 0; i < 6; i++)
 			{
 				lobbyPlayerPanels.Add(transform.Find("panelLobbyPlayerList/panelLobbyPlayer" + i).gameObject);
@@ -41,6 +43,13 @@ namespace balmy
 		private void Start()
 		{
 			NavigationStart();
+		}
+		#endregion
+		
+		#region OnDestroy
+		private void OnDestroy()
+		{
+			EventManager.LobbyPlayerRemovedEvent -= OnLobbyPlayerRemoved;
 		}
 		#endregion
 		

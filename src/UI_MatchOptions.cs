@@ -205,6 +205,7 @@ namespace balmy
 
         IEnumerator GameManagerAttachedRoutine()
         {
+            isInGameManagerAttachedRoutine = true;
             while (GameManager.instance == null)
             {
                 yield return new WaitForSeconds(0.1f);
@@ -216,6 +217,7 @@ namespace balmy
             }
 
             OnGameManagerAttached();
+            isInGameManagerAttachedRoutine = false;
         }
 
         void OnGameManagerAttached()

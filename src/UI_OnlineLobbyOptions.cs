@@ -65,6 +65,7 @@ namespace balmy
 
         public void Decommission()
         {
+            GameManagerAttachedDecommission();
             LobbyTypeDecommission();
             LobbySecretDecommission();
             MinPlayersDecommission();
@@ -99,6 +100,7 @@ namespace balmy
         }
         IEnumerator GameManagerAttachedRoutine()
         {
+            isInGameManagerAttachedRoutine = true;
             while (GameManager.instance == null)
             {
                 yield return new WaitForSeconds(0.1f);
@@ -109,9 +111,11 @@ namespace balmy
             }
 
             OnGameManagerAttached();
+            isInGameManagerAttachedRoutine = false;
         }
         void OnGameManagerAttached()
         {
+            gameManagerAttached = true;
             LobbyNameOnGameManagerAttached();
         }
         void GameManagerAttachedDecommission()

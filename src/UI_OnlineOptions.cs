@@ -38,7 +38,6 @@ namespace balmy
 
         void Start()
         {
-            ProfileStart();
             NavigationStart();
         }
 
@@ -108,9 +107,6 @@ namespace balmy
             _previewScript.UpdateSkinHeadgear(SaveManager.skinHeadgearPath);
             _previewScript.UpdateSkinCannon(true, SaveManager.skinCannonPath);
             _tTag.text = SaveManager.tagSetting;
-        }
-        void ProfileStart()
-        {
             EventManager.ProfileChangedEvent += OnProfileChanged;
         }
         void ProfileOnDisable()

@@ -50,6 +50,11 @@ namespace balmy.Tests
             Assert.Equal(2, Roster.lobbyPlayerCount);
             Assert.True(Game.Active(Panels + "5/Panel_Join"));
 
+            // A CPU removed at once after its add goes too.
+            game.Do("press 0 AddCPU", "press 0 RemoveCPU", "wait 0.5");
+            Assert.Equal(2, Roster.lobbyPlayerCount);
+            Assert.False(Game.Active(Panels + "5/LobbyDroneWidget(Clone)"));
+
             game.Do("press 0 StartMenu", "wait 0.5");
             Assert.True(Game.Active(Menus + "MatchOptions"));
             game.Do("click " + Menus + "MatchOptions/Navigation/Anchor/Nav_Back", "wait 0.5");
@@ -228,6 +233,13 @@ namespace balmy.Tests
             Assert.Equal(new[] { 0, 0, 0, 5, 5, 5 }, new[] { 0, 1, 2, 3, 4, 5 }.Select(i => Player(i).state.teamId));
             Assert.True(Game.Active(Teams + "Panel_Main/Panel_Content/Panel_Left/SlotContainer/Slot2/UI_PlayerTeamSelector(Clone)"));
             Assert.Equal(1f, Game.Object(Teams + "Panel_Main/Panel_Content/Panel_Left/SlotsIndicator/Slot2").GetComponent<UnityEngine.UI.Image>().color.a);
+
+            // Pad 2 leaves Red; pads 3 and 4 press left at once, both see a free place and join: Red shows full, and back.
+            game.Do("press 2 SliderRight", "wait 0.1");
+            Rewired.ReInput.Feed.Press(3, "SliderLeft"); Rewired.ReInput.Feed.Press(4, "SliderLeft");
+            game.Do("wait 0.1");
+            Assert.Equal(1f, Game.Object(Teams + "Panel_Main/Panel_Content/Panel_Left/SlotsIndicator/Slot2").GetComponent<UnityEngine.UI.Image>().color.a);
+            game.Do("press 3 SliderRight", "press 4 SliderRight", "wait 0.1", "press 2 SliderLeft", "wait 0.1");
 
             // Next puts the random ones into the smaller team.
             game.Do("click " + Teams + "Navigation/Anchor/Nav_Next", "wait 0.2");

@@ -70,6 +70,13 @@ namespace balmy.Tests
             Assert.Equal(MenuOverlayState.None, MenuManager.overlayState);
             Assert.True(Game.Active(Menus + "OnlineOptions"));
 
+            // Back on a later visit, a tag typed in the profile shows here.
+            game.Do("press 0 Back", "wait 0.2", "click " + Menus + "MainMenu/Panel/ButtonContainer/B_Online", "wait 0.5", "click " + Content + "Panel_Left/B_ProfileOptions", "wait 0.2");
+            for (int i = 0; i < 3; i++) game.Do("axis 0 UIVertical -1", "wait 0.1", "axis 0 UIVertical 0", "wait 0.1");
+            game.Do("press 0 Select", "wait 0.1", "press 0 Select", "wait 0.1", "press 0 StartMenu", "wait 0.2", "press 0 Back", "wait 0.2");
+            Assert.Equal("A", SaveManager.tagSetting);
+            Assert.Equal("A", Text(Content + "Panel_Left/Panel_Tag/T_Tag"));
+
             bool loggedOut = false;
             EventManager.PlayerLoggedOutEvent += () => loggedOut = true;
             game.Do("click " + Content + "Panel_Left/B_Logout", "wait 0.5");
