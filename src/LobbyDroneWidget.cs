@@ -348,7 +348,7 @@ namespace balmy
             int _count = menuItems[state].Count;
             
             //get how many units each element will shift the scroll view
-            float _ratioPartial = buttonHeight / (buttonHeight * (_count - 1));
+            float _ratioPartial = buttonHeight / (buttonHeight * Mathf.Max(_count - 1, 1));
 
             //take one minus the product - product is partial multiplied by index, length in array
             float _positionPortionY = 1f - (_index * _ratioPartial);

@@ -246,7 +246,7 @@ public class UI_ProfileOptions : MonoBehaviour
 	{
 		int boundTotarget = menuItems[state].Count;
 		
-		float scrollDifference = buttonHeight / ((buttonHeight) * ((float)boundTotarget - 1));
+		float scrollDifference = buttonHeight / ((buttonHeight) * Mathf.Max((float)boundTotarget - 1, 1f));
 		
 		float yPos = 1f - ((float)_index * scrollDifference);
 		
