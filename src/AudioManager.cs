@@ -240,8 +240,10 @@ namespace balmy
 
         private IEnumerator AutoFreeChannelRoutine(string _sfxId, int _channel, float _delay)
         {
+            AudioSource _audioSource = activeSFX[_sfxId][_channel].audioSource;
             yield return new WaitForSeconds(_delay);
-            FreeChannel(_sfxId, _channel);
+            if (activeSFX[_sfxId][_channel].audioSource == _audioSource)
+                FreeChannel(_sfxId, _channel);
         }
 
         private void FreeChannel(string _sfxId, int _channel)
@@ -305,8 +307,9 @@ namespace balmy
             float _volumeStart = musicAudioSource.volume;
             float _time = 0.0f;
             float _timeNormalized = 0.0f;
+            string _song = musicCurrent;
 
-            while (_time < _fadeTime)
+            while (_time < _fadeTime && musicCurrent == _song)
             {
                 _timeNormalized = _time / _fadeTime;
                 musicAudioSource.volume = Mathf.Lerp(_volumeStart, 0.0f, _timeNormalized);
@@ -314,7 +317,8 @@ namespace balmy
                 yield return null;
             }
 
-            musicAudioSource.Pause();
+            if (musicCurrent == _song)
+                musicAudioSource.Pause();
         }
 
         // -- Looping -- //

@@ -355,6 +355,9 @@ namespace balmy
 
         public static void OverlayStateSwitcher(MenuOverlayState _state)
         {
+            GameObject _selectionPreOverlay = selectionPreOverlay;
+            MenuOverlayState _overlayStatePrevious = overlayState;
+
             // Exit Current Overlay State.
             OverlayStateExit(overlayState);
 
@@ -363,6 +366,10 @@ namespace balmy
 
             // Enter New Overlay State.
             OverlayStateEnter(overlayState);
+
+            // From one overlay (or the global menu) to another: keep the selection from before the first one.
+            if (_overlayStatePrevious != MenuOverlayState.None || UI_GlobalMenu.isOpen)
+                selectionPreOverlay = _selectionPreOverlay;
         }
 
         // Exit Overlay State.
@@ -477,14 +484,16 @@ namespace balmy
 
         public static void ReturnToPreOverlaySelection()
         {
-            instance.StartCoroutine(instance.ReturnToPreOverlaySelectionRoutine());
+            instance.StartCoroutine(instance.ReturnToPreOverlaySelectionRoutine(overlayState));
         }
 
-        IEnumerator ReturnToPreOverlaySelectionRoutine()
+        IEnumerator ReturnToPreOverlaySelectionRoutine(MenuOverlayState _overlayState)
         {
             yield return null;
 
             yield return new WaitForSeconds(0.1f);
+            if (overlayState != MenuOverlayState.None && overlayState != _overlayState)
+                yield break;
             EventSystem.current.SetSelectedGameObject(null);
 
             EventSystem.current.SetSelectedGameObject(selectionPreOverlay);

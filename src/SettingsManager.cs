@@ -197,7 +197,7 @@ namespace balmy
         public static void SetResolution(int _index, bool _save)
         {
             resolutionSettingIndex = _index;
-            Screen.SetResolution(resolutions[_index].width, resolutions[_index].height, true, 0);
+            Screen.SetResolution(resolutions[_index].width, resolutions[_index].height, windowModeSetting == 0, 0);
             if (_save) SaveSettings();
         }
         public static void SetWindowMode(int _index, bool _save)

@@ -227,6 +227,7 @@ namespace balmy
             }
             sbResolution.SetSelection(currResolutionSetting);
             resolutionTentative = currResolutionSetting;
+            sbWindowMode.SetSelection(SettingsManager.windowModeSetting);
             windowModeTentative = SettingsManager.windowModeSetting;
 
             //Button Listeners stuff

@@ -165,7 +165,8 @@ namespace balmy
                 }
 
                 // start initial selection routine
-                StartCoroutine(MakeInitialSelectionRoutine());
+                if (state == GlobalMenuState.Open)
+                    StartCoroutine(MakeInitialSelectionRoutine());
             }
         }
 

@@ -97,6 +97,9 @@ namespace balmy.Tests
             game.Do("press 0 Back", "wait 0.5");
             Assert.Equal(MenuOverlayState.None, MenuManager.overlayState);
             Assert.Equal("selected: " + MainMenu + "B_Options", Selected(game));
+            game.Do("click " + MainMenu + "B_Options", "wait 0.5", "press 0 Back", "wait 0.2", "click " + MainMenu + "B_Options", "wait 0.4");
+            Assert.Contains(Game.Object("AudioManager").GetComponents<AudioSource>(), s => s.clip != null && s.clip.name == "UI_Next" && s.isPlaying);
+            game.Do("press 0 Back", "wait 0.5");
 
             game.Do("click " + MainMenu + "B_Local", "wait 2.5");
             Assert.Equal(new[] { "LocalLobby" }, ActiveMenus());
@@ -113,12 +116,17 @@ namespace balmy.Tests
             game.Do("press 0 GlobalMenu", "wait 0.2");
             Assert.True(UI_GlobalMenu.isOpen);
             Assert.Equal("selected: " + Global + "B_GameOptions", Selected(game));
-            game.Do("press 0 GlobalMenu", "wait 0.3");
+            game.Do("wait 1", "press 0 GlobalMenu", "wait 0.05");
+            Assert.DoesNotContain(Game.Object("AudioManager").GetComponents<AudioSource>(), s => s.clip != null && s.clip.name == "UI_Scroll" && s.isPlaying);
+            game.Do("wait 0.25");
             Assert.False(UI_GlobalMenu.isOpen);
 
             game.Do("press 0 GlobalMenu", "wait 0.2", "click " + Global + "B_GameOptions", "wait 0.3");
             Assert.False(UI_GlobalMenu.isOpen);
             Assert.True(Game.Active(Options.TrimEnd('/')));
+            game.Do("press 0 Back", "wait 0.5");
+            Assert.Equal("selected: none", Selected(game));
+            game.Do("click " + MainMenu + "B_Options", "wait 0.5");
 
             game.Do("press 0 GlobalMenu", "wait 0.2", "click " + Global + "B_Profile", "wait 0.3");
             Assert.True(Game.Active(Profile.TrimEnd('/')));
@@ -160,6 +168,8 @@ namespace balmy.Tests
             Assert.Equal(Color.black, Game.Object("MouseJoystick/Image_Joystick").GetComponent<Image>().color);
             Assert.Equal(1600, Screen.width);
             Assert.False(Screen.fullScreen);
+            SettingsManager.SetResolution(2, false);
+            Assert.False(Screen.fullScreen);
             string _saved = Settings();
             foreach (string _pair in new[] { "\"VolumeMaster\": 7", "\"VSync\": true", "\"Shadows\": false", "\"Bloom\": false", "\"performancestats\": false",
                 "\"MouseControlScheme\": 1", "\"MouseJoystickColor\": 1", "\"TagVisibilityFFA\": 2", "\"TagVisibilityTeams\": 0", "\"WindowMode\": 1" })
@@ -173,7 +183,7 @@ namespace balmy.Tests
         {
             var game = new Game();
             File.WriteAllText(Application.persistentDataPath + "/UserSettings.json", Settings().Replace("\"VolumeMusic\": 10", "\"VolumeMusic\": 3")
-                .Replace("\"Shadows\": true", "\"Shadows\": false").Replace("\"performancestats\": true", "\"performancestats\": false"));
+                .Replace("\"Shadows\": true", "\"Shadows\": false").Replace("\"performancestats\": true", "\"performancestats\": false").Replace("\"WindowMode\": 0", "\"WindowMode\": 1"));
             game.session.Execute("quit");
             var next = new balmy.Host.Session(0);
             next.Execute("wait 0.2");
@@ -184,6 +194,7 @@ namespace balmy.Tests
             next.Execute("wait 0.2");
             Assert.Contains("SB_MusicVolume [30%]", next.Execute("show"));
             Assert.Contains("SB_Shadows [DISABLED]", next.Execute("show"));
+            Assert.Contains("SB_WindowMode [WINDOWED]", next.Execute("show"));
             Game.NoErrors();
         }
 
@@ -199,6 +210,7 @@ namespace balmy.Tests
             Assert.Equal("selected: " + Right + "B_ControllerMap", Selected(game));
 
             game.Do("click " + Right + "B_ChangeControls", "wait 0.2");
+            Assert.StartsWith("selected: " + Remaps, Selected(game));
             Assert.Contains(Remaps + "Keyboard/R_Jump/T_Element: Space", game.Do("show"));
             game.Do("click " + Remaps + "Keyboard/R_Jump/Button", "wait 0.1", "element 0 Keyboard U", "wait 0.2");
             Assert.Contains(Remaps + "Keyboard/R_Jump/T_Element: U", game.Do("show"));
@@ -211,6 +223,8 @@ namespace balmy.Tests
             game.Do("click " + Right + "B_ResetControls", "click " + Right + "B_ChangeControls", "wait 0.2");
             Assert.Contains(Remaps + "Keyboard/R_Jump/T_Element: Space", game.Do("show"));
             Assert.Equal("Right Trigger", Game.Object(Remaps + "Joystick/R_Fire/Image_Element").GetComponent<Image>().sprite.name);
+            game.Do("press 0 Back", "wait 0.3", "press 0 Back", "wait 0.5");
+            Assert.Equal("selected: " + MainMenu + "B_Options", Selected(game));
             Game.NoErrors();
         }
 
