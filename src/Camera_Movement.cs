@@ -112,6 +112,7 @@ namespace balmy {
 		}
 		
 		void CalculateDestination () {
+			targets.RemoveAll( _target => _target == null );
 			float[] _allXPositionOfTargetsInARound = new float[targets.Count];
 			float[] _allZPositionOfTargetsInARound = new float[targets.Count];
 

@@ -24,9 +24,12 @@ public class CombineSkinnedMeshRenderer : MonoBehaviour {
             Transform[] targetBones = target.bones;
             for (int i = 0; i < targetBones.Length; ++i) {
                 string boneName = targetBones[i].name;
-                if (!bones.TryGetValue(boneName, out targetBones[i])) {
+                Transform bone;
+                if (!bones.TryGetValue(boneName, out bone)) {
                     Debug.LogError("failed to get bone: " + boneName);
                     Debug.Break();
+                } else {
+                    targetBones[i] = bone;
                 }
             }
             target.bones = targetBones;

@@ -255,6 +255,9 @@ namespace balmy
                     StopCoroutine(lungeCooldownRoutine);
                     isInLungeCooldownRoutine = false;
                 }
+
+                isInContactDamageCooldownRoutine = false;
+                isInChangeDirectionCooldownRoutine = false;
             }
 
             isAliveLocal = true;
@@ -827,7 +830,7 @@ namespace balmy
             evnt.attackerId = _attackerMatchId;
             evnt.Send();
                            
-            if(LobbyPlayerRegistry.instance.state.lobbyPlayers[_attackerMatchId].entity.GetComponent<LobbyPlayer>().token.playerLocalId == 0)
+            if(_attackerMatchId != -1 && LobbyPlayerRegistry.instance.state.lobbyPlayers[_attackerMatchId].entity.GetComponent<LobbyPlayer>().token.playerLocalId == 0)
             {
                 SteamStatsAndAchievements.instance.statPlayerKillsSandWorm++;
             }
@@ -880,6 +883,7 @@ namespace balmy
             {
                 StopCoroutine(lungeRoutine);
                 isInLungeRoutine = false;
+                state.LungeExitTrigger();
             }
         }
         #endregion

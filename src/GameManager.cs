@@ -40,6 +40,7 @@ namespace balmy {
         }
 						
 		public void Decommission() {
+			StatePreMatchDecommission();
 			StatePreRoundDecommission();
 			StateRoundDecommission();
 
@@ -270,6 +271,9 @@ namespace balmy {
 		}
 		
 		void StatePreRoundExit() {
+			clientSetupGrid 	= new bool[ 6 ];
+			clientSpawnedPlayer = new bool[ 6 ];
+
 			if(BoltNetwork.isServer) {
 				//Hide ClientInformation
 				GameManagerShowClientStatus _showStatus = GameManagerShowClientStatus.Create();
@@ -363,7 +367,7 @@ namespace balmy {
 		}
 		
 		void StateRoundExit() {
-			if(BoltNetwork.isServer) {
+			if(BoltNetwork.isServer && (GameState) state.gameState != GameState.Scoreboard) {
 				RoundEndEvent.Create().Send();
 				RoundCleanupEvent.Create().Send(); //Make way for the next round
 			}

@@ -16,7 +16,7 @@ namespace balmy {
 		[System.NonSerialized]
 		public PathfindingMap m_pathfindingMap = new PathfindingMap( gridColumns, gridRows, Vector3.zero, 1f );
 
-		// The layout's last row, the map's y = 0 (the map counts up from the bottom).
+		// The layout's last row that the grid holds, the map's y = 0 (the map counts up from the bottom).
 		private int bottomRow;
 
 		private Coroutine setupGridRoutine;
@@ -60,7 +60,7 @@ namespace balmy {
 			yield return null;
 
 			ArenaLayout _layout = GameObject.Find( "Grid" ).GetComponent<ArenaLayout>();
-			bottomRow = _layout.rows.Length - 1;
+			bottomRow = Mathf.Clamp( _layout.rows.Length, 0, gridRows ) - 1;
 			m_pathfindingMap = new PathfindingMap( gridColumns, gridRows, _layout.transform.position + Vector3.down * ( bottomRow * _layout.blockSize ), _layout.blockSize );
 
 			for( int _r = 0; _r < Mathf.Min( _layout.rows.Length, gridRows ); _r++ ) {

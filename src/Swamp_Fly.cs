@@ -149,6 +149,7 @@ namespace balmy
 			isFrozen = false;
 			freeze.ClientStopFreeze();
 			isAliveLocal = true;
+			isInDamageCooldownRoutine = false;
 			gameObject.SetActive(false);
 		}
 		#endregion

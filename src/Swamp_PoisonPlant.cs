@@ -234,6 +234,7 @@ namespace balmy
             yield return new WaitForSeconds(poisonDuration);
 
             ViewHide();
+            IPoisonableDecommission();
 
             if (entity.isOwner)
                 Repool();

@@ -280,6 +280,14 @@ namespace balmy
         public void EnableHUD(bool _enable)
         {
             gameObject.SetActive(_enable);
+
+            if (!_enable)
+            {
+                isInChargeFlashEffectRoutine = false;
+                isInItemPickupAnimationRoutine = false;
+                isInShowTagRoutine = false;
+                isInCommotionRoutine = false;
+            }
         }
 
 
@@ -480,7 +488,7 @@ namespace balmy
             {
                 StartChargeFlashEffect(true);
             }
-            else
+            else if (_bombCount > 0)
             {
                 StartChargeFlashEffect(false);
             }

@@ -85,6 +85,9 @@ namespace balmy.Tests
             Assert.Equal(-5f, worm.transform.position.y, 2);
             Game.WaitFor(game, () => worm.state.isLunging, 6f);
             game.Do("axis 0 X 0");
+            GameObject other = Object.Instantiate(worm.gameObject, worm.transform.position, Quaternion.identity); // another worm in its lunge
+            worm.OnTriggerLungeDamageEnter(other.GetComponent<Collider>());
+            Object.Destroy(other);
             Game.WaitFor(game, () => Health(0) < 100, 1f);
             Assert.Equal(0, (100 - Health(0)) % 25);
 

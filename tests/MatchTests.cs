@@ -60,10 +60,15 @@ namespace balmy.Tests
             Assert.Equal(1, Match.teamScore[Game.Team(1)].scoreTotal);
             Assert.NotEqual(MedalColor(1, 0), MedalColor(0, 0));
             Assert.Equal(3, Game.Object(Teams).transform.GetChild(1).Find("Panel_Medals").childCount);
+            ArenaLayout layout = Game.Object("Forest/Grid").GetComponent<ArenaLayout>();
+            layout.rows = layout.rows.Concat(Enumerable.Repeat("", 50)).ToArray(); // a taller layout, empty below the floor
 
             // The next round starts on its overlay, the pads still off the players; then they move them.
             Game.WaitFor(game, () => BomsyData.isInRoundStartScreen, 12f);
+            game.Do("wait 0.05"); // the overlay opens when the round's event arrives
             Assert.True(Game.Active("MenuManager/OverlayMenus/RoundStart"));
+            Assert.Equal(46, Game.Object("Forest/Grid").transform.childCount);
+            Assert.Contains(Game.Object("Forest/Grid").GetComponentsInChildren<GridBlock>(), b => b.itemId == BomsyData.itemPrefabIds.Count); // the round's giftbox
             float x = Game.Player(0).transform.position.x;
             game.Do("axis 0 X 1", "wait 0.5");
             Assert.Equal(x, Game.Player(0).transform.position.x);
@@ -129,7 +134,7 @@ namespace balmy.Tests
         public void PauseHidesTheHudResumesAndReturnsToTheLobby()
         {
             var game = Game.StartMatch();
-            game.Do("press 1 StartPlayer", "wait 0.2");
+            game.Do("press 0 Commotion0", "wait 0.1", "press 1 StartPlayer", "wait 0.2");
             Assert.True(Game.Active(Menus + "PauseMenu"));
             Assert.Contains(Pause + "B_QuitMatch [RETURN TO LOBBY]", game.Do("show"));
             Assert.False(Game.Active("HUDManager/HUD0/HUD"));
@@ -137,6 +142,8 @@ namespace balmy.Tests
             game.Do("click " + Pause + "B_Resume", "wait 0.2");
             Assert.False(Game.Active(Menus + "PauseMenu"));
             Assert.True(Game.Active("HUDManager/HUD0/HUD"));
+            game.Do("wait 2", "press 0 Commotion1", "wait 0.1"); // the commotion cut off by the pause does not block the next
+            Assert.Equal(UI_HUDManager.instance.commotionSprites[1], Game.Object("HUDManager/HUD0/Commotion/Image_Commotion").GetComponent<Image>().sprite);
 
             game.Do("press 0 StartPlayer", "wait 0.2", "click " + Pause + "B_QuitMatch", "wait 0.5");
             Assert.Equal(GameState.Lobby, State);
