@@ -367,7 +367,7 @@ namespace balmy {
 		}
 		
 		void StateRoundExit() {
-			if(BoltNetwork.isServer && (GameState) state.gameState != GameState.Scoreboard) {
+			if(BoltNetwork.isServer) {
 				RoundEndEvent.Create().Send();
 				RoundCleanupEvent.Create().Send(); //Make way for the next round
 			}
