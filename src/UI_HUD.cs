@@ -636,8 +636,8 @@ namespace balmy
             float _alpha = 0;
             float _newY = 0;
 
-            float _startPos = Mathf.Lerp(itemPickupCloseStart, itemPickupFarStart, 1f);
-            float _endPos = Mathf.Lerp(itemPickupCloseEnd, itemPickupFarEnd, 1f);
+            float _startPos = Mathf.Lerp(itemPickupCloseStart, itemPickupFarStart, 1f - zoomRatio);
+            float _endPos = Mathf.Lerp(itemPickupCloseEnd, itemPickupFarEnd, 1f - zoomRatio);
 
             while (_time < UI_HUDManager.instance.itemPickupAnimationTime)
             {
