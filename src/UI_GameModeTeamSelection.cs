@@ -227,7 +227,6 @@ namespace balmy
             {
                 if (LobbyPlayerRegistry.instance.state.lobbyPlayers[i].slotFilled)
                 {
-                    LobbyPlayerRegistry.instance.state.lobbyPlayers[i].entity.GetComponent<LobbyPlayer>().state.RemoveCallback("teamId", PlayerTeamChanged);
                     LobbyPlayerRegistry.instance.state.lobbyPlayers[i].entity.GetComponent<LobbyPlayer>().state.AddCallback("teamId", PlayerTeamChanged);
                 }
             }
