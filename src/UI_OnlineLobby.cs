@@ -215,7 +215,7 @@ namespace balmy
 
         private void NavSwapTeams()
         {
-            if (GameManager.instance.state.teamSetting == (int)TeamSetting.TEAM)
+            if (gameManagerAttached && localLobbyPlayer != null && GameManager.instance.state.teamSetting == (int)TeamSetting.TEAM)
             {
                 LobbyPlayerRequestTeamSwap _event = LobbyPlayerRequestTeamSwap.Create();
                 _event.playerMatchId = localLobbyPlayer.state.playerMatchId;
