@@ -265,7 +265,7 @@ namespace balmy
                 token.teamId = state.teamId;
                 token.health = _health;
                 token.comeback = _comeback;
-                token.gamePlayerState = 0;
+                token.gamePlayerState = (int)GamePlayerState.Device;
                 token.skinBody = state.skinBodyPath;
                 token.skinHeadgear = state.skinHeadgearPath;
                 token.skinCannon = state.skinCannonPath;
@@ -302,7 +302,7 @@ namespace balmy
                 token.playerLocalId = this.token.playerLocalId;
                 token.playerTag = state.tag;
                 token.teamId = state.teamId;
-                token.gamePlayerState = 1;
+                token.gamePlayerState = (int)GamePlayerState.Target;
                 BoltNetwork.Instantiate(BoltPrefabs.GamePlayer_Target, token, _position, Quaternion.identity);
             }
         }
@@ -316,7 +316,7 @@ namespace balmy
                 token.playerLocalId = this.token.playerLocalId;
                 token.playerTag = state.tag;
                 token.teamId = state.teamId;
-                token.gamePlayerState = 2;
+                token.gamePlayerState = (int)GamePlayerState.Bomb;
                 BoltNetwork.Instantiate(BoltPrefabs.GamePlayer_Bomb, token, _position, Quaternion.identity);
             }
         }
@@ -333,7 +333,7 @@ namespace balmy
 
         void TeamOnGameManagerTeamSettingChanged()
         {
-            if(GameManager.instance.state.teamSetting == 0) // FFA
+            if(GameManager.instance.state.teamSetting == (int)TeamSetting.FREE) // FFA
             {
                 if(entity.isOwner)
                 {

@@ -31,7 +31,7 @@ namespace balmy
 
         public static void GamePlayerSpawned(int _playerMatchId)
         {
-            instance.state.lobbyPlayers[_playerMatchId].gamePlayerState = 0;
+            instance.state.lobbyPlayers[_playerMatchId].gamePlayerState = (int)GamePlayerState.Device;
             instance.state.lobbyPlayers[_playerMatchId].isAlive = true;
         }
 
@@ -80,7 +80,7 @@ namespace balmy
                     {
                         instance.state.lobbyPlayers[_playerLocalId].slotFilled = true;
                         instance.state.lobbyPlayers[_playerLocalId].entity = _entity;
-                        instance.state.lobbyPlayers[_playerLocalId].gamePlayerState = 4;
+                        instance.state.lobbyPlayers[_playerLocalId].gamePlayerState = (int)GamePlayerState.None;
                         instance.state.lobbyPlayers[_playerLocalId].isAlive = false;
                         registerIndex = _playerLocalId;
                     }
@@ -135,7 +135,7 @@ namespace balmy
         {
             instance.state.lobbyPlayers[_playerMatchId].slotFilled = false;
             instance.state.lobbyPlayers[_playerMatchId].isAlive = false;
-            instance.state.lobbyPlayers[_playerMatchId].gamePlayerState = 4;
+            instance.state.lobbyPlayers[_playerMatchId].gamePlayerState = (int)GamePlayerState.None;
             instance.state.lobbyPlayers[_playerMatchId].entity = null;
             lobbyPlayers[_playerMatchId] = null;
             playerConnections[_playerMatchId] = null;
@@ -156,7 +156,7 @@ namespace balmy
 
             instance.state.lobbyPlayers[_playerMatchId].slotFilled = false;
             instance.state.lobbyPlayers[_playerMatchId].isAlive = false;
-            instance.state.lobbyPlayers[_playerMatchId].gamePlayerState = 4;
+            instance.state.lobbyPlayers[_playerMatchId].gamePlayerState = (int)GamePlayerState.None;
             instance.state.lobbyPlayers[_playerMatchId].entity = null;
             UpdateLobbyPlayerCount();
         }
