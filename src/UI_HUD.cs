@@ -720,7 +720,7 @@ namespace balmy
 
             bool _teams = DetectTeams();
 
-            if ( (_teams && SettingsManager.tagVisibilityTeamsSetting == 1) || (!_teams && SettingsManager.tagVisibilityFFASetting == 1))
+            if ( (_teams && SettingsManager.tagVisibilityTeamsSetting == VisibilitySetting.AlwaysVisible) || (!_teams && SettingsManager.tagVisibilityFFASetting == VisibilitySetting.AlwaysVisible))
             {
                 panelTag.SetActive(true);
             }
@@ -767,7 +767,7 @@ namespace balmy
 
             if (_teams)
 			{
-                if (SettingsManager.tagVisibilityTeamsSetting == (int)VisibilitySetting.AlwaysVisible || SettingsManager.tagVisibilityTeamsSetting == (int)VisibilitySetting.SkirmishOnly)
+                if (SettingsManager.tagVisibilityTeamsSetting == VisibilitySetting.AlwaysVisible || SettingsManager.tagVisibilityTeamsSetting == VisibilitySetting.SkirmishOnly)
 				{
                     panelTag.SetActive(true);
                 }
@@ -775,7 +775,7 @@ namespace balmy
 
             if (!_teams)
 			{
-                if (SettingsManager.tagVisibilityFFASetting == (int)VisibilitySetting.AlwaysVisible || SettingsManager.tagVisibilityFFASetting == (int)VisibilitySetting.SkirmishOnly)
+                if (SettingsManager.tagVisibilityFFASetting == VisibilitySetting.AlwaysVisible || SettingsManager.tagVisibilityFFASetting == VisibilitySetting.SkirmishOnly)
 				{
                     panelTag.SetActive(true);
                 }
@@ -786,8 +786,8 @@ namespace balmy
 
             // Hide again if the setting is show when a player joins
             //
-            if ( (_teams && SettingsManager.tagVisibilityTeamsSetting == (int)VisibilitySetting.SkirmishOnly) || 
-                (!_teams && SettingsManager.tagVisibilityFFASetting == (int)VisibilitySetting.SkirmishOnly) )
+            if ( (_teams && SettingsManager.tagVisibilityTeamsSetting == VisibilitySetting.SkirmishOnly) || 
+                (!_teams && SettingsManager.tagVisibilityFFASetting == VisibilitySetting.SkirmishOnly) )
             {
                 panelTag.SetActive(false);
             }
