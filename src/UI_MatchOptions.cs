@@ -544,11 +544,11 @@ namespace balmy
             {
                 switch (GameManager.instance.state.itemSetSetting)
                 {
-                    case 0:
-                    case 2:
+                    case (int)ItemSetSetting.NONE:
+                    case (int)ItemSetSetting.RANDOM:
                         itemButtons[i].SetEnabled(false);
                         break;
-                    case 1:
+                    case (int)ItemSetSetting.MANUAL:
                         itemButtons[i].SetEnabled(true);
                         break;
                 }
@@ -573,11 +573,11 @@ namespace balmy
             {
                 switch (GameManager.instance.state.itemSetSetting)
                 {
-                    case 0:
-                    case 2:
+                    case (int)ItemSetSetting.NONE:
+                    case (int)ItemSetSetting.RANDOM:
                         itemButtons[i].SetEnabled(false);
                         break;
-                    case 1:
+                    case (int)ItemSetSetting.MANUAL:
                         itemButtons[i].SetEnabled(true);
                         break;
                 }
