@@ -505,7 +505,7 @@ namespace balmy
             }
 
             playerSlots[(int)UI_OnlineLobbySlots.TeamSwap] = transform.Find("SlotSwap").GetComponent<UI_OnlineLobbySlot>();
-            playerSlots[6].Init();
+            playerSlots[(int)UI_OnlineLobbySlots.TeamSwap].Init();
 
             tSwapText = transform.Find("SlotSwap/Text").GetComponent<Text>();
 
@@ -556,7 +556,7 @@ namespace balmy
                         playerSlots[i].SetSlotEnabled(slotActive, BomsyData.teamData[i].teamColor);
                     }
                     
-                    playerSlots[6].SetSlotEnabled(false, BomsyData.teamSwapColor);
+                    playerSlots[(int)UI_OnlineLobbySlots.TeamSwap].SetSlotEnabled(false, BomsyData.teamSwapColor);
 
                     Color _color = BomsyData.teamSwapColor;
                     _color.a = 0.25f;
