@@ -244,11 +244,11 @@ public class UI_ProfileOptions : MonoBehaviour
 	
 	private void ScrollViewUpdatePosition(int _index)
 	{
-		int boundTotarget = menuItems[state].Count;
+		int activeItems = menuItems[state].Count;
 		
-		float scrollDifference = buttonHeight / ((buttonHeight) * Mathf.Max((float)boundTotarget - 1, 1f));
+		float scrollDifference = buttonHeight / (buttonHeight * Mathf.Max(activeItems - 1, 1f));
 		
-		float yPos = 1f - ((float)_index * scrollDifference);
+		float yPos = 1f - (_index * scrollDifference);
 		
 		scrollRect.normalizedPosition = new Vector2(0f, yPos);
 	}
@@ -257,7 +257,7 @@ public class UI_ProfileOptions : MonoBehaviour
 	{
 		int activeItems = menuItems[state].Count;
 		
-		contentRectTransform.sizeDelta = new Vector2(0f, (float)activeItems * buttonHeight);
+		contentRectTransform.sizeDelta = new Vector2(0f, activeItems * buttonHeight);
 	}
 	
 	private void InitScroll()
