@@ -150,7 +150,7 @@ namespace balmy
             //update text on lobby widget element group
             if(lobbyPlayer.entity.isOwner == true)
             {
-                tagTopLevelButton.UpdateText("TAG: ", lobbyPlayer.state.tag);                
+                tagTopLevelButton.UpdateText(tagTitle + ": ", lobbyPlayer.state.tag);                
             }
         }
 
@@ -538,7 +538,7 @@ namespace balmy
         {
 
             tagTopLevelButton = CreateButton(1, string.Empty, true, topLevelContainer.transform);
-            tagTopLevelButton.UpdateText("TAG: ", lobbyPlayer.state.tag);
+            tagTopLevelButton.UpdateText(tagTitle + ": ", lobbyPlayer.state.tag);
 
             menuItems[State.TopLevel].Add(tagTopLevelButton);
             tagTopLevelButton.SelectedEvent = TagTopLevelButtonSelected;
@@ -579,7 +579,7 @@ namespace balmy
             {               
                 lobbyPlayer.state.tag = _string;
 
-                tagTopLevelButton.UpdateText("TAG: ", _string);
+                tagTopLevelButton.UpdateText(tagTitle + ": ", _string);
 
                 ChangeButtonSelectionJump(1, true);
 
