@@ -27,8 +27,8 @@ namespace balmy
         private UI_Button bNavBack;
         private UI_Button bNavNext;
 
-        private UnityEngine.UI.Image[] rIndicator = new UnityEngine.UI.Image[3];
-        private UnityEngine.UI.Image[] bIndicator = new UnityEngine.UI.Image[3];
+        private UnityEngine.UI.Image[] rIndicator = new UnityEngine.UI.Image[teamLimitMax];
+        private UnityEngine.UI.Image[] bIndicator = new UnityEngine.UI.Image[teamLimitMax];
         private const int teamLimitMax = 3;
         private static int rSlotsFilled;
         private static int bSlotsFilled;
