@@ -85,8 +85,7 @@ namespace balmy
 
         private void ExplosionAttached()
         {
-            IBombState state = base.state;
-            state.OnExplodeTrigger = (Action) Delegate.Combine(state.OnExplodeTrigger, new Action(this.OnExplodeTrigger));
+            base.state.OnExplodeTrigger += this.OnExplodeTrigger;
             if (base.entity.isOwner && this.token.contact)
             {
                 base.state.ExplodeTrigger();
@@ -131,8 +130,8 @@ namespace balmy
                     }
                     float time = 1f - Mathf.Clamp(ExtensionMethods.Remap(num2, 0f, this.token.radiusSize, 0f, 1f), 0f, 1f);
                     int target = (int) Mathf.Lerp(25f, 50f, time);
-                    Vector3 velocity = Vector3.Normalize((Vector3) (vector - base.transform.position));
-                    if (health.AdjustHealthLocal(-target, this.token.playerMatchId, this.token.teamId, (Vector3) (velocity * 100f)))
+                    Vector3 velocity = Vector3.Normalize(vector - base.transform.position);
+                    if (health.AdjustHealthLocal(-target, this.token.playerMatchId, this.token.teamId, velocity * 100f))
                     {
                         if ((this.token.turretBomb && base.entity.isControllerOrOwner) && (this.token.playerLocalId == 0))
                         {
@@ -342,7 +341,7 @@ namespace balmy
 
         private void ViewAttached()
         {
-            this.radiusObject.transform.localScale = (Vector3) (new Vector3(2f, 2f, 2f) * this.token.radiusSize);
+            this.radiusObject.transform.localScale = new Vector3(2f, 2f, 2f) * this.token.radiusSize;
         }
 
         private void ViewAwake()
@@ -369,10 +368,8 @@ namespace balmy
 
         private void WormholeAttached()
         {
-            IBombState state = base.state;
-            state.OnWormholeEnterTrigger = (Action) Delegate.Combine(state.OnWormholeEnterTrigger, new Action(this.OnWormholeEnterTrigger));
-            IBombState local2 = base.state;
-            local2.OnWormholeExitTrigger = (Action) Delegate.Combine(local2.OnWormholeExitTrigger, new Action(this.OnWormholeExitTrigger));
+            base.state.OnWormholeEnterTrigger += this.OnWormholeEnterTrigger;
+            base.state.OnWormholeExitTrigger += this.OnWormholeExitTrigger;
         }
 
         private void WormholeDecommission()
@@ -396,18 +393,18 @@ namespace balmy
             Vector3 storedVelocity = this.velocity;
             Vector3[] path = new Vector3[7];
             float distance = Vector3.Distance(_wormholeEnter, _wormholeExit);
-            Vector3 direction = Vector3.Normalize((Vector3) (_wormholeExit - _wormholeEnter));
+            Vector3 direction = Vector3.Normalize(_wormholeExit - _wormholeEnter);
             path[0] = base.transform.position;
             path[1] = new Vector3(_wormholeEnter.x, _wormholeEnter.y, 0f);
-            path[2] = base.transform.position + ((Vector3) (direction * (distance * 0.2f)));
-            path[3] = base.transform.position + ((Vector3) (direction * (distance * 0.4f)));
-            path[4] = base.transform.position + ((Vector3) (direction * (distance * 0.6f)));
-            path[5] = base.transform.position + ((Vector3) (direction * (distance * 0.8f)));
+            path[2] = base.transform.position + (direction * (distance * 0.2f));
+            path[3] = base.transform.position + (direction * (distance * 0.4f));
+            path[4] = base.transform.position + (direction * (distance * 0.6f));
+            path[5] = base.transform.position + (direction * (distance * 0.8f));
             path[6] = new Vector3(_wormholeExit.x, _wormholeExit.y, 0f);
             for (int i = 2; i <= 5; i++)
             {
-                float x = UnityEngine.Random.Range((float) -2f, (float) 2f);
-                float y = UnityEngine.Random.Range((float) -2f, (float) 2f);
+                float x = UnityEngine.Random.Range(-2f, 2f);
+                float y = UnityEngine.Random.Range(-2f, 2f);
                 float z = UnityEngine.Random.Range(this.wormholeZRandomRange.x, this.wormholeZRandomRange.y);
                 path[i] += new Vector3(x, y, z);
             }

@@ -411,7 +411,7 @@ namespace balmy
 
         void ExplosionAttached()
         {
-            state.OnExplodeTrigger = (Action)Delegate.Combine(state.OnExplodeTrigger, new Action(OnExplodeTrigger));
+            state.OnExplodeTrigger += OnExplodeTrigger;
 
             // Host reset
             if (entity.isOwner && token.contact)
@@ -519,13 +519,13 @@ namespace balmy
         #region Wormhole
         void WormholeAwake()
         {
-            wormholeTrail = transform.Find("RenderTransform/WormholeTrail").GetComponent<TrailRenderer>() as TrailRenderer;
+            wormholeTrail = transform.Find("RenderTransform/WormholeTrail").GetComponent<TrailRenderer>();
         }
 
         void WormholeAttached()
         {
-            state.OnWormholeEnterTrigger = (Action)Delegate.Combine(state.OnWormholeEnterTrigger, new Action(OnWormholeEnterTrigger));
-            state.OnWormholeExitTrigger = (Action)Delegate.Combine(state.OnWormholeExitTrigger, new Action(OnWormholeExitTrigger));
+            state.OnWormholeEnterTrigger += OnWormholeEnterTrigger;
+            state.OnWormholeExitTrigger += OnWormholeExitTrigger;
         }
 
         public void EnterWormhole(Vector3 _wormholeEnter, Vector3 _wormholeExit)
