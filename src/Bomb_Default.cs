@@ -39,7 +39,7 @@ namespace balmy
         private Color radiusColor;
         [SerializeField]
         private Color trailColor;
-        private const int damageMin = 0x19;
+        private const int damageMin = 25;
         private const int damageMax = 50;
 
         private void Awake()
@@ -110,28 +110,28 @@ namespace balmy
             Collider[] colliderArray = Physics.OverlapSphere(base.transform.position, this.token.radiusSize);
             for (int index = 0; index < colliderArray.Length; index++)
             {
-                IHittable component = colliderArray[index].GetComponent<IHittable>();
-                if (component != null)
+                IHittable hittable = colliderArray[index].GetComponent<IHittable>();
+                if (hittable != null)
                 {
-                    component.HitLocal(this.token.playerMatchId);
+                    hittable.HitLocal(this.token.playerMatchId);
                 }
                 IHealth health = colliderArray[index].GetComponent<IHealth>();
                 if (health != null)
                 {
-                    Vector3 vector = colliderArray[index].ClosestPointOnBounds(base.transform.position);
-                    float num2 = Vector3.Distance(base.transform.position, vector);
-                    if (num2 < 0.3f)
+                    Vector3 closestPoint = colliderArray[index].ClosestPointOnBounds(base.transform.position);
+                    float distance = Vector3.Distance(base.transform.position, closestPoint);
+                    if (distance < 0.3f)
                     {
-                        num2 = 0f;
+                        distance = 0f;
                         if (base.entity.isControllerOrOwner && (this.token.playerLocalId == 0))
                         {
                             StatsTracker.instance.AchAimbotDirectHit();
                         }
                     }
-                    float time = 1f - Mathf.Clamp(ExtensionMethods.Remap(num2, 0f, this.token.radiusSize, 0f, 1f), 0f, 1f);
-                    int target = (int) Mathf.Lerp(25f, 50f, time);
-                    Vector3 velocity = Vector3.Normalize(vector - base.transform.position);
-                    if (health.AdjustHealthLocal(-target, this.token.playerMatchId, this.token.teamId, velocity * 100f))
+                    float damageRatio = 1f - Mathf.Clamp(ExtensionMethods.Remap(distance, 0f, this.token.radiusSize, 0f, 1f), 0f, 1f);
+                    int damage = (int) Mathf.Lerp(damageMin, damageMax, damageRatio);
+                    Vector3 direction = Vector3.Normalize(closestPoint - base.transform.position);
+                    if (health.AdjustHealthLocal(-damage, this.token.playerMatchId, this.token.teamId, direction * explosionForce))
                     {
                         if ((this.token.turretBomb && base.entity.isControllerOrOwner) && (this.token.playerLocalId == 0))
                         {
@@ -149,12 +149,12 @@ namespace balmy
         private void ExplosionView()
         {
             AudioManager.instance.PlaySFX("sfx/BombExplosion", base.gameObject);
-            GameObject obj2 = ObjectPooler.GetFromPool("prefabs/bomb/Bomb_ExplodeVisual", base.transform.position, Quaternion.identity);
-            obj2.GetComponent<Bomb_ExplodeVisual>().Init(this.token.radiusSize, new Color(1f, 0.6f, 0f, 1f));
-            GameObject obj3 = ObjectPooler.GetFromPool("prefabs/bomb/Bomb_Shockwave", base.transform.position + new Vector3(0f, 0f, 0.05f), Quaternion.identity);
-            obj3.GetComponent<Shockwave>().Init(this.token.radiusSize, 0.08f, 0.5f, true, Color.white);
-            GameObject obj4 = ObjectPooler.GetFromPool("prefabs/particles/Particle_Shapes", base.transform.position, Quaternion.identity);
-            obj4.GetComponent<Particle_Shapes>().Init(this.token.radiusSize);
+            GameObject explodeObject = ObjectPooler.GetFromPool("prefabs/bomb/Bomb_ExplodeVisual", base.transform.position, Quaternion.identity);
+            explodeObject.GetComponent<Bomb_ExplodeVisual>().Init(this.token.radiusSize, new Color(1f, 0.6f, 0f, 1f));
+            GameObject shockwaveObject = ObjectPooler.GetFromPool("prefabs/bomb/Bomb_Shockwave", base.transform.position + new Vector3(0f, 0f, 0.05f), Quaternion.identity);
+            shockwaveObject.GetComponent<Shockwave>().Init(this.token.radiusSize, 0.08f, 0.5f, true, Color.white);
+            GameObject shapesObject = ObjectPooler.GetFromPool("prefabs/particles/Particle_Shapes", base.transform.position, Quaternion.identity);
+            shapesObject.GetComponent<Particle_Shapes>().Init(this.token.radiusSize);
             EventManager.ExplosionEvent(this.camShakeData);
         }
 
@@ -243,7 +243,7 @@ namespace balmy
                 this.velocity = Vector3.zero;
                 this.Impact();
             }
-            this.velocity.y += -40f * Time.fixedDeltaTime;
+            this.velocity.y += gravity * Time.fixedDeltaTime;
             this.physicsController.Simulation(this.velocity * Time.fixedDeltaTime);
         }
 
@@ -306,7 +306,7 @@ namespace balmy
 
         private IEnumerator RepoolRoutine()
         {
-            yield return new WaitForSeconds(2f);
+            yield return new WaitForSeconds(repoolTime);
             BoltNetwork.Destroy(base.gameObject);
         }
 
@@ -331,7 +331,7 @@ namespace balmy
         private IEnumerator AutoDestructRoutine()
         {
             this.isInAutoDestructRoutine = true;
-            yield return new WaitForSeconds(3f);
+            yield return new WaitForSeconds(autoDestructTime);
             if (!this.explodedLocal)
             {
                 base.state.ExplodeTrigger();
@@ -403,8 +403,8 @@ namespace balmy
             path[6] = new Vector3(_wormholeExit.x, _wormholeExit.y, 0f);
             for (int i = 2; i <= 5; i++)
             {
-                float x = UnityEngine.Random.Range(-2f, 2f);
-                float y = UnityEngine.Random.Range(-2f, 2f);
+                float x = UnityEngine.Random.Range(-wormholeXYRandomRange, wormholeXYRandomRange);
+                float y = UnityEngine.Random.Range(-wormholeXYRandomRange, wormholeXYRandomRange);
                 float z = UnityEngine.Random.Range(this.wormholeZRandomRange.x, this.wormholeZRandomRange.y);
                 path[i] += new Vector3(x, y, z);
             }
