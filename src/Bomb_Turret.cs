@@ -161,7 +161,7 @@ namespace balmy
 
         private void ViewAwake()
         {
-            meshObject = (GameObject)transform.Find("RenderTransform/mesh_turret").gameObject;
+            meshObject = transform.Find("RenderTransform/mesh_turret").gameObject;
             animator = GetComponent<Animator>();
             smr = GetComponentInChildren<SkinnedMeshRenderer>();
         }
@@ -191,13 +191,13 @@ namespace balmy
         {
             AudioManager.instance.PlaySFX("sfx/BombExplosion", gameObject);
 
-            GameObject obj1 = ObjectPooler.GetFromPool("prefabs/bomb/Bomb_ExplodeVisual", transform.position, Quaternion.identity);
+            GameObject explodeObject = ObjectPooler.GetFromPool("prefabs/bomb/Bomb_ExplodeVisual", transform.position, Quaternion.identity);
 
-            obj1.GetComponent<Bomb_ExplodeVisual>().Init(token.radiusSize, new Color(1f, .6f, 0f, 1f));
+            explodeObject.GetComponent<Bomb_ExplodeVisual>().Init(token.radiusSize, new Color(1f, .6f, 0f, 1f));
 
-            GameObject obj2 = ObjectPooler.GetFromPool("prefabs/bomb/Bomb_Shockwave", transform.position + new Vector3(0f, 0f, .05f), Quaternion.identity);
+            GameObject shockwaveObject = ObjectPooler.GetFromPool("prefabs/bomb/Bomb_Shockwave", transform.position + new Vector3(0f, 0f, .05f), Quaternion.identity);
 
-            obj2.GetComponent<Shockwave>().Init(token.radiusSize, .08f, .5f, true, Color.white);
+            shockwaveObject.GetComponent<Shockwave>().Init(token.radiusSize, .08f, .5f, true, Color.white);
 
             EventManager.ExplosionEvent.Invoke(camShakeData);
         }
@@ -495,7 +495,7 @@ namespace balmy
             xDistance = _startPosition.x - _targetPosition.x;
             yDistance = _startPosition.y + 1 - (_targetPosition.y + 0.45f);
 
-            float signedXDistance = directionRight ? 0f : 180f;
+            float yRotation = directionRight ? 0f : 180f;
 
 
             float insideTooSqrt = Mathf.Pow(force, 4) - gravity * (gravity * Mathf.Pow(xDistance, 2) + 2f * yDistance * Mathf.Pow(force, 2));
@@ -509,7 +509,7 @@ namespace balmy
                 if (directionRight) { angle = angle1 <= angle2 ? angle1 : angle2; } else { angle = angle2 <= angle1 ? angle1 : angle2; }
 
                 angleInDegrees = directionRight ? (angle * Mathf.Rad2Deg) : -(angle * Mathf.Rad2Deg);
-                r = Quaternion.Euler(0, signedXDistance, angleInDegrees);
+                r = Quaternion.Euler(0, yRotation, angleInDegrees);
                 GameObject dummyObj = new GameObject();
                 dummyObj.transform.rotation = r;
                 vectorOfForce = dummyObj.transform.right;
@@ -579,7 +579,7 @@ namespace balmy
 
             state.WormholeEnterTrigger();
 
-            Vector3 v = velocity;
+            Vector3 storedVelocity = velocity;
 
             Vector3[] path = new Vector3[7];
             float distanceToEnd = Vector3.Distance(_wormholeEnter, _wormholeExit);
@@ -618,7 +618,7 @@ namespace balmy
             transform.position = new Vector3(transform.position.x, transform.position.y, 0f);
             transform.rotation = Quaternion.Euler(0f, 0f, 0f);
             physicsController.movementEnabled = true;
-            velocity = v;
+            velocity = storedVelocity;
 
             isInWormholeRoutine = false;
         }
