@@ -519,7 +519,7 @@ namespace balmy
 
         void ExplosionAwake()
         {
-            camShakeData.strength = lockOnMinDetectionTime;
+            camShakeData.strength = .1f;
             camShakeData.decreaseFactor = 0f;
             camShakeData.points = 3;
             camShakeData.duration = .25f;

@@ -606,7 +606,7 @@ namespace balmy
             {
                 if(forceable.GetEntity().isOwner)
                 {
-                    Vector3 forceDir = Vector3.Normalize(forceable.GetPosition() - transform.position + new Vector3(0, groundDistanceThreshold, 0));
+                    Vector3 forceDir = Vector3.Normalize(forceable.GetPosition() - transform.position + new Vector3(0, 0.2f, 0));
                     forceable.AddForce(forceDir * lungeForce, true, ForcerId.None, -1, false, true);
                 }
             }
@@ -737,7 +737,7 @@ namespace balmy
                 {
                     if(forceable.GetEntity().isOwner)
                     {
-                        Vector3 forceDir = Vector3.Normalize(forceable.GetPosition() - transform.position + new Vector3(0, groundDistanceThreshold, 0));
+                        Vector3 forceDir = Vector3.Normalize(forceable.GetPosition() - transform.position + new Vector3(0, 0.2f, 0));
                         forceable.AddForce(forceDir * lungeForce, true, ForcerId.None, -1, false, true);
                     }
                 }

@@ -1241,7 +1241,7 @@ namespace balmy
             while (_time < 1f)
             {
                 _ratio = _time / 1f;
-                _scale = Mathf.Lerp(shrinkScaleDurataion, 1.3f, _ratio);
+                _scale = Mathf.Lerp(0.3f, 1.3f, _ratio);
                 cannonChargeMesh.transform.localScale = new Vector3(_scale, _scale, _scale);
                 _time += Time.deltaTime;
                 yield return null;
@@ -1603,7 +1603,7 @@ namespace balmy
             particleItemCharScript.SetColor(new Color(0f, 0.56f, 0.86f, 1f));
             StartSpeedBoostTrailEffect();
             rendererBody.materials[0].SetColor(HashManager.hash_EffectBaseColor, new Color(0f, 0.36f, 0.68f, 1f));
-            rendererBody.materials[0].SetColor(HashManager.hash_EffectFresnelColor, new Color(0.23f, damageEffectDamageTime, 1f, 1f));
+            rendererBody.materials[0].SetColor(HashManager.hash_EffectFresnelColor, new Color(0.23f, 0.8f, 1f, 1f));
             rendererBody.materials[0].SetFloat(HashManager.hash_EffectEmissiveMultiplier, 1f);
             rendererBody.materials[0].SetColor(HashManager.hash_EffectBandColor, new Color(0f, 0.21f, 1f, 1f));
             rendererBody.materials[0].SetFloat(HashManager.hash_EffectBandEmissiveMultiplier, 20f);
@@ -1711,7 +1711,7 @@ namespace balmy
 
             AudioManager.instance.PlaySFX("sfx/ItemBoost", gameObject);
             rendererBody.materials[0].SetColor(HashManager.hash_EffectBaseColor, new Color(0f, 0.36f, 0.68f, 1f));
-            rendererBody.materials[0].SetColor(HashManager.hash_EffectFresnelColor, new Color(0.23f, damageEffectDamageTime, 1f, 1f));
+            rendererBody.materials[0].SetColor(HashManager.hash_EffectFresnelColor, new Color(0.23f, 0.8f, 1f, 1f));
             rendererBody.materials[0].SetFloat(HashManager.hash_EffectEmissiveMultiplier, 1f);
             rendererBody.materials[0].SetColor(HashManager.hash_EffectBandColor, new Color(0f, 0.21f, 1f, 1f));
             rendererBody.materials[0].SetFloat(HashManager.hash_EffectBandEmissiveMultiplier, 20f);
@@ -1805,7 +1805,7 @@ namespace balmy
             shrinkParticle.Play();
             AudioManager.instance.PlaySFX("sfx/Item_Shrink", gameObject);
             rendererBody.materials[0].SetColor(HashManager.hash_EffectBaseColor, new Color(0f, 0.36f, 0.68f, 1f));
-            rendererBody.materials[0].SetColor(HashManager.hash_EffectFresnelColor, new Color(0.23f, damageEffectDamageTime, 1f, 1f));
+            rendererBody.materials[0].SetColor(HashManager.hash_EffectFresnelColor, new Color(0.23f, 0.8f, 1f, 1f));
             rendererBody.materials[0].SetFloat(HashManager.hash_EffectEmissiveMultiplier, 1f);
             rendererBody.materials[0].SetColor(HashManager.hash_EffectBandColor, new Color(0f, 0.21f, 1f, 1f));
             rendererBody.materials[0].SetFloat(HashManager.hash_EffectBandEmissiveMultiplier, 20f);
@@ -1819,7 +1819,7 @@ namespace balmy
             growParticle.Play();
             AudioManager.instance.PlaySFX("sfx/Item_Grow", gameObject);
             rendererBody.materials[0].SetColor(HashManager.hash_EffectBaseColor, new Color(0f, 0.36f, 0.68f, 1f));
-            rendererBody.materials[0].SetColor(HashManager.hash_EffectFresnelColor, new Color(0.23f, damageEffectDamageTime, 1f, 1f));
+            rendererBody.materials[0].SetColor(HashManager.hash_EffectFresnelColor, new Color(0.23f, 0.8f, 1f, 1f));
             rendererBody.materials[0].SetFloat(HashManager.hash_EffectEmissiveMultiplier, 1f);
             rendererBody.materials[0].SetColor(HashManager.hash_EffectBandColor, new Color(0f, 0.21f, 1f, 1f));
             rendererBody.materials[0].SetFloat(HashManager.hash_EffectBandEmissiveMultiplier, 20f);
@@ -2089,7 +2089,7 @@ namespace balmy
         {
             AudioManager.instance.PlaySFX("sfx/Player_Teleport", gameObject);
             rendererBody.materials[0].SetColor(HashManager.hash_EffectBaseColor, new Color(0f, 0.36f, 0.68f, 1f));
-            rendererBody.materials[0].SetColor(HashManager.hash_EffectFresnelColor, new Color(0.23f, damageEffectDamageTime, 1f, 1f));
+            rendererBody.materials[0].SetColor(HashManager.hash_EffectFresnelColor, new Color(0.23f, 0.8f, 1f, 1f));
             rendererBody.materials[0].SetFloat(HashManager.hash_EffectEmissiveMultiplier, 1f);
             StartPickupEffectRoutine();
 
@@ -2423,7 +2423,7 @@ namespace balmy
             float _time = 0f;
             float _normalizedTime = 0f;
             float _fadeTime = 0.15f;
-            float _bandLerpTime = shrinkScaleDurataion;
+            float _bandLerpTime = 0.3f;
             float _bandStartNum = 0f;
             float _bandEndNum = 0f;
             _bandStartNum = !_bandDirection ? 1f : 0f;

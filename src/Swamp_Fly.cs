@@ -97,7 +97,7 @@ namespace balmy
 			freeze.FreezeGetEntityEvent += new Freeze.FreezeGetEntityDelegate(OnFreezeGetEntityEvent);
 			freezeBurstParticle = transform.Find("Particle_Frozen").GetComponent<ParticleSystem>();
 
-			camShakeData.strength = accelerationTimeGround;
+			camShakeData.strength = 0.1f;
 			camShakeData.decreaseFactor = 0f;
 			camShakeData.points = 3;
 			camShakeData.duration = 0.15f;
@@ -230,7 +230,7 @@ namespace balmy
 
 		private void CalculateRotation()
 		{
-			float _xRot = (velocity.y > 0) ? -stompForceDown : stompForceDown;
+			float _xRot = (velocity.y > 0) ? -15f : 15f;
 			float _yRot = (velocity.x > 0) ? 140f : 220f;
 
 			Quaternion _newRot = Quaternion.Euler(_xRot, _yRot, 0f);
