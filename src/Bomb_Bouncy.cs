@@ -23,7 +23,7 @@ namespace balmy
 		//Movement
 		private PhysicsController physicsController;
 		private BoxCollider boxCollider;
-		private int impactsRemaining = 5;
+		private int impactsRemaining = impactLimit;
 		private const float gravity = -40f;
 		private Vector3 velocity;
 		private const float bounciness = 1f;
@@ -230,7 +230,7 @@ namespace balmy
             {
                 if(!isInWormholeRoutine)
                 {
-                    velocity.x *= -1f;
+                    velocity.x *= -bounciness;
                     Impact();
                 }
             }
@@ -239,7 +239,7 @@ namespace balmy
             {
                 if(!isInWormholeRoutine)
                 {
-                    velocity.y *= -1f;
+                    velocity.y *= -bounciness;
 				    Impact();
                 }
             }

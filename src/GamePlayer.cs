@@ -2259,7 +2259,7 @@ namespace balmy
                         ItemPickupBomb((int)BombId.Bomb02_Wormhole);
                         break;
                     case (int)ItemId.BonusRolling:
-                        ItemPickupSpecial(1);
+                        ItemPickupSpecial((int)SpecialAbility.Speedboost);
                         break;
                     case (int)ItemId.BonusBlastbilize:
                         ItemPickupBomb((int)BombId.Bomb05_StandardSuper);
@@ -2268,7 +2268,7 @@ namespace balmy
                         ItemPickupBlastRadius();
                         break;
                     case (int)ItemId.BonusFullSend:
-                        ItemPickupSpecial(2);
+                        ItemPickupSpecial((int)SpecialAbility.Jumpboost);
                         break;
                     case (int)ItemId.BombStandardSuper:
                         ItemPickupBomb((int)BombId.Bomb06_WindDisjunctor);
@@ -2280,7 +2280,7 @@ namespace balmy
                         ItemPickupBomb((int)BombId.Bomb07_Lifelink);
                         break;
                     case (int)ItemId.BonusLockOn:
-                        ItemPickupSpecial(3);
+                        ItemPickupSpecial((int)SpecialAbility.Shrink);
                         break;
                     case (int)ItemId.ItemLifeup:
                         ItemPickupHeart();
@@ -2295,13 +2295,13 @@ namespace balmy
                         ItemPickupBomb((int)BombId.Bomb09_Sinker);
                         break;
                     case (int)ItemId.BonusWallstomp:
-                        ItemPickupSpecial(4);
+                        ItemPickupSpecial((int)SpecialAbility.Passthrough);
                         break;
                     case (int)ItemId.BombShrink:
                         ItemPickupBomb((int)BombId.Bomb11_Shrinker);
                         break;
                     case (int)ItemId.BonusDiamondskin:
-                        ItemPickupSpecial(5);
+                        ItemPickupSpecial((int)SpecialAbility.DiamondSkin);
                         break;
                 }
             }

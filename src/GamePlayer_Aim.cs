@@ -400,8 +400,8 @@ namespace balmy
 												bombsCurrent[i] = Mathf.Clamp(bombsCurrent[i] - 1, 0, bombsMax);
 										}
 								}
-								bombCooldownTimeLeft += 1;
-								bombCooldownStartTime += 1;
+								bombCooldownTimeLeft += bombCooldownTimeAdded;
+								bombCooldownStartTime += bombCooldownTimeAdded;
 
 								if (!isInBombCooldownRoutine)
 								{
