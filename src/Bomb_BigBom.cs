@@ -225,7 +225,7 @@ namespace balmy
 			particleBombNuke.gameObject.SetActive(false);
 		}
 
-		void StartRadiusRadiusAnimationRoutine (bool _start)
+		void StartRadiusAnimationRoutine (bool _start)
 		{
 			if (isInRadiusAnimationRoutine)
 			{
@@ -290,7 +290,7 @@ namespace balmy
 		{
 			meshObject.SetActive(true);
 			radiusObject.SetActive(true);
-			StartRadiusRadiusAnimationRoutine(false);
+			StartRadiusAnimationRoutine(false);
 			radiusRenderer.material.SetFloat("_Progress", 0f);
 			particleBombNuke.gameObject.SetActive(false);
 		}
@@ -426,7 +426,7 @@ namespace balmy
 		{
 			isInExplosionRoutine = true;
 
-			StartRadiusRadiusAnimationRoutine(true);
+			StartRadiusAnimationRoutine(true);
 			yield return new WaitForSeconds(radiusAnimationDuration);
 
 			ExplosionView();
@@ -553,11 +553,11 @@ namespace balmy
 			// Path -> Random offset
 			for (int i = 2; i <= 5; i++)
 			{
-				float _rangeXY_x = Random.Range(-wormholeXYRandomRange, wormholeXYRandomRange);
-				float _rangeXY_z = Random.Range(-wormholeXYRandomRange, wormholeXYRandomRange);
+				float _randomX = Random.Range(-wormholeXYRandomRange, wormholeXYRandomRange);
+				float _randomY = Random.Range(-wormholeXYRandomRange, wormholeXYRandomRange);
 				float _randomZ = Random.Range(wormholeZRandomRange.x, wormholeZRandomRange.y);
 				
-				_path[i] = _path[i] + new Vector3(_rangeXY_x ,_rangeXY_z, _randomZ);
+				_path[i] = _path[i] + new Vector3(_randomX ,_randomY, _randomZ);
 			}
 
 			// Move

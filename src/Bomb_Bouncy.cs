@@ -377,7 +377,7 @@ namespace balmy
             wentThroughWormhole = true;
             state.WormholeEnterTrigger();
 
-            Vector3 newVelocity = velocity;
+            Vector3 storedVelocity = velocity;
 
             Vector3[] wormholePath = new Vector3[7];
             float distance = Vector3.Distance(_wormholeEnter, _wormholeExit);
@@ -417,7 +417,7 @@ namespace balmy
             transform.position = new Vector3(transform.position.x, transform.position.y, 0f);
             transform.rotation = Quaternion.Euler(0f, 0f, 0f);
             physicsController.movementEnabled = true;
-            velocity = newVelocity;
+            velocity = storedVelocity;
             isInWormholeRoutine = false;
         }
 

@@ -307,11 +307,11 @@ namespace balmy
 
             for (int i = 2; i <= 5; i++)
             {
-                float xyRandom = Random.Range(-wormholeXYRandomRange, wormholeXYRandomRange);
+                float xRandom = Random.Range(-wormholeXYRandomRange, wormholeXYRandomRange);
                 float yRandom = Random.Range(-wormholeXYRandomRange, wormholeXYRandomRange);
                 float zRandom = Random.Range(wormholeZRandomRange.x, wormholeZRandomRange.y);
 
-                path[i] += new Vector3(xyRandom, yRandom, zRandom);
+                path[i] += new Vector3(xRandom, yRandom, zRandom);
             }
 
             physicsController.movementEnabled = false;

@@ -9,8 +9,8 @@ namespace balmy
     {
         private void OnTriggerEnter(Collider col) 
         {
-            IDeathlineable components = col.GetComponent<IDeathlineable>();
-            if(components != null) { components.HitDeathline(); }
+            IDeathlineable deathlineable = col.GetComponent<IDeathlineable>();
+            if(deathlineable != null) { deathlineable.HitDeathline(); }
         }
     }
 }

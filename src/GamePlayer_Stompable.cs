@@ -43,17 +43,17 @@ namespace balmy
 
             if (stompHit && gamePlayer.motor.velocity.y < 0f && !isInStompCooldownRoutine)
             {
-                IStompable stompable_tmp = stompDetectRaycastHit.collider.GetComponent<IStompable>();
-                if (stompable_tmp != null)
+                IStompable stompable = stompDetectRaycastHit.collider.GetComponent<IStompable>();
+                if (stompable != null)
                 {
-                    if (stompable_tmp.IsCurrentlyStompable())
+                    if (stompable.IsCurrentlyStompable())
                     {
                         PlaySFXEntityEvent sfxRequest = PlaySFXEntityEvent.Create(entity);
                         sfxRequest.sfxId = "sfx/Player_Bounce";
                         sfxRequest.Send();
 
                         gamePlayer.motor.AddForce(Vector3.up * stompForceUp, true, ForcerId.None, gamePlayer.token.playerMatchId, true, false);
-                        stompable_tmp.StompLocal(state.playerMatchId, state.teamId);
+                        stompable.StompLocal(state.playerMatchId, state.teamId);
 
                         StartCoroutine(StompCooldownRoutine());
                     }
@@ -79,8 +79,8 @@ namespace balmy
         {
             gamePlayer.health.AdjustHealthLocal(-10, _attackerId, _teamId, Vector3.down);
 
-            IStompableStompViewEntityEvent stompViewRequest_tmp = IStompableStompViewEntityEvent.Create(entity);
-            stompViewRequest_tmp.Send();
+            IStompableStompViewEntityEvent stompViewRequest = IStompableStompViewEntityEvent.Create(entity);
+            stompViewRequest.Send();
 
             IStompableStompEvent stompRequest = IStompableStompEvent.Create();
             stompRequest.targetEntity = entity;
