@@ -187,7 +187,7 @@ namespace balmy
         bool DetectCanSpawn()
         {
             
-            if(!Physics.BoxCast(transform.position + canSpawnDetectionOffset, canSpawnDetectionHalfExtents, canSpawnDetectionDirection, Quaternion.identity, canSpawnDetectionDistance, (int) spawnCheckMask))
+            if(!Physics.BoxCast(transform.position + canSpawnDetectionOffset, canSpawnDetectionHalfExtents, canSpawnDetectionDirection, Quaternion.identity, canSpawnDetectionDistance, spawnCheckMask))
             {
                 return true;
             }

@@ -250,7 +250,7 @@ namespace balmy {
 			Vector3 _halfExtents = new Vector3(.22875f, 0f, 1f);
 
 			RaycastHit _raycastHit;
-			Physics.BoxCast(_origin, _halfExtents, Vector3.down, out _raycastHit, Quaternion.identity, 150f, (int)physicsController.collisionMask);
+			Physics.BoxCast(_origin, _halfExtents, Vector3.down, out _raycastHit, Quaternion.identity, 150f, physicsController.collisionMask);
 
 			return _raycastHit.point.y;
 		}

@@ -596,7 +596,7 @@ namespace balmy
 					rightConnection = true;
 				}
 			}
-			return leftConnection ? true : rightConnection;
+			return leftConnection || rightConnection;
 		}
 		#endregion
 

@@ -39,7 +39,7 @@ namespace balmy
         public void DetectStompable()
         {
             float distance = stompDetectSkinWidth + Mathf.Abs(gamePlayer.motor.velocity.y) * Time.fixedDeltaTime;
-            bool stompHit = Physics.BoxCast(transform.position, stompDetectHalfExtents, Vector3.down, out RaycastHit stompDetectRaycastHit, Quaternion.identity, distance, (int)stompDetectionMask);
+            bool stompHit = Physics.BoxCast(transform.position, stompDetectHalfExtents, Vector3.down, out RaycastHit stompDetectRaycastHit, Quaternion.identity, distance, stompDetectionMask);
 
             if (stompHit && gamePlayer.motor.velocity.y < 0f && !isInStompCooldownRoutine)
             {

@@ -96,7 +96,7 @@ namespace balmy
                 {
                     Vector3 swingDetectionRaycastOrigin = transform.position + swingDetectionOffset;
                     Vector3 swingDetectionRaycastDirection = new Vector3(gamePlayer.state.directionFacing ? 0.5f : -0.5f, 1f, 0f);
-                    bool swingHit = Physics.SphereCast(swingDetectionRaycastOrigin, swingDetectionRadius, swingDetectionRaycastDirection, out RaycastHit swingDetectionRaycastHit, swingDetectionDistanceMax, (int)swingDetectionLayerMask);
+                    bool swingHit = Physics.SphereCast(swingDetectionRaycastOrigin, swingDetectionRadius, swingDetectionRaycastDirection, out RaycastHit swingDetectionRaycastHit, swingDetectionDistanceMax, swingDetectionLayerMask);
 
                     Debug.DrawRay(swingDetectionRaycastOrigin, swingDetectionRaycastDirection * swingDetectionDistanceMax, Color.red, 10f);
 
