@@ -23,7 +23,7 @@ namespace balmy
 		//Movement
 		private PhysicsController physicsController;
 		private BoxCollider boxCollider;
-		private int impactsRemaining = 5;
+		private int impactsRemaining = impactLimit;
 		private const float gravity = -40f;
 		private Vector3 velocity;
 		private const float bounciness = 1f;
@@ -230,7 +230,7 @@ namespace balmy
             {
                 if(!isInWormholeRoutine)
                 {
-                    velocity.x *= -1f;
+                    velocity.x *= -bounciness;
                     Impact();
                 }
             }
@@ -239,7 +239,7 @@ namespace balmy
             {
                 if(!isInWormholeRoutine)
                 {
-                    velocity.y *= -1f;
+                    velocity.y *= -bounciness;
 				    Impact();
                 }
             }
@@ -377,7 +377,7 @@ namespace balmy
             wentThroughWormhole = true;
             state.WormholeEnterTrigger();
 
-            Vector3 newVelocity = velocity;
+            Vector3 storedVelocity = velocity;
 
             Vector3[] wormholePath = new Vector3[7];
             float distance = Vector3.Distance(_wormholeEnter, _wormholeExit);
@@ -417,7 +417,7 @@ namespace balmy
             transform.position = new Vector3(transform.position.x, transform.position.y, 0f);
             transform.rotation = Quaternion.Euler(0f, 0f, 0f);
             physicsController.movementEnabled = true;
-            velocity = newVelocity;
+            velocity = storedVelocity;
             isInWormholeRoutine = false;
         }
 

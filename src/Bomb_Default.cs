@@ -39,7 +39,7 @@ namespace balmy
         private Color radiusColor;
         [SerializeField]
         private Color trailColor;
-        private const int damageMin = 0x19;
+        private const int damageMin = 25;
         private const int damageMax = 50;
 
         private void Awake()
@@ -85,8 +85,7 @@ namespace balmy
 
         private void ExplosionAttached()
         {
-            IBombState state = base.state;
-            state.OnExplodeTrigger = (Action) Delegate.Combine(state.OnExplodeTrigger, new Action(this.OnExplodeTrigger));
+            base.state.OnExplodeTrigger += this.OnExplodeTrigger;
             if (base.entity.isOwner && this.token.contact)
             {
                 base.state.ExplodeTrigger();
@@ -111,28 +110,28 @@ namespace balmy
             Collider[] colliderArray = Physics.OverlapSphere(base.transform.position, this.token.radiusSize);
             for (int index = 0; index < colliderArray.Length; index++)
             {
-                IHittable component = colliderArray[index].GetComponent<IHittable>();
-                if (component != null)
+                IHittable hittable = colliderArray[index].GetComponent<IHittable>();
+                if (hittable != null)
                 {
-                    component.HitLocal(this.token.playerMatchId);
+                    hittable.HitLocal(this.token.playerMatchId);
                 }
                 IHealth health = colliderArray[index].GetComponent<IHealth>();
                 if (health != null)
                 {
-                    Vector3 vector = colliderArray[index].ClosestPointOnBounds(base.transform.position);
-                    float num2 = Vector3.Distance(base.transform.position, vector);
-                    if (num2 < 0.3f)
+                    Vector3 closestPoint = colliderArray[index].ClosestPointOnBounds(base.transform.position);
+                    float distance = Vector3.Distance(base.transform.position, closestPoint);
+                    if (distance < 0.3f)
                     {
-                        num2 = 0f;
+                        distance = 0f;
                         if (base.entity.isControllerOrOwner && (this.token.playerLocalId == 0))
                         {
                             StatsTracker.instance.AchAimbotDirectHit();
                         }
                     }
-                    float time = 1f - Mathf.Clamp(ExtensionMethods.Remap(num2, 0f, this.token.radiusSize, 0f, 1f), 0f, 1f);
-                    int target = (int) Mathf.Lerp(25f, 50f, time);
-                    Vector3 velocity = Vector3.Normalize((Vector3) (vector - base.transform.position));
-                    if (health.AdjustHealthLocal(-target, this.token.playerMatchId, this.token.teamId, (Vector3) (velocity * 100f)))
+                    float damageRatio = 1f - Mathf.Clamp(ExtensionMethods.Remap(distance, 0f, this.token.radiusSize, 0f, 1f), 0f, 1f);
+                    int damage = (int) Mathf.Lerp(damageMin, damageMax, damageRatio);
+                    Vector3 direction = Vector3.Normalize(closestPoint - base.transform.position);
+                    if (health.AdjustHealthLocal(-damage, this.token.playerMatchId, this.token.teamId, direction * explosionForce))
                     {
                         if ((this.token.turretBomb && base.entity.isControllerOrOwner) && (this.token.playerLocalId == 0))
                         {
@@ -150,12 +149,12 @@ namespace balmy
         private void ExplosionView()
         {
             AudioManager.instance.PlaySFX("sfx/BombExplosion", base.gameObject);
-            GameObject obj2 = ObjectPooler.GetFromPool("prefabs/bomb/Bomb_ExplodeVisual", base.transform.position, Quaternion.identity);
-            obj2.GetComponent<Bomb_ExplodeVisual>().Init(this.token.radiusSize, new Color(1f, 0.6f, 0f, 1f));
-            GameObject obj3 = ObjectPooler.GetFromPool("prefabs/bomb/Bomb_Shockwave", base.transform.position + new Vector3(0f, 0f, 0.05f), Quaternion.identity);
-            obj3.GetComponent<Shockwave>().Init(this.token.radiusSize, 0.08f, 0.5f, true, Color.white);
-            GameObject obj4 = ObjectPooler.GetFromPool("prefabs/particles/Particle_Shapes", base.transform.position, Quaternion.identity);
-            obj4.GetComponent<Particle_Shapes>().Init(this.token.radiusSize);
+            GameObject explodeObject = ObjectPooler.GetFromPool("prefabs/bomb/Bomb_ExplodeVisual", base.transform.position, Quaternion.identity);
+            explodeObject.GetComponent<Bomb_ExplodeVisual>().Init(this.token.radiusSize, new Color(1f, 0.6f, 0f, 1f));
+            GameObject shockwaveObject = ObjectPooler.GetFromPool("prefabs/bomb/Bomb_Shockwave", base.transform.position + new Vector3(0f, 0f, 0.05f), Quaternion.identity);
+            shockwaveObject.GetComponent<Shockwave>().Init(this.token.radiusSize, 0.08f, 0.5f, true, Color.white);
+            GameObject shapesObject = ObjectPooler.GetFromPool("prefabs/particles/Particle_Shapes", base.transform.position, Quaternion.identity);
+            shapesObject.GetComponent<Particle_Shapes>().Init(this.token.radiusSize);
             EventManager.ExplosionEvent(this.camShakeData);
         }
 
@@ -244,7 +243,7 @@ namespace balmy
                 this.velocity = Vector3.zero;
                 this.Impact();
             }
-            this.velocity.y += -40f * Time.fixedDeltaTime;
+            this.velocity.y += gravity * Time.fixedDeltaTime;
             this.physicsController.Simulation(this.velocity * Time.fixedDeltaTime);
         }
 
@@ -307,7 +306,7 @@ namespace balmy
 
         private IEnumerator RepoolRoutine()
         {
-            yield return new WaitForSeconds(2f);
+            yield return new WaitForSeconds(repoolTime);
             BoltNetwork.Destroy(base.gameObject);
         }
 
@@ -332,7 +331,7 @@ namespace balmy
         private IEnumerator AutoDestructRoutine()
         {
             this.isInAutoDestructRoutine = true;
-            yield return new WaitForSeconds(3f);
+            yield return new WaitForSeconds(autoDestructTime);
             if (!this.explodedLocal)
             {
                 base.state.ExplodeTrigger();
@@ -342,7 +341,7 @@ namespace balmy
 
         private void ViewAttached()
         {
-            this.radiusObject.transform.localScale = (Vector3) (new Vector3(2f, 2f, 2f) * this.token.radiusSize);
+            this.radiusObject.transform.localScale = new Vector3(2f, 2f, 2f) * this.token.radiusSize;
         }
 
         private void ViewAwake()
@@ -369,10 +368,8 @@ namespace balmy
 
         private void WormholeAttached()
         {
-            IBombState state = base.state;
-            state.OnWormholeEnterTrigger = (Action) Delegate.Combine(state.OnWormholeEnterTrigger, new Action(this.OnWormholeEnterTrigger));
-            IBombState local2 = base.state;
-            local2.OnWormholeExitTrigger = (Action) Delegate.Combine(local2.OnWormholeExitTrigger, new Action(this.OnWormholeExitTrigger));
+            base.state.OnWormholeEnterTrigger += this.OnWormholeEnterTrigger;
+            base.state.OnWormholeExitTrigger += this.OnWormholeExitTrigger;
         }
 
         private void WormholeDecommission()
@@ -396,18 +393,18 @@ namespace balmy
             Vector3 storedVelocity = this.velocity;
             Vector3[] path = new Vector3[7];
             float distance = Vector3.Distance(_wormholeEnter, _wormholeExit);
-            Vector3 direction = Vector3.Normalize((Vector3) (_wormholeExit - _wormholeEnter));
+            Vector3 direction = Vector3.Normalize(_wormholeExit - _wormholeEnter);
             path[0] = base.transform.position;
             path[1] = new Vector3(_wormholeEnter.x, _wormholeEnter.y, 0f);
-            path[2] = base.transform.position + ((Vector3) (direction * (distance * 0.2f)));
-            path[3] = base.transform.position + ((Vector3) (direction * (distance * 0.4f)));
-            path[4] = base.transform.position + ((Vector3) (direction * (distance * 0.6f)));
-            path[5] = base.transform.position + ((Vector3) (direction * (distance * 0.8f)));
+            path[2] = base.transform.position + (direction * (distance * 0.2f));
+            path[3] = base.transform.position + (direction * (distance * 0.4f));
+            path[4] = base.transform.position + (direction * (distance * 0.6f));
+            path[5] = base.transform.position + (direction * (distance * 0.8f));
             path[6] = new Vector3(_wormholeExit.x, _wormholeExit.y, 0f);
             for (int i = 2; i <= 5; i++)
             {
-                float x = UnityEngine.Random.Range((float) -2f, (float) 2f);
-                float y = UnityEngine.Random.Range((float) -2f, (float) 2f);
+                float x = UnityEngine.Random.Range(-wormholeXYRandomRange, wormholeXYRandomRange);
+                float y = UnityEngine.Random.Range(-wormholeXYRandomRange, wormholeXYRandomRange);
                 float z = UnityEngine.Random.Range(this.wormholeZRandomRange.x, this.wormholeZRandomRange.y);
                 path[i] += new Vector3(x, y, z);
             }

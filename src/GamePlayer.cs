@@ -1241,7 +1241,7 @@ namespace balmy
             while (_time < 1f)
             {
                 _ratio = _time / 1f;
-                _scale = Mathf.Lerp(shrinkScaleDurataion, 1.3f, _ratio);
+                _scale = Mathf.Lerp(0.3f, 1.3f, _ratio);
                 cannonChargeMesh.transform.localScale = new Vector3(_scale, _scale, _scale);
                 _time += Time.deltaTime;
                 yield return null;
@@ -1603,7 +1603,7 @@ namespace balmy
             particleItemCharScript.SetColor(new Color(0f, 0.56f, 0.86f, 1f));
             StartSpeedBoostTrailEffect();
             rendererBody.materials[0].SetColor(HashManager.hash_EffectBaseColor, new Color(0f, 0.36f, 0.68f, 1f));
-            rendererBody.materials[0].SetColor(HashManager.hash_EffectFresnelColor, new Color(0.23f, damageEffectDamageTime, 1f, 1f));
+            rendererBody.materials[0].SetColor(HashManager.hash_EffectFresnelColor, new Color(0.23f, 0.8f, 1f, 1f));
             rendererBody.materials[0].SetFloat(HashManager.hash_EffectEmissiveMultiplier, 1f);
             rendererBody.materials[0].SetColor(HashManager.hash_EffectBandColor, new Color(0f, 0.21f, 1f, 1f));
             rendererBody.materials[0].SetFloat(HashManager.hash_EffectBandEmissiveMultiplier, 20f);
@@ -1711,7 +1711,7 @@ namespace balmy
 
             AudioManager.instance.PlaySFX("sfx/ItemBoost", gameObject);
             rendererBody.materials[0].SetColor(HashManager.hash_EffectBaseColor, new Color(0f, 0.36f, 0.68f, 1f));
-            rendererBody.materials[0].SetColor(HashManager.hash_EffectFresnelColor, new Color(0.23f, damageEffectDamageTime, 1f, 1f));
+            rendererBody.materials[0].SetColor(HashManager.hash_EffectFresnelColor, new Color(0.23f, 0.8f, 1f, 1f));
             rendererBody.materials[0].SetFloat(HashManager.hash_EffectEmissiveMultiplier, 1f);
             rendererBody.materials[0].SetColor(HashManager.hash_EffectBandColor, new Color(0f, 0.21f, 1f, 1f));
             rendererBody.materials[0].SetFloat(HashManager.hash_EffectBandEmissiveMultiplier, 20f);
@@ -1805,7 +1805,7 @@ namespace balmy
             shrinkParticle.Play();
             AudioManager.instance.PlaySFX("sfx/Item_Shrink", gameObject);
             rendererBody.materials[0].SetColor(HashManager.hash_EffectBaseColor, new Color(0f, 0.36f, 0.68f, 1f));
-            rendererBody.materials[0].SetColor(HashManager.hash_EffectFresnelColor, new Color(0.23f, damageEffectDamageTime, 1f, 1f));
+            rendererBody.materials[0].SetColor(HashManager.hash_EffectFresnelColor, new Color(0.23f, 0.8f, 1f, 1f));
             rendererBody.materials[0].SetFloat(HashManager.hash_EffectEmissiveMultiplier, 1f);
             rendererBody.materials[0].SetColor(HashManager.hash_EffectBandColor, new Color(0f, 0.21f, 1f, 1f));
             rendererBody.materials[0].SetFloat(HashManager.hash_EffectBandEmissiveMultiplier, 20f);
@@ -1819,7 +1819,7 @@ namespace balmy
             growParticle.Play();
             AudioManager.instance.PlaySFX("sfx/Item_Grow", gameObject);
             rendererBody.materials[0].SetColor(HashManager.hash_EffectBaseColor, new Color(0f, 0.36f, 0.68f, 1f));
-            rendererBody.materials[0].SetColor(HashManager.hash_EffectFresnelColor, new Color(0.23f, damageEffectDamageTime, 1f, 1f));
+            rendererBody.materials[0].SetColor(HashManager.hash_EffectFresnelColor, new Color(0.23f, 0.8f, 1f, 1f));
             rendererBody.materials[0].SetFloat(HashManager.hash_EffectEmissiveMultiplier, 1f);
             rendererBody.materials[0].SetColor(HashManager.hash_EffectBandColor, new Color(0f, 0.21f, 1f, 1f));
             rendererBody.materials[0].SetFloat(HashManager.hash_EffectBandEmissiveMultiplier, 20f);
@@ -2089,7 +2089,7 @@ namespace balmy
         {
             AudioManager.instance.PlaySFX("sfx/Player_Teleport", gameObject);
             rendererBody.materials[0].SetColor(HashManager.hash_EffectBaseColor, new Color(0f, 0.36f, 0.68f, 1f));
-            rendererBody.materials[0].SetColor(HashManager.hash_EffectFresnelColor, new Color(0.23f, damageEffectDamageTime, 1f, 1f));
+            rendererBody.materials[0].SetColor(HashManager.hash_EffectFresnelColor, new Color(0.23f, 0.8f, 1f, 1f));
             rendererBody.materials[0].SetFloat(HashManager.hash_EffectEmissiveMultiplier, 1f);
             StartPickupEffectRoutine();
 
@@ -2259,7 +2259,7 @@ namespace balmy
                         ItemPickupBomb((int)BombId.Bomb02_Wormhole);
                         break;
                     case (int)ItemId.BonusRolling:
-                        ItemPickupSpecial(1);
+                        ItemPickupSpecial((int)SpecialAbility.Speedboost);
                         break;
                     case (int)ItemId.BonusBlastbilize:
                         ItemPickupBomb((int)BombId.Bomb05_StandardSuper);
@@ -2268,7 +2268,7 @@ namespace balmy
                         ItemPickupBlastRadius();
                         break;
                     case (int)ItemId.BonusFullSend:
-                        ItemPickupSpecial(2);
+                        ItemPickupSpecial((int)SpecialAbility.Jumpboost);
                         break;
                     case (int)ItemId.BombStandardSuper:
                         ItemPickupBomb((int)BombId.Bomb06_WindDisjunctor);
@@ -2280,7 +2280,7 @@ namespace balmy
                         ItemPickupBomb((int)BombId.Bomb07_Lifelink);
                         break;
                     case (int)ItemId.BonusLockOn:
-                        ItemPickupSpecial(3);
+                        ItemPickupSpecial((int)SpecialAbility.Shrink);
                         break;
                     case (int)ItemId.ItemLifeup:
                         ItemPickupHeart();
@@ -2295,13 +2295,13 @@ namespace balmy
                         ItemPickupBomb((int)BombId.Bomb09_Sinker);
                         break;
                     case (int)ItemId.BonusWallstomp:
-                        ItemPickupSpecial(4);
+                        ItemPickupSpecial((int)SpecialAbility.Passthrough);
                         break;
                     case (int)ItemId.BombShrink:
                         ItemPickupBomb((int)BombId.Bomb11_Shrinker);
                         break;
                     case (int)ItemId.BonusDiamondskin:
-                        ItemPickupSpecial(5);
+                        ItemPickupSpecial((int)SpecialAbility.DiamondSkin);
                         break;
                 }
             }
@@ -2423,7 +2423,7 @@ namespace balmy
             float _time = 0f;
             float _normalizedTime = 0f;
             float _fadeTime = 0.15f;
-            float _bandLerpTime = shrinkScaleDurataion;
+            float _bandLerpTime = 0.3f;
             float _bandStartNum = 0f;
             float _bandEndNum = 0f;
             _bandStartNum = !_bandDirection ? 1f : 0f;
