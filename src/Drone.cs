@@ -310,7 +310,7 @@ namespace balmy
 
         private void MovementSimulation()
         {
-            Vector3 _velocity = (Vector3)(inputMovement * moveSpeedCurrent * Time.fixedDeltaTime);
+            Vector3 _velocity = inputMovement * moveSpeedCurrent * Time.fixedDeltaTime;
             velocity += _velocity;
             velocity = Vector3.SmoothDamp(velocity, Vector3.zero, ref velocitySmoothing, acceleration);
 
@@ -886,7 +886,7 @@ namespace balmy
 
         private void StompAwake()
         {
-            stompCamShakeData.strength = damageEffectFadeTime;
+            stompCamShakeData.strength = 0.1f;
             stompCamShakeData.decreaseFactor = 0f;
             stompCamShakeData.points = 3;
             stompCamShakeData.duration = 0.15f;
