@@ -206,7 +206,7 @@ namespace balmy
 		IEnumerator ChangeHealthRoutine()
 		{
 			isInChangeHealthRoutine = true;
-			float _newHealth = (float)state.health * 0.01f;
+			float _newHealth = state.health * 0.01f;
 
 			matHealth.SetColor(hash_FillColor, Color.white);
 
@@ -320,7 +320,7 @@ namespace balmy
 			imagePanelBombCount.material.SetColor(hash_Color, bombColors[state.bombTypeCurrent]);
 			imagePanelBombIcon.color = bombColors[state.bombTypeCurrent];
 
-			if (state.bombTypeCurrent == 3 || state.bombTypeCurrent == 11)
+			if (state.bombTypeCurrent == (int)BombId.Bomb04_StickySuper || state.bombTypeCurrent == (int)BombId.Bomb12_Nemesis)
 			{
 				tBombCount.color = textDarkColor;
 			}
@@ -459,7 +459,7 @@ namespace balmy
 		{
 			bool _teams = false;
 			int[] _teamCounter = new int[6];
-			for (int i = 0; i < 6; i++)
+			for (int i = 0; i < GameManager.maxPlayers; i++)
 			{
 				if (LobbyPlayerRegistry.instance.state.lobbyPlayers[i].slotFilled == true)
 				{
