@@ -25,9 +25,9 @@ namespace balmy {
 		private Coroutine scoreboardRoutine;
 
 		[System.NonSerialized]
-		public bool[] clientSetupGrid = new bool[ 6 ];
+		public bool[] clientSetupGrid = new bool[ maxPlayers ];
 		[System.NonSerialized]
-		public bool[] clientSpawnedPlayer = new bool[ 6 ];
+		public bool[] clientSpawnedPlayer = new bool[ maxPlayers ];
 
 		void Awake () {
 			instance = this;
@@ -271,8 +271,8 @@ namespace balmy {
 		}
 		
 		void StatePreRoundExit() {
-			clientSetupGrid 	= new bool[ 6 ];
-			clientSpawnedPlayer = new bool[ 6 ];
+			clientSetupGrid 	= new bool[ maxPlayers ];
+			clientSpawnedPlayer = new bool[ maxPlayers ];
 
 			if(BoltNetwork.isServer) {
 				//Hide ClientInformation
@@ -351,8 +351,8 @@ namespace balmy {
 
 		void StatePreRoundDecommission() {
 			StartStatePreRoundRoutine(false);
-			clientSetupGrid 	= new bool[ 6 ];
-			clientSpawnedPlayer = new bool[ 6 ];
+			clientSetupGrid 	= new bool[ maxPlayers ];
+			clientSpawnedPlayer = new bool[ maxPlayers ];
 		}
 
 

@@ -16,7 +16,7 @@ namespace balmy {
 		public static bool roundEndedWithJustAI = false;
 
 		private static List<Transform> spawnPoints = new List<Transform>();
-		private static Vector3[] playerSpawnPositions = new Vector3[ 6 ];
+		private static Vector3[] playerSpawnPositions = new Vector3[ GameManager.maxPlayers ];
 
 		private const int spawnHealth = 100;
 		private const int comebackHealth = 50;

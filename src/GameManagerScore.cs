@@ -19,7 +19,7 @@ namespace balmy
                 {
                     List<int> teamIds = new List<int>();
 
-                    for (int p = 0; p < 6; p++)
+                    for (int p = 0; p < GameManager.maxPlayers; p++)
                     {
                         if(LobbyPlayerRegistry.instance.state.lobbyPlayers[p].slotFilled)
                         {
@@ -42,7 +42,7 @@ namespace balmy
                 }
                 else
                 {
-                    for (int p = 0; p < 6; p++)
+                    for (int p = 0; p < GameManager.maxPlayers; p++)
                     {
                         // If slot is filled
                         if (LobbyPlayerRegistry.instance.state.lobbyPlayers[p].slotFilled)
