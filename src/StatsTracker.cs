@@ -58,7 +58,7 @@ public class StatsTracker : MonoBehaviour
 		if (SteamManager.Initialized)
 		{
 			// spooky ghost achievement check
-			if (LobbyPlayerRegistry.instance.state.lobbyPlayers[_attackerMatchId].gamePlayerState == 2 &&
+			if (LobbyPlayerRegistry.instance.state.lobbyPlayers[_attackerMatchId].gamePlayerState == (int)GamePlayerState.Bomb &&
 				_attackerLobbyPlayer.entity.isControllerOrOwner &&
 				_attackerLobbyPlayer.token.playerLocalId == 0)
 			{
@@ -80,7 +80,7 @@ public class StatsTracker : MonoBehaviour
 		{
 			GrantPlayerAchievement _event 	= GrantPlayerAchievement.Create();
 			_event.playerMatchId 			= _playerMatchId;
-			_event.achievementId 			= 1;
+			_event.achievementId 			= (int)Achievement.ACH_LICKITYSPLIT;
 			_event.Send();
 		}
 
