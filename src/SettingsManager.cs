@@ -137,9 +137,9 @@ namespace balmy
                 SetVSyncEnabled(false, false);
                 SetBloomEnabled(true, false);
                 SetShadowsEnabled(true, false);
-                volumeMasterSetting = 5;
-                volumeSFXSetting = 10;
-                volumeMusicSetting = 10;
+                volumeMasterSetting = volumeMasterDefaultSettingIndex;
+                volumeSFXSetting = volumeSFXDefaultSettingIndex;
+                volumeMusicSetting = volumeMusicDefaultSettingIndex;
                 AudioSettingsChanged(false);
                 SetPerformanceStatsEnabled(true, false);
                 SetMouseControlScheme(mouseControlSchemeDefaultSettingIndex, false);
@@ -275,7 +275,7 @@ namespace balmy
         {
             if (settingsObject["VolumeMaster"] == null)
             {
-                volumeMasterSetting = 5;
+                volumeMasterSetting = volumeMasterDefaultSettingIndex;
                 volumeMaster = volumeSettings[volumeMasterSetting];
                 saveSettingsAfterLoad = true;
             }
@@ -286,7 +286,7 @@ namespace balmy
             }
             if (settingsObject["VolumeSFX"] == null)
             {
-                volumeSFXSetting = 10;
+                volumeSFXSetting = volumeSFXDefaultSettingIndex;
                 volumeSFX = volumeSettings[volumeSFXSetting];
                 saveSettingsAfterLoad = true;
             }
@@ -297,7 +297,7 @@ namespace balmy
             }
             if (settingsObject["VolumeMusic"] == null)
             {
-                volumeMusicSetting = 10;
+                volumeMusicSetting = volumeMusicDefaultSettingIndex;
                 volumeMusic = volumeSettings[volumeMusicSetting];
                 saveSettingsAfterLoad = true;
             }
