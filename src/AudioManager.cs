@@ -96,7 +96,7 @@ namespace balmy
         {
             SFXData _data = BomsyData.sfxData[_sfxId];
 
-            bool _foundSong = false;
+            bool _foundFreeChannel = false;
             int _freeChannel = 0;
 
             // find a free channel
@@ -104,14 +104,14 @@ namespace balmy
             {
                 if (activeSFX[_sfxId][i].channelFilled == false)
                 {
-                    _foundSong = true;
+                    _foundFreeChannel = true;
                     _freeChannel = i;
                     break;
                 }
             }
 
             // No AudioSource free? Free Channel at index 0 (active time wise, oldest)
-            if (!_foundSong)
+            if (!_foundFreeChannel)
             {
                 FreeChannel(_sfxId, 0);
             }
