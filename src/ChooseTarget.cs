@@ -77,7 +77,7 @@ namespace balmy {
 
         private void ChooseAppropriateTarget(List<KeyValuePair<GameObject, float>> _targetData) {
             var origin = agent.transform.position + droneOffset;
-            bool foundTwo = false;
+            bool foundVisibleTarget = false;
             for (int i = 0; i < _targetData.Count; i++) {
                 Vector3 destination = _targetData.ElementAt(i).Key.transform.position + playerOffset;
                 Vector3 direction = Vector3.Normalize(destination - origin);
@@ -87,12 +87,12 @@ namespace balmy {
                     if (hit.collider.gameObject == _targetData.ElementAt(i).Key && hit.distance > detectionDistanceRange.x) {
                         saveTargetAs.value = _targetData.ElementAt(i).Key.transform;
                         saveTargetIsVisibileAs.value = true;
-                        foundTwo = true;
+                        foundVisibleTarget = true;
                         break;
                     }
                 }
             }
-            if (!foundTwo) {
+            if (!foundVisibleTarget) {
                 saveTargetIsVisibileAs.value = false;
                 saveTargetAs.value = _targetData.ElementAt(0).Key.transform;
             }
