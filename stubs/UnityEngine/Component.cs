@@ -105,7 +105,7 @@ namespace UnityEngine
         internal readonly List<Coroutine> waiters = new List<Coroutine>();
         internal bool done;
         internal Wait wait;
-        internal int yieldFrame;
+        internal int yieldStamp;
         internal double resumeTime;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)

@@ -163,7 +163,7 @@ namespace UnityEngine
                 if (co.done) return;
                 if (!moved) { co.stack.Pop(); continue; }
                 object current = top.Current;
-                co.yieldFrame = phaseStamp;
+                co.yieldStamp = phaseStamp;
                 switch (current)
                 {
                     case WaitForSeconds w: co.wait = Coroutine.Wait.Seconds; co.resumeTime = time + w.seconds - 1e-9; return;
@@ -190,7 +190,7 @@ namespace UnityEngine
         {
             foreach (Coroutine co in coroutines.ToArray())
             {
-                if (co.done || co.wait != kind || co.yieldFrame >= stamp) continue;
+                if (co.done || co.wait != kind || co.yieldStamp >= stamp) continue;
                 if (kind == Coroutine.Wait.Seconds && time < co.resumeTime) continue;
                 Advance(co);
             }
