@@ -53,12 +53,12 @@ namespace UnityEngine
         public Quaternion rotation
         {
             get { return parentValue == null ? localRotation : parentValue.rotation * localRotation; }
-            set { localRotation = parentValue == null ? value : Inverse(parentValue.rotation) * value; }
+            set { localRotation = parentValue == null ? value : Quaternion.Inverse(parentValue.rotation) * value; }
         }
 
         public Vector3 lossyScale
         {
-            get { return parentValue == null ? localScale : Scale(parentValue.lossyScale, localScale); }
+            get { return parentValue == null ? localScale : Vector3.Scale(parentValue.lossyScale, localScale); }
         }
 
         public Vector3 right { get { return rotation * Vector3.right; } }
@@ -69,14 +69,14 @@ namespace UnityEngine
 
         public Vector3 TransformPoint(Vector3 point)
         {
-            Vector3 p = localPosition + localRotation * Scale(localScale, point);
+            Vector3 p = localPosition + localRotation * Vector3.Scale(localScale, point);
             return parentValue == null ? p : parentValue.TransformPoint(p);
         }
 
         public Vector3 InverseTransformPoint(Vector3 point)
         {
             Vector3 p = parentValue == null ? point : parentValue.InverseTransformPoint(point);
-            Vector3 q = Inverse(localRotation) * (p - localPosition);
+            Vector3 q = Quaternion.Inverse(localRotation) * (p - localPosition);
             return new Vector3(Div(q.x, localScale.x), Div(q.y, localScale.y), Div(q.z, localScale.z));
         }
 
@@ -118,10 +118,6 @@ namespace UnityEngine
         }
 
         static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
-
-        static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
-
-        static Quaternion Inverse(Quaternion q) { return new Quaternion(-q.x, -q.y, -q.z, q.w); }
 
         internal void TakeOver(Transform old)
         {
