@@ -35,7 +35,7 @@ namespace UnityEngine
         public static bool operator ==(Vector2 lhs, Vector2 rhs)
         {
             float dx = lhs.x - rhs.x, dy = lhs.y - rhs.y;
-            return dx * dx + dy * dy < 1e-5f * 1e-5f;
+            return dx * dx + dy * dy < Vector3.kEpsilon * Vector3.kEpsilon;
         }
         public static bool operator !=(Vector2 lhs, Vector2 rhs) => !(lhs == rhs);
 
