@@ -29,7 +29,6 @@ namespace UnityEngine
 
         public static event Action beforeFixedUpdate;
         public static event Action physicsStep;
-        public static event Action afterFrame;
         public static event Action<string> sceneLoaded;
         public static event Action reset;
 
@@ -242,7 +241,6 @@ namespace UnityEngine
                 DoLoadScene(scene);
             }
             coroutines.RemoveAll(c => c.done);
-            afterFrame?.Invoke();
         }
 
         public static void Run(float seconds)

@@ -63,10 +63,6 @@ namespace UnityEngine
         public void SetColor(string name, Color value) { colors[Shader.PropertyToID(name)] = value; }
 
         public void SetColor(int nameID, Color value) { colors[nameID] = value; }
-
-        public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
-
-        public Color GetColor(int nameID) { return colors.TryGetValue(nameID, out Color c) ? c : new Color(0f, 0f, 0f, 0f); }
     }
 
     // material/materials hand out per-renderer copies of the shared materials, made on first access;
@@ -100,16 +96,6 @@ namespace UnityEngine
         {
             get { Instance(); return (Material[])slots.Clone(); }
             set { slots = (Material[])value.Clone(); instanced = true; }
-        }
-
-        public Material sharedMaterial
-        {
-            get { return slots.Length > 0 ? slots[0] : null; }
-            set
-            {
-                if (slots.Length == 0) slots = new Material[1];
-                slots[0] = value;
-            }
         }
 
         public Material[] sharedMaterials
@@ -191,8 +177,6 @@ namespace UnityEngine
     {
         public string name;
         public AnimatorControllerParameterType type;
-
-        public int nameHash { get { return Animator.StringToHash(name); } }
     }
 
     // Keeps the parameter values set on it (triggers are bools that ResetTrigger clears). The host declares the
@@ -240,10 +224,6 @@ namespace UnityEngine
         public void SetInteger(string name, int value) { ints[StringToHash(name)] = value; }
 
         public void SetInteger(int id, int value) { ints[id] = value; }
-
-        public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
-
-        public int GetInteger(int id) { return ints.TryGetValue(id, out int v) ? v : 0; }
     }
 
     // No projection: the screen is a linear map of the world plane around the camera's x and y,
