@@ -1,5 +1,5 @@
 // Stand-in for Photon Bolt's BoltEntity and its behaviour bases (EntityBehaviour, EntityEventListenerBase<TState>,
-// GlobalEventListenerBase). Every entity is owned here; hasControl is false, so isControllerOrOwner is true;
+// GlobalEventListenerBase). Every entity is owned here, so isControllerOrOwner is true;
 // source is null. The state object is made on first use, from the schema class that implements TState.
 using System;
 using System.Collections.Generic;
@@ -19,8 +19,6 @@ public class BoltEntity : MonoBehaviour
     public bool isAttached { get { return attached; } }
 
     public bool isOwner { get { return true; } }
-
-    public bool hasControl { get { return false; } }
 
     public bool isControllerOrOwner { get { return true; } }
 

@@ -13,8 +13,6 @@ namespace Bolt
 
         public bool FromSelf { get { return true; } }
 
-        public BoltConnection RaisedBy { get { return null; } }
-
         public void Send() { BoltInternal.BoltCore.events.Enqueue(this); }
     }
 

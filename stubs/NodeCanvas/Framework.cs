@@ -19,8 +19,6 @@ namespace NodeCanvas.Framework
     {
         [NonSerialized] readonly Dictionary<string, object> variables = new Dictionary<string, object>();
 
-        public IDictionary<string, object> GetVariables() { return variables; }
-
         public T GetValue<T>(string varName)
         {
             return variables.TryGetValue(varName, out var v) && v is T t ? t : default(T);

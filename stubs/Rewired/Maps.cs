@@ -44,7 +44,6 @@ namespace Rewired
         public ControllerType controllerType { get; internal set; }
         public string categoryName { get; internal set; }
         public bool enabled { get; set; } = true;
-        public IList<ActionElementMap> AllMaps { get { return maps.AsReadOnly(); } }
 
         public List<ActionElementMap> ElementMapsWithAction(int actionId)
         {
@@ -68,8 +67,6 @@ namespace Rewired
             aem.axisContribution = contribution;
             return aem;
         }
-
-        public void DeleteElementMap(ActionElementMap aem) { maps.Remove(aem); }
     }
 
     // Remaps one action: Start listens, and the next element that the host feeds with ReInput.Feed.Element

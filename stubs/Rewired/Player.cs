@@ -115,8 +115,6 @@ namespace Rewired
         {
             internal readonly List<ControllerMap> list = new List<ControllerMap>();
 
-            public IList<ControllerMap> GetAllMaps() { return list.AsReadOnly(); }
-
             public IList<ControllerMap> GetMaps(ControllerType type) { return list.FindAll(m => m.controllerType == type); }
 
             public ControllerMap GetMap(ControllerType type, string categoryName)

@@ -38,8 +38,6 @@ namespace Rewired
             public int playerCount { get { return list.Count; } }
 
             public Player GetPlayer(int playerId) { return playerId >= 0 && playerId < list.Count ? list[playerId] : null; }
-
-            public IList<Player> GetPlayers() { return list.AsReadOnly(); }
         }
 
         public sealed class MappingHelper
