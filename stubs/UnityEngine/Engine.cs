@@ -29,7 +29,6 @@ namespace UnityEngine
 
         public static event Action beforeFixedUpdate;
         public static event Action physicsStep;
-        public static event Action afterFrame;
         public static event Action<string> sceneLoaded;
         public static event Action reset;
 
@@ -163,7 +162,7 @@ namespace UnityEngine
                 if (co.done) return;
                 if (!moved) { co.stack.Pop(); continue; }
                 object current = top.Current;
-                co.yieldFrame = phaseStamp;
+                co.yieldStamp = phaseStamp;
                 switch (current)
                 {
                     case WaitForSeconds w: co.wait = Coroutine.Wait.Seconds; co.resumeTime = time + w.seconds - 1e-9; return;
@@ -190,7 +189,7 @@ namespace UnityEngine
         {
             foreach (Coroutine co in coroutines.ToArray())
             {
-                if (co.done || co.wait != kind || co.yieldFrame >= stamp) continue;
+                if (co.done || co.wait != kind || co.yieldStamp >= stamp) continue;
                 if (kind == Coroutine.Wait.Seconds && time < co.resumeTime) continue;
                 Advance(co);
             }
@@ -242,7 +241,6 @@ namespace UnityEngine
                 DoLoadScene(scene);
             }
             coroutines.RemoveAll(c => c.done);
-            afterFrame?.Invoke();
         }
 
         public static void Run(float seconds)
