@@ -1,4 +1,4 @@
-// The drone's behaviour tree (J68), an asset missing from the project, built in code on the NodeCanvas stand-in: the
+// The drone's behaviour tree, an asset missing from the project, built in code on the NodeCanvas stand-in: the
 // plainest tree that strings the game's twelve tasks together as their names and blackboard variables say. Each pass
 // of the root (it repeats) first dodges the enemy bombs close by, then takes the first branch that runs:
 //   attack: a target in sight: follow it (to within 5 u), face it, aim and fire at it;
