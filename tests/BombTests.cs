@@ -4,7 +4,7 @@ using Xunit;
 
 namespace balmy.Tests
 {
-    // The bombs (jobs J42-J54) fired by player 1 (pad 0) at player 2 on the arena's floor, and the game modes (J55-J58).
+    // The bombs fired by player 1 (pad 0) at player 2 on the arena's floor, and the game modes.
     // Player 1 jumps and fires right at the lowest charge: the bomb lands on the floor some 7 u ahead, or hits player 2
     // standing there. A bomb is given as an item pickup gives it (GamePlayer.ItemPickupLocal), then picked with CycleBombs.
     public class BombTests
@@ -46,13 +46,13 @@ namespace balmy.Tests
         [Fact]
         public void AStandardBombHitsExplodesAndIsCleanedUpAndDamageFallsOffWithDistance()
         {
-            // J55 Classic: two standard bombs that come back after the cooldown, items on.
+            // Classic: two standard bombs that come back after the cooldown, items on.
             var game = Game.StartMatch();
             Assert.Equal(BomsyData.bombSets[GameMode.Classic], P(0).aim.bombsCurrent);
             Assert.Equal(0, P(0).state.bombTypeCurrent);
             Assert.True(ItemSetSlider.enabled);
 
-            // J42, J43, J71: a direct hit takes 50 and shakes the camera; the ring and the shockwave play and go back to
+            // A direct hit takes 50 and shakes the camera; the ring and the shockwave play and go back to
             // the pool; the bomb goes 2 s after.
             Place(-2f, 5f);
             Fire(game);
@@ -95,14 +95,14 @@ namespace balmy.Tests
         {
             var game = Game.StartMatch();
 
-            // J44: off the floor, then into player 2 standing behind the landing point: a direct hit.
+            // Bouncy: off the floor, then into player 2 standing behind the landing point: a direct hit.
             Place(-2f, 7f);
             Fire(game, (int)ItemId.BombMirage);
             Assert.Single(Bombs("Bomb_Bouncy"));
             game.Do("wait 0.4");
             Assert.Equal(50, Health(1));
 
-            // J47: flies straight (no gravity) and turns onto the player: -35.
+            // Homing: flies straight (no gravity) and turns onto the player: -35.
             game.Do("wait 1.6");
             Place(-2f, 7f);
             Fire(game, (int)ItemId.BombNemesis);
@@ -118,7 +118,7 @@ namespace balmy.Tests
         {
             var game = Game.StartMatch();
 
-            // J45: radius 4 after a 1 s telegraph: player 2 some 2 u from the blast takes less than the full 50.
+            // Big bomb: radius 4 after a 1 s telegraph: player 2 some 2 u from the blast takes less than the full 50.
             Place(-2f, 7f);
             Fire(game, (int)ItemId.BonusBlastbilize);
             game.Do("wait 0.5");
@@ -127,7 +127,7 @@ namespace balmy.Tests
             Assert.InRange(Health(1), 51, 74);
             int hurt = Health(1);
 
-            // J46: no damage, player 2 (within 3) frozen for a while.
+            // Freeze: no damage, player 2 (within 3) frozen for a while.
             game.Do("wait 1");
             P(0).aim.bombsCurrent[9] = 1;
             game.Do("press 0 CycleBombs");
@@ -139,7 +139,7 @@ namespace balmy.Tests
             freeze.ClientStopFreeze();
             Assert.True(freeze.animator.enabled);
 
-            // J53: the thrower lands where the bomb hits.
+            // Teleport: the thrower lands where the bomb hits.
             Place(-2f, 9f);
             Fire(game, (int)ItemId.BombWormhole);
             Game.WaitFor(game, () => P(0).transform.position.x > 4f, 1f);
@@ -162,21 +162,21 @@ namespace balmy.Tests
         {
             var game = Game.StartMatch();
 
-            // J51: player 2 pushed away from the blast, no damage from 1.6 away.
+            // Push: player 2 pushed away from the blast, no damage from 1.6 away.
             Place(-2f, 7f);
             Fire(game, (int)ItemId.BombStandardSuper);
             game.Do("wait 0.5");
             Assert.True(P(1).transform.position.x > 7.5f);
             Assert.Equal(100, Health(1));
 
-            // J52: pulled in to the blast.
+            // Vortex: pulled in to the blast.
             game.Do("wait 1.5");
             Place(-2f, 7f);
             Fire(game, (int)ItemId.BombSinker);
             game.Do("wait 0.6");
             Assert.True(P(1).transform.position.x < 6.5f);
 
-            // J50: the poison cloud (radius 4) hurts over its 4 s, then the bomb leaves.
+            // Poison: the poison cloud (radius 4) hurts over its 4 s, then the bomb leaves.
             game.Do("wait 1.5");
             Place(-2f, 7f);
             Fire(game, (int)ItemId.BombLifesteal);
@@ -187,7 +187,7 @@ namespace balmy.Tests
             game.Do("wait 5.5");
             Assert.Empty(Bombs("Bomb_Poison"));
 
-            // J49: lands, turns to player 2 and fires standard bombs (turretBomb) every second.
+            // Turret: lands, turns to player 2 and fires standard bombs (turretBomb) every second.
             Place(-2f, 7f);
             int poisoned = Health(1);
             Fire(game, (int)ItemId.BombStickySuper);
@@ -208,7 +208,7 @@ namespace balmy.Tests
         [Fact]
         public void TheAirstrikeBombSticksAndCallsMissilesDown()
         {
-            // J54: fired down from a platform, it sticks on the platform's edge; after 1.5 s eight missiles fall around it,
+            // Fired down from a platform, it sticks on the platform's edge; after 1.5 s eight missiles fall around it,
             // onto player 2 standing there.
             var game = Game.StartMatch();
             Place(-2f, -9f);
@@ -228,7 +228,7 @@ namespace balmy.Tests
         [Fact]
         public void DodgebombGivesTeamsAnEmptyCannonAndADodgeballThatLiesToBePickedUpAndKills()
         {
-            // J56: Dodgebomb through team selection: two teams, no items, only the empty cannon (slot 13).
+            // Dodgebomb through team selection: two teams, no items, only the empty cannon (slot 13).
             var game = Game.StartMatch(null, new[] { "press 0 SliderRight", "wait 0.2", "press 0 StartMenu", "wait 0.3" });
             Assert.Equal((int)GameMode.Dodgebomb, GameManager.instance.state.gameMode);
             Assert.NotEqual(Game.Team(0), Game.Team(1));
@@ -239,7 +239,7 @@ namespace balmy.Tests
             Assert.Single(Bombs("Bomb_Dodgeball"));
             Assert.Equal(0f, Bombs("Bomb_Dodgeball").Single().transform.position.x, 1);
 
-            // J48: a ball picked up, thrown short: it explodes on the floor (radius 1, player 2 out of reach) and lies as an
+            // A ball picked up, thrown short: it explodes on the floor (radius 1, player 2 out of reach) and lies as an
             // item; it rolls back to player 1, who takes it again.
             Place(-2f, 9f);
             Assert.True(P(0).ItemPickupDodgeballLocal());
@@ -264,7 +264,7 @@ namespace balmy.Tests
         [Fact]
         public void DropDealsNoDamageAndTreasureIslandPlaysClassicBombs()
         {
-            // J57: Drop: items off, a direct hit costs nothing; the blast breaks the blocks it touches.
+            // Drop: items off, a direct hit costs nothing; the blast breaks the blocks it touches.
             var game = Game.StartMatch(null, new[] { "press 0 SliderRight", "wait 0.1", "press 0 SliderRight", "wait 0.2" });
             Assert.Equal((int)GameMode.Drop, GameManager.instance.state.gameMode);
             Assert.False(ItemSetSlider.enabled);
@@ -274,7 +274,7 @@ namespace balmy.Tests
             Assert.Equal(100, Health(1));
             Assert.Equal(100, Health(0));
 
-            // J58: Treasure Island: items off, the classic bomb set.
+            // Treasure Island: items off, the classic bomb set.
             game = Game.StartMatch(null, new[] { "press 0 SliderRight", "wait 0.1", "press 0 SliderRight", "wait 0.1", "press 0 SliderRight", "wait 0.2" });
             Assert.Equal((int)GameMode.TreasureIsland, GameManager.instance.state.gameMode);
             Assert.False(ItemSetSlider.enabled);

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace balmy.Tests
 {
-    // CPU players (jobs J66-J68): the local lobby's AddCPU puts drones in the match, driven by their behaviour tree
+    // CPU players: the local lobby's AddCPU puts drones in the match, driven by their behaviour tree
     // (host/DroneTree.cs); then the rules the tree's tasks rest on, each task run alone on a drone parked above the arena.
     public class DroneTests
     {

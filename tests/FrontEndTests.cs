@@ -7,7 +7,7 @@ using Xunit;
 
 namespace balmy.Tests
 {
-    // The front end (jobs J1, J2, J4-J10): main menu, menu router, global menu, game options and settings,
+    // The front end: main menu, menu router, global menu, game options and settings,
     // controls, profile and preview, performance stats; then the rules they rest on.
     public class FrontEndTests
     {
@@ -41,7 +41,6 @@ namespace balmy.Tests
             return Game.Object("AudioManager").GetComponents<AudioSource>().First(s => s.loop);
         }
 
-        // J1
         [Fact]
         public void MainMenuShowsTheVersionAndItsButtonsOpenTheirScreens()
         {
@@ -76,7 +75,7 @@ namespace balmy.Tests
             Game.NoErrors();
         }
 
-        // J2 and J72: one absolute menu, the overlay over it (its sound on the SFX channel), the selection back on close, camera (its y clamped to 2.6 when zoomed in) and music per state.
+        // One absolute menu, the overlay over it (its sound on the SFX channel), the selection back on close, camera (its y clamped to 2.6 when zoomed in) and music per state.
         [Fact]
         public void MenuRouterShowsOneMenuRestoresTheSelectionAndMovesCameraAndMusic()
         {
@@ -108,7 +107,6 @@ namespace balmy.Tests
             Game.NoErrors();
         }
 
-        // J4
         [Fact]
         public void GlobalMenuOpensClosesAndOpensOptionsProfileAndQuit()
         {
@@ -137,7 +135,7 @@ namespace balmy.Tests
             Game.NoErrors();
         }
 
-        // J5 and J6: each option changes its setting, takes effect and is saved.
+        // Each option changes its setting, takes effect and is saved.
         [Fact]
         public void GameOptionsChangeApplyAndSaveEachSetting()
         {
@@ -177,7 +175,7 @@ namespace balmy.Tests
             Game.NoErrors();
         }
 
-        // J6: the next start reads the file back and applies it; the options show it.
+        // The next start reads the file back and applies it; the options show it.
         [Fact]
         public void SettingsAreReadBackOnTheNextStart()
         {
@@ -198,7 +196,7 @@ namespace balmy.Tests
             Game.NoErrors();
         }
 
-        // J7: the controller map opens and Back closes it; a remap binds the next element pressed; reset puts the defaults back.
+        // The controller map opens and Back closes it; a remap binds the next element pressed; reset puts the defaults back.
         [Fact]
         public void ControlsRemapAnActionAndResetToDefaults()
         {
@@ -228,7 +226,7 @@ namespace balmy.Tests
             Game.NoErrors();
         }
 
-        // J8 and J9: the profile's lists, a locked skin refused, cannon and tag chosen and saved, shown on the preview.
+        // The profile's lists, a locked skin refused, cannon and tag chosen and saved, shown on the preview.
         [Fact]
         public void ProfileChoosesCannonAndTagRefusesALockedSkinAndSaves()
         {
@@ -280,7 +278,7 @@ namespace balmy.Tests
 
         static SkinnedMeshRenderer Body(UI_PlayerPreview _preview) { return _preview.transform.Find("visual/body").GetComponent<SkinnedMeshRenderer>(); }
 
-        // J10: FPS shows while enabled; with no remote peer the ping line keeps its blank text and the host ping reads 0.
+        // FPS shows while enabled; with no remote peer the ping line keeps its blank text and the host ping reads 0.
         [Fact]
         public void PerformanceStatsShowFpsAndNoPingWithoutAPeer()
         {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace balmy.Tests
 {
-    // The arenas' hazards (jobs J59-J65) in a round of a local match with pads 0 and 1. Player 1 (pad 0) starts on the
+    // The arenas' hazards in a round of a local match with pads 0 and 1. Player 1 (pad 0) starts on the
     // left ledge at x -7, player 2 (pad 1) on the right ledge at x 7 (y 2); the floor's top is at y -5, the deathline's at
     // y -10. A bomb's blast is made as the cannon makes one against a wall (a contact token); stomps and hits go through the
     // game's own calls.
@@ -38,8 +38,8 @@ namespace balmy.Tests
             }
         }
 
-        // J59: off the right end of the floor with a lifeline, player 2 is carried back; off the left end, player 1 dies.
-        // A bomb and an item dropped past the floor's end are cleaned up there. J65: the Forest's vine shakes at the blast.
+        // Off the right end of the floor with a lifeline, player 2 is carried back; off the left end, player 1 dies.
+        // A bomb and an item dropped past the floor's end are cleaned up there. The Forest's vine shakes at the blast.
         [Fact]
         public void TheDeathlineKillsOrRescuesFallingPlayersAndCleansUpBombsAndItems()
         {
@@ -72,7 +72,7 @@ namespace balmy.Tests
             Game.NoErrors();
         }
 
-        // J60: the worm walks the floor to the right; player 1 runs down to the floor by the wall at x 8, in its sight:
+        // The worm walks the floor to the right; player 1 runs down to the floor by the wall at x 8, in its sight:
         // it stops, lunges and hurts (25 a hit); then a blast kills it and it goes.
         [Fact]
         public void TheSandWormPatrolsLungesAtAPlayerInSightAndDiesToABomb()
@@ -101,7 +101,7 @@ namespace balmy.Tests
             Game.NoErrors();
         }
 
-        // J61: a fly at each marker, four plants on blocks with three free cells above them; a fly killed and a plant
+        // A fly at each marker, four plants on blocks with three free cells above them; a fly killed and a plant
         // burst come back within the spawners' 5 s.
         [Fact]
         public void TheSwampSpawnsFliesAtTheMarkersAndPlantsOnTheBlocksAndRespawnsThem()
@@ -133,7 +133,7 @@ namespace balmy.Tests
             Game.NoErrors();
         }
 
-        // J62: the flies wander off their markers; one brought against player 1's head hurts it (-25) and pushes it, once a
+        // The flies wander off their markers; one brought against player 1's head hurts it (-25) and pushes it, once a
         // second; a stomp kills it.
         [Fact]
         public void AFlyWandersHurtsThePlayerItTouchesAndDiesToAStomp()
@@ -157,7 +157,7 @@ namespace balmy.Tests
             Game.NoErrors();
         }
 
-        // J63: player 1 set on a plant bursts it: the poison cloud takes 20 a second while it stays in it; out of it, no
+        // Player 1 set on a plant bursts it: the poison cloud takes 20 a second while it stays in it; out of it, no
         // more; the plant goes 6 s after the burst (the 4 s cloud, then 2 s to its repool).
         [Fact]
         public void APoisonPlantBurstsAtATouchIntoAPoisonCloud()
@@ -180,7 +180,7 @@ namespace balmy.Tests
             Game.NoErrors();
         }
 
-        // J64: 11.5 s after the arena loads the volcano rumbles, 1.5 s later its column grows 14 u up and hurts player 1
+        // 11.5 s after the arena loads the volcano rumbles, 1.5 s later its column grows 14 u up and hurts player 1
         // standing in it (-50), knocking it aside; 5 s later it shrinks; 11.5 s after the first, the next rumble.
         [Fact]
         public void TheVolcanoErupts11AndAHalfSecondsApartHurtingAndKnockingBackPlayersInItsColumn()
@@ -211,7 +211,7 @@ namespace balmy.Tests
             Game.NoErrors();
         }
 
-        // J65: player 1 on the icy left ledge and player 2 on the plain right ledge run to the middle for the same time:
+        // Player 1 on the icy left ledge and player 2 on the plain right ledge run to the middle for the same time:
         // on ice it gets going slower and, let go, slides on.
         [Fact]
         public void OnIceAPlayerSpeedsUpSlowlyAndSlidesOn()
@@ -228,7 +228,7 @@ namespace balmy.Tests
             Game.NoErrors();
         }
 
-        // J65: a bomb that player 1 fires right from the left ledge goes into the wormhole at the ledge's end, comes out by
+        // A bomb that player 1 fires right from the left ledge goes into the wormhole at the ledge's end, comes out by
         // the other one over the right ledge and flies on; then player 1 runs right into it, comes out by the other one and
         // lands on the right ledge.
         [Fact]

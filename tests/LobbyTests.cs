@@ -5,7 +5,7 @@ using Xunit;
 
 namespace balmy.Tests
 {
-    // The local lobby and match setup (jobs J11-J16, J66): from the main menu's Local to map selection's Select.
+    // The local lobby and match setup: from the main menu's Local to map selection's Select.
     public class LobbyTests
     {
         const string Menus = "MenuManager/AbsoluteMenus/";

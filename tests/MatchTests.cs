@@ -5,7 +5,7 @@ using Xunit;
 
 namespace balmy.Tests
 {
-    // A match (jobs J21-J27, J3, J69, J70): from map selection's Select through the rounds, the scoreboard and the
+    // A match: from map selection's Select through the rounds, the scoreboard and the
     // winnerboard back to the lobby, in the plain arena. Kills go through the game's own damage call.
     public class MatchTests
     {
@@ -30,7 +30,7 @@ namespace balmy.Tests
             var states = new System.Collections.Generic.List<GameState> { State };
             Match.AddCallback("gameState", () => states.Add(State));
 
-            // J22, J26: the Forest arena with its grid, the players standing where spawn points are, each with a HUD.
+            // The Forest arena with its grid, the players standing where spawn points are, each with a HUD.
             Assert.True(Game.Active("Forest/Grid"));
             Assert.Equal(46, Game.Object("Forest/Grid").transform.childCount);
             float[] spawnXs = Game.Object("Forest/SpawnPoints").transform.Cast<Transform>().Select(t => t.position.x).ToArray();
@@ -41,12 +41,12 @@ namespace balmy.Tests
             Assert.Contains("HUDManager/HUD0/HUD/Panel_Items/Panel_BombCount/Text_BombCount: 2", shown);
             Assert.Contains("player 1 GamePlayer(Clone): position", shown);
 
-            // J70: the camera frames the players: towards them, at a match's zoom (-75 to -55; map selection's is -35).
+            // The camera frames the players: towards them, at a match's zoom (-75 to -55; map selection's is -35).
             Vector3 camera = Camera_Movement.instance.transform.position;
             Assert.InRange(camera.z, -75f, -54.9f);
             Assert.Equal(Mathf.Sign(Game.Player(0).transform.position.x + Game.Player(1).transform.position.x), Mathf.Sign(camera.x));
 
-            // J27, J24, J25: player 2 breaks a block and brings player 1 down; the round ends, P2's team gets a medal,
+            // Player 2 breaks a block and brings player 1 down; the round ends, P2's team gets a medal,
             // the board shows the stats.
             Game.Object("Forest/Grid").GetComponentsInChildren<GridBlock>().First(b => b.breakable).HitLocal(1);
             Assert.True(Game.Active("HUDManager/HUD0/HUD"));
@@ -98,7 +98,7 @@ namespace balmy.Tests
             Game.NoErrors();
         }
 
-        // With items set (J22): the breakable blocks hide them.
+        // With items set: the breakable blocks hide them.
         [Fact]
         public void TheTimeLimitWipesTheArenaRowByRowAndEndsTheRoundWithNoMedal()
         {

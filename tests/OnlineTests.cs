@@ -4,7 +4,7 @@ using Xunit;
 
 namespace balmy.Tests
 {
-    // The online front end with this process as the host (jobs J17-J20, J10). The main menu's Online opens
+    // The online front end with this process as the host. The main menu's Online opens
     // OnlineGateway, which signs the player in and opens OnlineOptions. Hosting is locked there, so the tests
     // begin behind the gate: they start the server session as the Create Lobby button's handler would.
     public class OnlineTests

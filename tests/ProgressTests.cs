@@ -7,7 +7,7 @@ using Xunit;
 
 namespace balmy.Tests
 {
-    // Achievements and stats (J73), giftbox unlocks (J74) and the tutorial (J75). Achievements and stats are read back
+    // Achievements and stats, giftbox unlocks and the tutorial. Achievements and stats are read back
     // from the Steamworks stand-in, which the Main scene's SteamManager initialises.
     public class ProgressTests
     {
@@ -31,7 +31,7 @@ namespace balmy.Tests
 
         static GameState State { get { return (GameState)GameManager.instance.state.gameState; } }
 
-        // J73: player 1 (pad 0) kills a frozen player 2 in the round's first seconds: a kill counted, ICEBREAKER, then
+        // Player 1 (pad 0) kills a frozen player 2 in the round's first seconds: a kill counted, ICEBREAKER, then
         // LICKITYSPLIT for the round won under 10 s.
         [Fact]
         public void AQuickKillOfAFrozenPlayerCountsAndUnlocks()
@@ -73,7 +73,7 @@ namespace balmy.Tests
             Game.NoErrors();
         }
 
-        // J73 rules: AIMBOT takes three direct hits within 5 s, AIRBORNE 10 s without landing; the detectors whose condition their callers check unlock at once; with no Steam nothing unlocks.
+        // Achievement rules: AIMBOT takes three direct hits within 5 s, AIRBORNE 10 s without landing; the detectors whose condition their callers check unlock at once; with no Steam nothing unlocks.
         [Fact]
         public void DetectorsUnlockOnTheirConditionsAndOnlyWithSteam()
         {
@@ -117,7 +117,7 @@ namespace balmy.Tests
             Game.NoErrors();
         }
 
-        // J74: the round's giftbox, walked over by player 1 (pad 0): back in the lobby the overlay names the skin, Next
+        // The round's giftbox, walked over by player 1 (pad 0): back in the lobby the overlay names the skin, Next
         // closes it, the skin is in the saved profile and player 1 chooses it in the lobby widget.
         [Fact]
         public void AGiftboxUnlocksASkinShownInTheLobbyAndChosenThere()
@@ -159,7 +159,7 @@ namespace balmy.Tests
 
         static readonly string[] Down = { "axis 0 UIVertical -1", "wait 0.1", "axis 0 UIVertical 0", "wait 0.1" };
 
-        // J74 rules: a giftbox adds, saves and counts a skin only if it is still locked (the draw is among all skins, so a
+        // Giftbox rules: a giftbox adds, saves and counts a skin only if it is still locked (the draw is among all skins, so a
         // skin already unlocked is announced again and adds nothing); two queued giftboxes unlock LUCKYDRAW.
         [Fact]
         public void GiftboxesAddOnlyLockedSkinsAndTwoMakeALuckyDraw()
@@ -177,7 +177,7 @@ namespace balmy.Tests
             Game.NoErrors();
         }
 
-        // J75: Tutorial from the main menu: the training arena, the welcome prompt; walking right, the signs open their
+        // Tutorial from the main menu: the training arena, the welcome prompt; walking right, the signs open their
         // video and text prompts (each holding the pad on the menu until Continue), the ITEMS sign dispenses its item;
         // Exit Training in the pause menu returns to the main menu.
         [Fact]
