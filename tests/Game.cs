@@ -54,7 +54,7 @@ namespace balmy.Tests
         public static Game StartMatch(string[] _lobby = null, string[] _options = null, int _arena = 1)
         {
             var game = new Game();
-            game.Do("click " + "MenuManager/AbsoluteMenus/MainMenu/Panel/ButtonContainer/B_Local", "wait 0.5", "press 1 StartMenu", "wait 0.2");
+            game.Do("click MenuManager/AbsoluteMenus/MainMenu/Panel/ButtonContainer/B_Local", "wait 0.5", "press 1 StartMenu", "wait 0.2");
             game.Do(_lobby ?? new string[0]);
             game.Do("press 0 StartMenu", "wait 0.2");
             game.Do(_options ?? new string[0]);
