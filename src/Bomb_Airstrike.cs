@@ -21,7 +21,7 @@ namespace balmy
         bool impacted;						//check, has bomb collided
 
         const float gravity = -40f;			//gravity strength
-        const float accelerationGrounded = 0.6f;//acceleration time when grounded
+        const float accelerationGrounded = 0.6f;//acceleration fraction of length from wormhole enter to exit position
         const float accelerationAirborne = 1f;	//acceleration in y-axis
         Vector3 velocity;					//velocity as three-vector
         Vector3 velocitySmoothing;
@@ -476,7 +476,7 @@ namespace balmy
             path[1] = new Vector3(_wormholeEnter.x, _wormholeEnter.y, 0);                               // center enter
             path[2] = transform.position + pathDirection * (pathLength * 0.2f);                         // back up to pre mid
             path[3] = transform.position + pathDirection * (pathLength * 0.4f);                         // back up to pre mid
-            path[4] = transform.position + pathDirection * (pathLength * 0.6f);                         // middle, up beyond border
+            path[4] = transform.position + pathDirection * (pathLength * accelerationGrounded);  // middle, up beyond border
             path[5] = transform.position + pathDirection * (pathLength * 0.8f);                         // post mid 
             path[6] = new Vector3(_wormholeExit.x, _wormholeExit.y, 0);                                 // center exit
 
