@@ -230,7 +230,7 @@ namespace balmy
 
 		private void CalculateRotation()
 		{
-			float _xRot = (velocity.y > 0) ? -15f : 15f;
+			float _xRot = (velocity.y > 0) ? -stompForceDown : stompForceDown;
 			float _yRot = (velocity.x > 0) ? 140f : 220f;
 
 			Quaternion _newRot = Quaternion.Euler(_xRot, _yRot, 0f);
